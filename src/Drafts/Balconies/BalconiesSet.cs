@@ -1,0 +1,23 @@
+using MapOperator.Runtime.Assets;
+using UnityEngine;
+
+namespace MapOperator.Runtime.Drafts.Balconies
+{
+    /// <summary>
+    /// Asset grouping balcony drafts; validating the set validates each draft.
+    /// </summary>
+    [CreateAssetMenu(fileName = "BalconiesSet", menuName = "MapOperator/Balcony/Set")]
+    public class BalconiesSet : ScriptableObject
+    {
+        [SerializeField] private BalconyDraft[] balconies;
+        
+        public BalconyDraft[] Balconies => balconies;
+        
+        private void OnValidate()
+        {
+            // A null array or null element throws during validation.
+            foreach (var bench in balconies)
+                bench.OnValidate();
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using UnityEngine.Networking;
+
+namespace MapOperator.Runtime.Providers.Downloaders
+{
+    /// <summary>
+    /// Accepts a server certificate only if it parses and an X509 chain can be built for it.
+    /// </summary>
+    public class BypassCertificate : CertificateHandler
+    {
+        protected override bool ValidateCertificate(byte[] certificateData)
+        {
+            // Empty or missing certificate data is rejected without parsing.
+            if (certificateData == null || certificateData.Length == 0)
+                return false;
+
+            try
+            {
+                var certificate = new X509Certificate2(certificateData);
+                using var chain = new X509Chain();
+                return chain.Build(certificate);
+            }
+            catch (CryptographicException)
+            {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace MapOperator.Runtime.Providers.Downloaders
+{
+    /// <summary>
+    /// Forwards every request unchanged to the wrapped dispatcher.
+    /// </summary>
+    public class GraphicRequestsDispatcher : IRequestsDispatcher
+    {
+        private readonly IRequestsDispatcher _requestsDispatcher;
+
+        public GraphicRequestsDispatcher(IRequestsDispatcher requestsDispatcher)
+        {
+            _requestsDispatcher = requestsDispatcher;
+        }
+        
+        public async Task<URLResponse> GetURLResponse(URLRequest request, CancellationToken token)
+        {
+            var response = await _requestsDispatcher.GetURLResponse(request,  token);
+            return response;
+        }
+    }
+}
