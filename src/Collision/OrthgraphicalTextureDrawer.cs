@@ -110,7 +110,7 @@ namespace MapOperator.Runtime.Collision
 
 		public RenderTexture ExecuteCommandBuffer()
 		{
-			Graphics.ExecuteCommandBuffer(_commandBuffer);
+			UnityEngine.Graphics.ExecuteCommandBuffer(_commandBuffer);
 
 			return _renderTexture;
 		}

@@ -100,5 +100,29 @@ namespace MapOperator.Runtime.Collision
 		{
 			MapObjects.Enqueue(mapObject);
 		}
+
+		/// <summary>
+		/// Queues the object unless its footprint touches a blocked cell of the collision grid, and
+		/// then blocks the footprint. A trigger is queued without the check and blocks nothing
+		/// (buildings reach the grid through their rendered shape). Returns whether it was queued.
+		/// </summary>
+		public bool Add(CollidingMapObject mapObject, bool isTrigger)
+		{
+			if (!isTrigger)
+			{
+				lock (CollisionGrid)
+				{
+					if (CollisionGrid.IsColliding(mapObject.AABB))
+					{
+						return false;
+					}
+
+					CollisionGrid.Block(mapObject.AABB);
+				}
+			}
+
+			Add((MapObject)mapObject);
+			return true;
+		}
 	}
 }

@@ -28,7 +28,7 @@ namespace MapOperator.Runtime.Configs
 
             [SerializeField] private string[] usedTags;
             public string[] UsedTags => usedTags;
-            [OsmTagInfo.OsmValue("highway")]
+            [Utils.Attributes.OsmTagInfo.OsmValue("highway")]
             public string[] excludedTags;
 
             /// <summary>
@@ -101,7 +101,7 @@ namespace MapOperator.Runtime.Configs
         [Serializable]
         private struct RoadCost
         {
-            [OsmTagInfo.OsmValue("highway")]
+            [Utils.Attributes.OsmTagInfo.OsmValue("highway")]
             public string[] types;
             [Range(0.1f, 1)]
             public float costModifier;

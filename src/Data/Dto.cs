@@ -8,8 +8,7 @@ using MessagePack;
 
 namespace MapOperator.Runtime.Data
 {
-    [UsedImplicitly] 
-    public class Dto
+    namespace Dto
     {
         /// <summary>
         /// One map tile as serialized with MessagePack; member names in the payload are the string
@@ -214,7 +213,7 @@ namespace MapOperator.Runtime.Data
             public override int GetHashCode()
             {
                 // Combines references, not contents, so equal polygons need not share a hash.
-                return HashCode.Combine(Holes, Polygon);
+                return System.HashCode.Combine(Holes, Polygon);
             }
 
             #endregion

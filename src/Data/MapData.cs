@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Dto;
+using MapOperator.Runtime.Data.Dto;
 using JetBrains.Annotations;
 using MapOperator.Runtime.Configs.Parameters;
 using MapOperator.Runtime.Configs.Tiles;

@@ -12,7 +12,7 @@ namespace MapOperator.Runtime.Data
     [Serializable]
     public struct OsmTag : IEquatable<KeyValuePair<string, string>>
     {
-        [OsmTagInfo.OsmKey]
+        [Utils.Attributes.OsmTagInfo.OsmKey]
         public string Key;
         public string Value;
 

@@ -26,14 +26,14 @@ namespace MapOperator.Runtime.Generators
         }
 
         /// <summary>
-        /// Returns whether the world objects accepted the object; force is passed through to that
+        /// Returns whether the world objects accepted the object; isTrigger is passed through to that
         /// check.
         /// </summary>
-        protected bool AddMapObject(CollidingMapObject collidingMapObject, bool force = false)
+        protected bool AddMapObject(CollidingMapObject collidingMapObject, bool isTrigger = false)
         {
             collidingMapObject.OnCreate += GetConfig().OnCreated.Invoke;
             collidingMapObject.SetGameObjectLayer(GetConfig().objectLayer);
-            return _worldObjects.Add(collidingMapObject, force);
+            return _worldObjects.Add(collidingMapObject, isTrigger);
         }
         
     }

@@ -1,4 +1,3 @@
-using MapOperator.Runtime.Callbacks;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.Geography.Tiles;
 using MapOperator.Runtime.Utils;

@@ -34,7 +34,7 @@ namespace MapOperator.Runtime.Providers
             return new RNGProvider(seed);
         }
 
-        public Random GetRNG(object owner, int id)
+        public Random GetRNG(object owner, int id = 0)
         {
             // The type name and id are mixed into the seed, so different owners or ids get
             // distinct streams from the same map seed.

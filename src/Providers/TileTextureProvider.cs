@@ -58,11 +58,11 @@ namespace MapOperator.Runtime.Providers
                 _requestsDispatcher = requestsDispatcher;
             }
 
-            public TileTextureProvider Build(GoogleTile tile)
+            public Task<TileTextureProvider> Build(GoogleTile tile)
             {
-                return new TileTextureProvider(
+                return Task.FromResult(new TileTextureProvider(
                     new TextureResultHandler(tile, _config),
-                    _requestsDispatcher);
+                    _requestsDispatcher));
             }
         }
     }

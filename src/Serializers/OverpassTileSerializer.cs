@@ -35,6 +35,12 @@ namespace MapOperator.Runtime.Serializers
             return await tileConverter.Convert(osmObjects, cancellationToken);
         }
 
+        /// <summary>
+        /// OSM XML is only read: data tiles are cached in the MessagePack or JSON form.
+        /// </summary>
+        public Task Serialize(DataTile obj, string path, CancellationToken cancellationToken) =>
+            throw new NotSupportedException("OverpassTileSerializer only reads OSM XML");
+
         public Task<Dictionary<string, OsmMappedData>> ReadOsmObjects(byte[] data, CancellationToken cancellationToken)
         {
             var readTables = new Dictionary<string, OsmMappedData>();

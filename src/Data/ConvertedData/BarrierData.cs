@@ -19,7 +19,7 @@ namespace MapOperator.Runtime.Data.ConvertedData
         public System.Collections.Generic.Dictionary<string, string> Tags => _tags;
 
         public BarrierData(long osmId, long id, System.Collections.Generic.Dictionary<string, string> tags,
-            UnitySpacePosition unitySpacePosition, float height)
+            UnitySpacePosition unitySpacePosition, float height = 0f)
         {
             UnitySpacePosition = unitySpacePosition;
             Height = height;

@@ -1,4 +1,4 @@
-using Dto;
+using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Data.Converters.Interfaces;
 using MapOperator.Runtime.Geography.PositionMappers;

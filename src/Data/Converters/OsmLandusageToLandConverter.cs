@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Dto;
+using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Configs.Lands;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Geography.PositionMappers;

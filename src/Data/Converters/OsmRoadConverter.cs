@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using Dto;
-using MapOperator.Runtime.Configs.NavigationConfig;
+using MapOperator.Runtime.Data.Dto;
+using static MapOperator.Runtime.Configs.NavigationConfig;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Data.Converters.Interfaces;
 using MapOperator.Runtime.Geography.PositionMappers;
-using MapOperator.Runtime.MeshConstructors.Join;
 using MapOperator.Runtime.Utils.Extensions;
 using UnityEngine;
 

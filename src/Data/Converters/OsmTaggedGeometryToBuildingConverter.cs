@@ -1,17 +1,15 @@
 using System;
-using Dto;
+using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Configs.Building;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Data.Converters.Interfaces;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.MeshConstructors.Buildings.Roofs;
 using MapOperator.Runtime.Providers.Poi;
-using MapOperator.Runtime.Utils.CustomColors;
 using MapOperator.Runtime.Utils.Extensions;
 using MapOperator.Runtime.Utils.Math;
 using MapOperator.Runtime.Utils.Metrics;
 using MapOperator.Runtime.Utils.Osm;
-using MapOperator.Runtime.Utils.Randoms;
 using MapOperator.Runtime.Utils.Threads;
 using UnityEngine;
 using Random = System.Random;

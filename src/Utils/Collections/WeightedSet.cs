@@ -66,6 +66,13 @@ namespace MapOperator.Runtime.Utils.Collections
         /// </summary>
         public T GetRandomElementByBias(float bias, Random? random = null)
         {
+            // The sums are not serialized, so a set restored by the engine rebuilds them here.
+            if (_partialSums.Count != elements.Count)
+            {
+                _partialSums.Clear();
+                foreach (var e in elements) _partialSums.Add((_partialSums.Count == 0 ? 0f : _partialSums[^1]) + e.Weight);
+            }
+
             var l = 0;
             var r = _partialSums.Count - 1;
             // An empty set returns default.

@@ -1,3 +1,4 @@
+#pragma warning disable SYSLIB0011 // BinaryFormatter is obsolete (and removed) on this runtime; nothing calls these helpers.
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 

@@ -5,12 +5,12 @@ namespace MapOperator.Runtime.Utils.Extensions
 {
     public static class RectExtensions
     {
-        public static Rect FromPosition(Vector2 position, float size)
+        public static Rect FromPosition(this Vector2 position, float size)
         {
             return FromPosition(position, Vector2.one * size);
         }
 
-        public static Rect FromPosition(Vector2 position, Vector2 size)
+        public static Rect FromPosition(this Vector2 position, Vector2 size)
         {
             // Center is set after size so that position ends up in the middle; position (5,5) with
             // size (2,2) gives xMin 4.

@@ -20,7 +20,7 @@ namespace MapOperator.Runtime.Utils.Metrics
         }
 
         public static explicit operator float(Meter meter) => meter._value;
-        public static explicit operator Meter(float f) => new Meter(f);
+        public static implicit operator Meter(float f) => new Meter(f);
         /// <summary>
         /// Widens the stored float, so the double carries only float precision.
         /// </summary>
@@ -39,7 +39,7 @@ namespace MapOperator.Runtime.Utils.Metrics
         /// <summary>
         /// == allows a difference of up to 1e-9, while Equals and GetHashCode compare exactly.
         /// </summary>
-        public static bool operator ==(Meter left, Meter right) => Math.Abs(left._value - right._value) < 1e-9;
+        public static bool operator ==(Meter left, Meter right) => System.Math.Abs(left._value - right._value) < 1e-9;
         public static bool operator !=(Meter left, Meter right) => !(left == right);
         public static bool operator <(Meter left, Meter right)  => left.CompareTo(right) < 0;
         public static bool operator >(Meter left, Meter right)  => left.CompareTo(right) > 0;

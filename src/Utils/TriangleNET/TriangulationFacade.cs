@@ -28,7 +28,7 @@ namespace MapOperator.Runtime.Utils.TriangleNET
             }
         }
 
-        public static Mesh PolygonToMeshDraft(IEnumerable<Geometry.Polygon> basePolygon, TriangulatorType triangulator)
+        public static UnityEngine.Mesh PolygonToMeshDraft(IEnumerable<Geometry.Polygon> basePolygon, TriangulatorType triangulator)
         {
             var polygon = TriangleNetPolygon(basePolygon);
             // Quality limits add extra points until no triangle exceeds area 30 or has an angle
@@ -49,7 +49,7 @@ namespace MapOperator.Runtime.Utils.TriangleNET
             {
                 // Triangle.NET's 2D x/y becomes the world XZ plane at height 0.
                 vertices[i] = new Vector3((float)vertex.X, 0, (float)vertex.Y);
-                textureCoords[i] = new Vector2(vertices[i].x, vertices[i].y);
+                textureCoords[i] = new Vector2(vertices[i].x, vertices[i].z);
                 normals[i] = Vector3.forward;
                 i++;
             }
@@ -70,7 +70,7 @@ namespace MapOperator.Runtime.Utils.TriangleNET
                 indices.Add(p3.ID);
             }
 
-            var m = new Mesh
+            var m = new UnityEngine.Mesh
             {
                 vertices = vertices,
                 uv = textureCoords,

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Dto;
+using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Geography;
 using MapOperator.Runtime.Geography.Coordinates;
 using MapOperator.Runtime.Geography.Units;

@@ -6,13 +6,12 @@ using MapOperator.Runtime.Data.Converters.Extensions;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.Serializers;
 using OsmSharp.Complete;
-using OsmSharp.Geo;
-using DataDTO = MapOperator.Runtime.Data.Converters.Dto.DataTile;
-using BuildingDTO = MapOperator.Runtime.Data.Converters.Dto.OsmBuilding;
-using RoadDTO = MapOperator.Runtime.Data.Converters.Dto.OsmRoad;
-using AmenityDTO = MapOperator.Runtime.Data.Converters.Dto.OsmPoint;
-using WayDTO = MapOperator.Runtime.Data.Converters.Dto.OsmWay;
-using AreaDTO = MapOperator.Runtime.Data.Converters.Dto.OsmArea;
+using DataDTO = MapOperator.Runtime.Data.Dto.DataTile;
+using BuildingDTO = MapOperator.Runtime.Data.Dto.OsmBuilding;
+using RoadDTO = MapOperator.Runtime.Data.Dto.OsmRoad;
+using AmenityDTO = MapOperator.Runtime.Data.Dto.OsmPoint;
+using WayDTO = MapOperator.Runtime.Data.Dto.OsmWay;
+using AreaDTO = MapOperator.Runtime.Data.Dto.OsmArea;
 
 namespace MapOperator.Runtime.Data.Converters.OverpassDataConverters
 {
