@@ -65,6 +65,7 @@ namespace MapOperator.Runtime.Data
             DataTileProvider provider = new DataTileProvider(tileGrid, parameters, _requestsDispatcher);
 
             IEnumerable<IResult<DataTile>> search = await provider.GetRawResult(token);
+            if (search.Any(r => r.Response != ResponseStatus.Ok)) throw new Providers.Exceptions.FailedToDownloadException(tileGrid.ToString());
             foreach (IResult<DataTile> result in search)
             {
                 // Add throws on a duplicate coordinate, so the provider must return each tile

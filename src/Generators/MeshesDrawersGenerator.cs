@@ -16,7 +16,7 @@ namespace MapOperator.Runtime.Generators
     {
         [GeneratorInject(false)]private WorldObjectsGenerator _lateWorldObjectsGenerator;
         private readonly MeshesDrawersData _meshesDrawersData;
-        [GeneratorInject]private TerrainOffsetGenerator _terrain;
+        [GeneratorInject(true)]private TerrainOffsetGenerator _terrain;
         protected override bool RunOnMainThread => true;
 
         private readonly Transform _drawersParent;

@@ -23,7 +23,7 @@ using PoiData = MapOperator.Runtime.Data.ConvertedData.PoiData;
 namespace MapOperator.Runtime.Generators
 {
     [UsedImplicitly]
-    public class PoisDataGenerator : Generator, IHasResult<List<PoiData>>
+    public partial class PoisDataGenerator : Generator, IHasResult<List<PoiData>>
     {
         [GeneratorInject(false)]
         private readonly MapData _mapData;

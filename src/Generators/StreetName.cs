@@ -41,6 +41,12 @@ namespace MapOperator.Runtime.Generators
             _aabb = rect;
         }
 
+        public string Name => _name;
+
+        public Rect AABB => _aabb;
+
+        public Rect Envelope => _aabb;
+
         protected override Task CreateObject(CancellationToken cancellationToken)
         {
             // The label is turned to face along the segment from a to b. The extra Euler turn then

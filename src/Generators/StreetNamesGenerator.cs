@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Data;
-using MapOperator.Runtime.Data.Config;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Data.ConvertedData.Interfaces;
 using MapOperator.Runtime.Data.Dto;
@@ -23,7 +22,7 @@ namespace MapOperator.Runtime.Generators
     /// converted from meters to world units at construction.
     /// </summary>
     [UsedImplicitly]
-    public class StreetNamesGenerator : MapObjectsGenerator
+    public partial class StreetNamesGenerator : MapObjectsGenerator
     {
         private readonly Navigation.RoadsGraphGenerator _roadsGraphGenerator;
         private readonly StreetNamesGeneratorConfig _config;

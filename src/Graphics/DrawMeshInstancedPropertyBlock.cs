@@ -66,7 +66,8 @@ namespace MapOperator.Runtime.Graphics
         
         public MaterialPropertyBlockWrapper GetMaterialPropertyBlockWrapper(int index)
         {
-            return MaterialPropertyBlockWrappers[index];
+            // Batches are copied without wrappers, so an instance may have none.
+            return index < MaterialPropertyBlockWrappers.Count ? MaterialPropertyBlockWrappers[index] : null;
         }
 
         /// <summary>

@@ -162,6 +162,7 @@ namespace MapOperator.Runtime.Graphics
                 for (int i = 0; i < _meshInstancedPropertyBlock.Length; i++)
                 {
                     MaterialPropertyBlockWrapper mpb = _meshInstancedPropertyBlock.GetMaterialPropertyBlockWrapper(i);
+                    if (mpb == null) continue;
                     
                     if (mpb.Colors != null && mpb.Colors.ContainsKey(property))
                     {

@@ -28,10 +28,12 @@ namespace MapOperator.Runtime.Navigation
         public NavNode(RoadGraph roadGraph, AstarPath astar) : base(astar)
         {
             GraphIndex = roadGraph.graphIndex;
-            // The box is computed once from the position at construction; later moves do not
-            // update it.
-            _aabb = position.ToVector2XZ().FromPosition(Vector2.one);
         }
+
+        // The position is set after construction (AddNode), so the box follows the position.
+        public Rect AABB => ((Vector3)position).ToVector2XZ().FromPosition(Vector2.one);
+
+        public Rect Envelope => AABB;
         
         /// <summary>
         /// Collects every road reachable through junctions, meaning nodes on more than one road. A

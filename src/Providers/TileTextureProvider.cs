@@ -58,11 +58,11 @@ namespace MapOperator.Runtime.Providers
                 _requestsDispatcher = requestsDispatcher;
             }
 
-            public Task<TileTextureProvider> Build(GoogleTile tile)
+            public TileTextureProvider Build(GoogleTile tile)
             {
-                return Task.FromResult(new TileTextureProvider(
+                return new TileTextureProvider(
                     new TextureResultHandler(tile, _config),
-                    _requestsDispatcher));
+                    _requestsDispatcher);
             }
         }
     }

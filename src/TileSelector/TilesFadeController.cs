@@ -20,8 +20,14 @@ namespace MapOperator.Runtime.TileSelector
         private void Start()
         {
             _fadeSystem = new TilesFadeSystem(layers, fadeInTime, fadeOutTime);
-            // The static event holds this handler, which is never removed.
+            // The static event holds this handler until this component is destroyed.
             TileGrid.VisibilityChanged += _fadeSystem.FadeLayer;
+        }
+
+        private void OnDestroy()
+        {
+            if (_fadeSystem != null)
+                TileGrid.VisibilityChanged -= _fadeSystem.FadeLayer;
         }
     }
 }

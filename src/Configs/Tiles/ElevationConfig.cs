@@ -11,7 +11,7 @@ namespace MapOperator.Runtime.Configs.Tiles
     /// Same URL and cache layout as the data tile provider, but kept separate because it derives
     /// from GeneratorConfig, not TileProviderConfig.
     /// </summary>
-    public class ElevationConfig : GeneratorConfig
+    public class ElevationConfig : MapObjectsGeneratorConfig
     {
         [SerializeField]
         private CacheConfig cache;

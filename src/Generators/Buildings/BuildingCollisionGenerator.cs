@@ -4,8 +4,6 @@ using JetBrains.Annotations;
 using MapOperator.Runtime.Collision;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Configs.Building;
-using MapOperator.Runtime.Configs.ObjectsGeneratorsConfig;
-using MapOperator.Runtime.Generators.Collision;
 using MapOperator.Runtime.Generators.Interfaces;
 using MapOperator.Runtime.Utils.Attributes;
 using MapOperator.Runtime.Utils.Mesh;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Configs.Parameters;
@@ -62,12 +63,14 @@ namespace MapOperator.Runtime.Generators.GraphicTiles
 
             TileTextureProvider.Builder textureBuilder =
                 new TileTextureProvider.Builder(_parameters, _requestsDispatcher);
+            List<GraphicTile> tiles = new List<GraphicTile>();
 
             foreach (UnityTile tile in _tileGrid)
             {
                 GraphicTile graphicTile = new GraphicTile(textureBuilder, _parameters, tile, size);
                 graphicTile.SetParent(_graphicTilesParent);
                 AddMapObject(graphicTile);
+                tiles.Add(graphicTile);
             }
 
             foreach (UnityTile tile in _tileGrid.BorderTile)
@@ -75,8 +78,10 @@ namespace MapOperator.Runtime.Generators.GraphicTiles
                 GraphicTile graphicTile = new GraphicTile(textureBuilder, _parameters, tile, size);
                 graphicTile.SetParent(_graphicTilesParent);
                 AddMapObject(graphicTile);
+                tiles.Add(graphicTile);
             }
 
+            _tiles = tiles.ToArray();
             // Cancellation is checked only after all tiles have been added.
             token.ThrowIfCancellationRequested();
 

@@ -89,6 +89,7 @@ namespace MapOperator.Runtime.Generators.Navigation
             }
 
             RoadMesh = new RoadMesh(meshDraft, _roadMeshParent, _config.Material);
+            AddMapObject(RoadMesh);
 
             Progress = 1;
             return Task.CompletedTask;

@@ -25,5 +25,9 @@ namespace MapOperator.Runtime.Generators.Navigation
         public RoadData RoadData { get; }
 
         public Segment2 Segment { get; }
+
+        public Rect AABB => _aabb;
+
+        public Rect Envelope => _aabb;
     }
 }

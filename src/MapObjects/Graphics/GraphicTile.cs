@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Configs.Parameters;
 using MapOperator.Runtime.Geography.Tiles;
-using MapOperator.Runtime.Providers.TileTextureProvider;
+using static MapOperator.Runtime.Providers.TileTextureProvider;
 using UnityEngine;
 
 namespace MapOperator.Runtime.MapObjects.Graphics

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Geography.Tiles;
-using MapOperator.Runtime.Providers.TileTextureProvider;
+using static MapOperator.Runtime.Providers.TileTextureProvider;
 using MapOperator.Runtime.Utils.Async;
 using UnityEngine;
 
@@ -65,7 +65,7 @@ namespace MapOperator.Runtime.MapObjects.Graphics
                 // meanwhile.
                 using (_loadingTextureToken = new UnityCancellationTokenSource())
                 {
-                    var response = await _builder.Build(_googleTile);
+                    var response = _builder.Build(_googleTile);
                     var result = await response.GetResultAsync(_loadingTextureToken.Token);
                     _texture = result.Data;
                 }

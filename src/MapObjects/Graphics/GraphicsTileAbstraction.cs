@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Geography.Tiles;
-using MapOperator.Runtime.Providers.TileTextureProvider;
+using static MapOperator.Runtime.Providers.TileTextureProvider;
 using UnityEngine;
 
 namespace MapOperator.Runtime.MapObjects.Graphics

@@ -91,9 +91,9 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings {
                     _meshDraft.vertices.Count - 2
                 };
                 
-                // Reversing the six indices flips both triangles' winding, turning the face inward
-                // for holes.
-                if (_wallSide == WallSide.Inside)
+                // Reversing the six indices flips both triangles' winding. As built, the quads face
+                // the right of the edge, into a clockwise ring: so the side is set by the orientation.
+                if ((_wallSide == WallSide.Inside) != (_polygon.Orientation == Orientation.Clockwise))
                     System.Array.Reverse(wallTriangles);
                 
                 _meshDraft.triangles.AddRange(wallTriangles);

@@ -8,7 +8,7 @@ using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Geography.Units;
 using MapOperator.Runtime.Providers;
 using MapOperator.Runtime.Providers.Downloaders;
-using MapOperator.Runtime.Providers.Downloaders.URLParameters;
+using static MapOperator.Runtime.Providers.Downloaders.URLParameters;
 using MapOperator.Runtime.ResultHandlers;
 using MapOperator.Runtime.Utils.Async;
 
@@ -66,7 +66,7 @@ namespace MapOperator.Runtime.TileSelector.CityFinder
 
             // A failed lookup raises the failure event and returns an empty array rather than
             // throwing.
-            if (citySuggestionAsync.Response == Response.Success)
+            if (citySuggestionAsync.Response == Data.ResponseStatus.Ok)
             {
                 return citySuggestionAsync.Data.features;
             }

@@ -111,8 +111,8 @@ namespace MapOperator.Runtime.TileSelector.Grid
             // nearest the point.
             x -= (_tileSize.x * scale) / 2f;
             y += (_tileSize.y * scale) / 2f;
-            var posX = Mathf.RoundToInt((x + _firstTilePosition.x - _moveOffset.x * scale) / (_tileSize.x * scale));
-            var posY = Mathf.RoundToInt((y + _firstTilePosition.y - _moveOffset.y * scale) / (_tileSize.y * scale));
+            var posX = Mathf.RoundToInt((x - _firstTilePosition.x * scale - _moveOffset.x * scale) / (_tileSize.x * scale));
+            var posY = Mathf.RoundToInt((y - _firstTilePosition.y * scale - _moveOffset.y * scale) / (_tileSize.y * scale));
 
             return new Vector2Int(posX + _firstTileTx, -posY + _firstTileTy);
         }

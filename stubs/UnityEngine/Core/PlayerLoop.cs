@@ -144,6 +144,11 @@ namespace UnityEngine
             lock (s_Lock) s_Behaviours.Add(mb);
         }
 
+        internal static GameObject[] Roots()
+        {
+            lock (s_Lock) return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(s_GameObjects.FindAll(go => go && go.transform.parent == null)));
+        }
+
         internal static MonoBehaviour[] Behaviours()
         {
             lock (s_Lock) return s_Behaviours.ToArray();

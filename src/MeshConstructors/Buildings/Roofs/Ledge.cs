@@ -96,9 +96,9 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
             var tess = new Tessellator();
             tess.AddContour(polygonA.ToVectors3XZ());
             tess.AddContour(polygonB.ToVectors3XZ());
-            // Two nested contours under NonZero give the ring between them, lifted to ledge height
+            // Two nested contours under EvenOdd give the ring between them, lifted to ledge height
             // below.
-            tess.Tessellate(WindingRule.NonZero, ElementType.Polygons, 3, null, Vector3.up);
+            tess.Tessellate(WindingRule.EvenOdd, ElementType.Polygons, 3, null, Vector3.up);
 
             var pavementDraft = tess.ToMeshDraft();
             pavementDraft.Move(new Vector3(0, _height, 0));

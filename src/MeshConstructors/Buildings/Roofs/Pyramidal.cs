@@ -34,6 +34,8 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
 
             draft.uv1.Add(new Vector2(0.5f, 1));
             draft.vertices.Add(top);
+            // The fan faces up for a counter-clockwise outline; a clockwise one is turned over.
+            if (FoundationPolygon.Orientation == Orientation.Clockwise) draft.triangles.Reverse();
 
             draft.FillMissingUvPoints(0);
             return Task.FromResult(draft);

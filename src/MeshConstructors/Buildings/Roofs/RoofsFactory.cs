@@ -1,7 +1,7 @@
 using System;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Data.ConvertedData.Interfaces;
-using MapOperator.Runtime.Data.DTOExtensions;
+using static MapOperator.Runtime.Data.DTOExtensions;
 
 namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs
 {
