@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using MapOperator.Runtime.Collision;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Generators.Interfaces;
+using MapOperator.Runtime.MapEditor;
 using MapOperator.Runtime.MapObjects;
 using MapOperator.Runtime.Utils.Attributes;
 
@@ -11,6 +12,7 @@ namespace MapOperator.Runtime.Generators
     {
         [GeneratorInject(false)]
         private readonly WorldObjects _worldObjects;
+        [GeneratorInject(true)] private readonly MapDataEditor _mapDataEditor;
         protected abstract override Task GenerateAsync(System.Threading.CancellationToken token);
         protected abstract MapObjectsGeneratorConfig GetConfig();
 
@@ -21,6 +23,7 @@ namespace MapOperator.Runtime.Generators
         protected void AddMapObject(MapObject mapObject)
         {
             mapObject.OnCreate += GetConfig().OnCreated.Invoke;
+            mapObject.OnCreate += gameObject => ProvideMapObjectData(mapObject, gameObject);
             mapObject.SetGameObjectLayer(GetConfig().objectLayer);
             _worldObjects.Add(mapObject);
         }
@@ -32,8 +35,18 @@ namespace MapOperator.Runtime.Generators
         protected bool AddMapObject(CollidingMapObject collidingMapObject, bool isTrigger = false)
         {
             collidingMapObject.OnCreate += GetConfig().OnCreated.Invoke;
+            collidingMapObject.OnCreate += gameObject => ProvideMapObjectData(collidingMapObject, gameObject);
             collidingMapObject.SetGameObjectLayer(GetConfig().objectLayer);
             return _worldObjects.Add(collidingMapObject, isTrigger);
+        }
+
+        /// <summary>
+        /// While the map data is edited, a created object carries the OSM object it was made from, for the editor.
+        /// </summary>
+        private void ProvideMapObjectData(MapObject mapObject, UnityEngine.GameObject gameObject)
+        {
+            if (_mapDataEditor != null && gameObject != null && _mapDataEditor.TryGet(mapObject.ID, out Data.Dto.OsmObject osmObject))
+                gameObject.AddComponent<MapObjectDataProvider>().Data = new MapObjectData { OsmObject = osmObject, MapObject = mapObject };
         }
         
     }

@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace MapOperator.Runtime.MapEditor
 {
-    public class EditedMapData
+    public partial class EditedMapData
     {
         private readonly CacheParameters _cacheParameters;
         private readonly Dictionary<GoogleGeoTileCoordinate, EditedTileData> _data = new Dictionary<GoogleGeoTileCoordinate, EditedTileData>();

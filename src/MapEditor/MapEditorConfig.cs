@@ -1,7 +1,6 @@
 using System;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Configs.Tiles;
-using MapOperator.Runtime.Utils.Enums;
 
 namespace MapOperator.Runtime.MapEditor
 {

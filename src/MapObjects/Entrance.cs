@@ -14,10 +14,17 @@ namespace MapOperator.Runtime.MapObjects
         private readonly Vector3 _nearestRoadPoint;
 
         public Entrance(EntranceDraft draft, Vector3 position, Quaternion rotation, Vector3 nearestRoadPoint)
+            : this(draft, position, rotation, Vector3.one, nearestRoadPoint)
+        {
+        }
+
+        public Entrance(EntranceDraft draft, Vector3 position, Quaternion rotation, Vector3 scale,
+            Vector3 nearestRoadPoint)
         {
             Draft = draft;
             Position = position;
             Rotation = rotation;
+            Scale = scale;
             _nearestRoadPoint = nearestRoadPoint;
         }
 
@@ -26,6 +33,11 @@ namespace MapOperator.Runtime.MapObjects
         public Vector3 Position { get; private set; }
 
         public Quaternion Rotation { get; }
+
+        /// <summary>
+        /// Local scale of the prefab, which sizes the door to the draft's height.
+        /// </summary>
+        public Vector3 Scale { get; }
 
         public Vector3 GetNearestRoadPoint()
         {
@@ -46,6 +58,7 @@ namespace MapOperator.Runtime.MapObjects
             if (Draft != null && Draft.Prefab != null)
             {
                 GameObject = Object.Instantiate(Draft.Prefab, Position, Rotation);
+                GameObject.transform.localScale = Scale;
             }
             else
             {

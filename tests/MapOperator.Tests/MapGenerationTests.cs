@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using MapOperator.Example;
+using MapOperator.Runtime;
+using MapOperator.Runtime.Configs;
+using MapOperator.Runtime.Data;
+using MapOperator.Runtime.Generators;
+using MapOperator.Runtime.Generators.Interfaces;
+using MapOperator.Runtime.Generators.Runners;
+using MapOperator.Runtime.Generators.Weather;
+using MapOperator.Runtime.Geography.PositionMappers;
+using MapOperator.Runtime.MapObjects;
+using MapOperator.Runtime.Providers.Poi;
+using MapOperator.Runtime.Utils.Attributes;
+using MapOperator.Samples;
+using UnityEngine;
+using Xunit;
+
+namespace MapOperator.Tests
+{
+    /// <summary>The sample map generated once around the town's tile, through the start and the stand-in servers.</summary>
+    public sealed class GeneratedTown : IDisposable
+    {
+        public readonly StandInServers Servers = StandInServers.Start();
+        public readonly SettingsAssets Assets = new SettingsAssets(StandInServers.SettingsFolder);
+        public readonly SampleMap SampleMap;
+        public float Progress;
+        public bool Finished;
+
+        public GeneratedTown()
+        {
+            PlayerLoop.Install();
+            SampleMap = MapOperator.Example.Program.Start(Assets);
+            var servers = SampleMap.config.serversConfig;
+            foreach (var server in servers.GenerateServers.Concat(servers.StorageServers))
+                server.Url = Servers.BaseUrl;
+            foreach (var config in SampleMap.config.mapGeneratorConfigs.OfType<MapOperator.Runtime.Configs.Tiles.TileProviderConfig>())
+                StandInServers.UseFreshCache(config);
+            StandInServers.RunInPlayerLoop(async () =>
+            {
+                var generation = SampleMap.Generate(StandInServers.TownStartTile);
+                while (SampleMap.Generator == null) await Task.Yield();
+                SampleMap.Generator.OnProgressUpdated += p => Progress = p;
+                SampleMap.Generator.OnGeneratorFinish += _ => Finished = true;
+                await generation;
+            });
+        }
+
+        public MapData MapData => SampleMap.Generator.GetInstance<MapData>();
+
+        public void Dispose() => Servers.Dispose();
+    }
+
+    public class MapGenerationTests : IClassFixture<GeneratedTown>
+    {
+        private readonly GeneratedTown _town;
+
+        public MapGenerationTests(GeneratedTown town) => _town = town;
+
+        [Fact]
+        public void TheStartGeneratesALandForEachLandAreaOfTheData()
+        {
+            Assert.True(_town.Finished);
+            Assert.Equal(1f, _town.Progress);
+            var areas = _town.MapData.GetDataTileSet().Areas.Select(a => "land_" + a.OsmId).OrderBy(n => n).ToList();
+            Assert.NotEmpty(areas);
+            var lands = _town.SampleMap.Generator.GetInstance<MapObjectsHolder>().GetParent<Land>();
+            Assert.Equal(areas, Enumerable.Range(0, lands.childCount).Select(i => lands.GetChild(i).name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void WeatherRepeatsForTheSameSeedAndDateAndChangesWithTheDate()
+        {
+            var day = new DateTime(2024, 7, 15);
+            var first = GenerateOnly<WeatherDataGenerator>().GetResult<WeatherData>();
+            var second = GenerateOnly<WeatherDataGenerator>().GetResult<WeatherData>();
+
+            Assert.Equal(first.GetWeatherForDay(day).Temperature, second.GetWeatherForDay(day).Temperature);
+            Assert.Equal(first.GetWeatherForDay(day).Clouds, second.GetWeatherForDay(day).Clouds);
+            Assert.NotEqual(first.GetWeatherForDay(day).Temperature, first.GetWeatherForDay(day.AddDays(40)).Temperature);
+        }
+
+        [Fact]
+        public void DependenciesAndCollidingPrioritiesOrderTheRun()
+        {
+            var late = Config<LateConfig>(2);
+            var early = Config<EarlyConfig>(1);
+            var generator = Builder(late, early)
+                .BindGenerator<DependentGenerator>()
+                .BindGenerator<LateGenerator>()
+                .BindGenerator<EarlyGenerator>()
+                .Build();
+            StandInServers.RunInPlayerLoop(() => generator.GenerateAsync(new CancellationTokenSource()));
+
+            var runs = generator.GetInstance<RunLog>().Runs.ToList();
+            Assert.True(runs.IndexOf(nameof(SourceGenerator)) < runs.IndexOf(nameof(DependentGenerator)));
+            Assert.True(runs.IndexOf(nameof(EarlyGenerator)) < runs.IndexOf(nameof(LateGenerator)));
+        }
+
+        [Fact]
+        public void AGeneratorWithoutItsConfigIsDroppedAndALoopIsReported()
+        {
+            var generator = Builder().BindGenerator<EarlyGenerator>().BindGenerator<SourceGenerator>().Build();
+            var types = generator.GeneratorChainsFactory.GetAllChainParts().Select(p => p.Generator.GetType()).ToList();
+            Assert.DoesNotContain(typeof(EarlyGenerator), types);
+            Assert.Contains(typeof(SourceGenerator), types);
+
+            var loop = Assert.Throws<StackOverflowException>(() => Builder().BindGenerator<LoopGenerator>().Build());
+            Assert.Contains(nameof(LoopGenerator), loop.Message);
+        }
+
+        private MapGenerator GenerateOnly<T>() where T : Generator
+        {
+            var generator = Builder(_town.SampleMap.config.mapGeneratorConfigs.OfType<WeatherGeneratorConfig>().First())
+                .BindGenerator<T>().Build();
+            StandInServers.RunInPlayerLoop(() => generator.GenerateAsync(new CancellationTokenSource()));
+            return generator;
+        }
+
+        private MapGeneratorBuilder Builder(params GeneratorConfig[] configs)
+        {
+            var list = ScriptableObject.CreateInstance<MapGeneratorConfigs>();
+            list.Configs.Add(_town.Assets.Get<MapOperator.Runtime.Configs.MapConfig>("GenerationMapConfig"));
+            list.Configs.AddRange(configs);
+            var mapData = _town.MapData;
+            return new MapGeneratorBuilder(list, mapData, WebMercatorMapper.Create(mapData.TileGrid.StartingTile, 1),
+                _town.SampleMap.config.serversConfig, new EmptyUsedPoiProvider()).BindInstance(new RunLog());
+        }
+
+        private static T Config<T>(int priority) where T : CollidingObjectConfig
+        {
+            var config = ScriptableObject.CreateInstance<T>();
+            JsonUtility.FromJsonOverwrite($"{{\"collidingPriority\":{priority}}}", config);
+            return config;
+        }
+
+        public class RunLog
+        {
+            public readonly ConcurrentQueue<string> Runs = new ConcurrentQueue<string>();
+        }
+
+        public class SourceGenerator : Generator
+        {
+            [GeneratorInject] private RunLog _log;
+
+            protected override async Task GenerateAsync(CancellationToken token)
+            {
+                await Task.Delay(20, token);
+                _log.Runs.Enqueue(GetType().Name);
+            }
+        }
+
+        public class DependentGenerator : Generator
+        {
+            [GeneratorInject] private RunLog _log;
+            [GeneratorInject] private SourceGenerator _source;
+
+            protected override Task GenerateAsync(CancellationToken token)
+            {
+                _log.Runs.Enqueue(GetType().Name);
+                return Task.CompletedTask;
+            }
+        }
+
+        public class EarlyConfig : CollidingObjectConfig { }
+
+        public class LateConfig : CollidingObjectConfig { }
+
+        public abstract class LoggingCollidingGenerator : CollidingMapObjectsGenerator
+        {
+            private readonly CollidingObjectConfig _config;
+            [GeneratorInject] private RunLog _log;
+
+            protected LoggingCollidingGenerator(CollidingObjectConfig config) : base(config) => _config = config;
+
+            protected override MapObjectsGeneratorConfig GetConfig() => _config;
+
+            protected override async Task GenerateAsync(CancellationToken token)
+            {
+                await Task.Delay(20, token);
+                _log.Runs.Enqueue(GetType().Name);
+            }
+        }
+
+        public class EarlyGenerator : LoggingCollidingGenerator
+        {
+            public EarlyGenerator(EarlyConfig config) : base(config) { }
+        }
+
+        public class LateGenerator : LoggingCollidingGenerator
+        {
+            public LateGenerator(LateConfig config) : base(config) { }
+        }
+
+        public class LoopGenerator : Generator
+        {
+            [GeneratorInject] private LoopPartner _partner;
+
+            protected override Task GenerateAsync(CancellationToken token) => Task.CompletedTask;
+        }
+
+        public class LoopPartner : Generator
+        {
+            [GeneratorInject] private LoopGenerator _loop;
+
+            protected override Task GenerateAsync(CancellationToken token) => Task.CompletedTask;
+        }
+    }
+}
