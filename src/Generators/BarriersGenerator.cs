@@ -31,7 +31,7 @@ namespace MapOperator.Runtime.Generators
         {
             _positionMapper = positionMapper;
             _converter = new OsmBarrierWayToBarrierConverter(positionMapper);
-            _parent = holder.GetParent<Barrier>();
+            _parent = holder.GetParent<MapObjects.Barrier>();
         }
 
         protected override MapObjectsGeneratorConfig GetConfig()
@@ -108,7 +108,7 @@ namespace MapOperator.Runtime.Generators
 
         private void AddBarrier(BarrierData barrierData, OsmWay osmBarrierway, bool forceClosed)
         {
-            Barrier barrierObject = new(barrierData, _config.GetDraft(barrierData),
+            MapObjects.Barrier barrierObject = new(barrierData, _config.GetDraft(barrierData),
                 _positionMapper, _config.UseGpuInstantiating, _config.CombineMeshes);
 
             barrierObject.GetBarrierSegments(forceClosed);

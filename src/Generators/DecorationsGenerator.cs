@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Drafts;
-using MapOperator.Runtime.Drafts.Interfaces;
 using MapOperator.Runtime.Generators.Interfaces;
 using MapOperator.Runtime.Generators.Terrains;
 using MapOperator.Runtime.Geography.PositionMappers;

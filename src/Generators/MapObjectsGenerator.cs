@@ -43,8 +43,11 @@ namespace MapOperator.Runtime.Generators
         /// <summary>
         /// While the map data is edited, a created object carries the OSM object it was made from, for the editor.
         /// </summary>
-        private void ProvideMapObjectData(MapObject mapObject, UnityEngine.GameObject gameObject)
+        private async void ProvideMapObjectData(MapObject mapObject, UnityEngine.GameObject gameObject)
         {
+            // Objects are created on the main thread while generators run, and a generator may give an object its
+            // id after queueing it, so the lookup waits for this generator's end.
+            while (_mapDataEditor != null && !IsDone && gameObject != null) await Task.Yield();
             if (_mapDataEditor != null && gameObject != null && _mapDataEditor.TryGet(mapObject.ID, out Data.Dto.OsmObject osmObject))
                 gameObject.AddComponent<MapObjectDataProvider>().Data = new MapObjectData { OsmObject = osmObject, MapObject = mapObject };
         }

@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Data;
-using MapOperator.Runtime.Data.Config;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Geography.PositionMappers;

@@ -24,6 +24,8 @@ namespace MapOperator.Runtime.MapEditor
         {
             result = null;
             
+            // Generators add from worker threads while created objects look up from the main thread.
+            lock (_dataTileEditors)
             foreach (var dataTileEditors in _dataTileEditors.Values)
             {
                 if (dataTileEditors.TryGet(id, out result))
@@ -35,6 +37,8 @@ namespace MapOperator.Runtime.MapEditor
         
         public bool Add<T>(GoogleGeoTileCoordinate coordinate, T osmObject) where T : OsmObject
         {
+            lock (_dataTileEditors)
+            {
             if (!_dataTileEditors.TryGetValue(coordinate, out var dataTileEditor))
                 return false;
 
@@ -46,6 +50,7 @@ namespace MapOperator.Runtime.MapEditor
             
             dataTileEditor.Add(osmObject);
             return true;
+            }
         }
 
         public bool Remove<T>(T osmObject) where T : OsmObject

@@ -50,6 +50,7 @@ namespace MapOperator.Servers
             WebApplication app = builder.Build();
             OsmMapEndpoints.Map(app, data);
             DataTileEndpoints.Map(app, data);
+            TileStatsEndpoints.Map(app, data);
             // Started off the caller's thread: a host thread may carry the engine's main-thread context.
             Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
             return app;

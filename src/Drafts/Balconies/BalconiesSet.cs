@@ -1,4 +1,3 @@
-using MapOperator.Runtime.Assets;
 using UnityEngine;
 
 namespace MapOperator.Runtime.Drafts.Balconies

@@ -1,4 +1,3 @@
-using MapOperator.Runtime.Assets;
 using MapOperator.Runtime.Utils.Collections;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using MapOperator.Runtime.Assets;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Generators.Vehicles.Strategy;
 using MapOperator.Runtime.MapObjects;

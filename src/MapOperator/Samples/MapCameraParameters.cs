@@ -1,4 +1,3 @@
-using MapOperator.Runtime.Utils.LogSystem;
 using TileMapSystemCamera.Parameters;
 using UnityEngine;
 

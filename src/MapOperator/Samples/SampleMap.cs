@@ -9,9 +9,12 @@ using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Elevation;
 using MapOperator.Runtime.Generators.Navigation;
 using MapOperator.Runtime.Generators.Runners;
+using MapOperator.Runtime.Generators.Trees;
+using MapOperator.Runtime.Generators.Vehicles;
 using MapOperator.Runtime.Generators.Weather;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.Geography.Tiles;
+using MapOperator.Runtime.Loaders;
 using MapOperator.Runtime.MapEditor;
 using MapOperator.Runtime.Providers.Downloaders;
 using MapOperator.Runtime.Providers.Poi;
@@ -68,6 +71,15 @@ namespace MapOperator.Samples
                 .BindGenerator<TunnelsGenerator>()
                 .BindGenerator<StreetNamesGenerator>();
             if (config.navMesh) builder.BindGenerator<NavigationGenerator>();
+            if (config.graveyards) builder.BindGenerator<GraveyardGenerator>();
+            if (config.decorations) builder.BindGenerator<DecorationsGenerator>();
+            if (config.barriers) builder.BindGenerator<BarriersGenerator>();
+            if (config.tracks) builder.BindGenerator<TracksGenerator>();
+            if (config.trees) builder.BindGenerator<TreesGenerator>();
+            if (config.streetlights) builder.BindGenerator<StreetLightGenerator>();
+            if (config.osmPoints) builder.BindGenerator<OsmPointsObjectsLoader>();
+            if (config.vehicles) builder.BindGenerator<VehiclesGenerator>();
+            if (config.mapGeneratorConfigs.HasConfig<Runtime.Configs.PitchGeneratorConfig>()) builder.BindGenerator<PitchGenerator>();
             if (saveMode) builder.ActivateSaveMode();
             if (loadMode) builder.ActivateLoadMode();
             Generator = builder.Build();
@@ -75,7 +87,8 @@ namespace MapOperator.Samples
             Generator.OnGeneratorFinish += _ => Debug.Log("Generation finished");
             await Generator.GenerateAsync(cancellation);
             if (saveMode)
-                await Generator.GetInstance<MapDataEditor>().GetMapData().Save(SavedDataCache(), SerializerType.MessagePack, cancellation.Token);
+                // The generation disposed its cancellation source, so the save is not cancellable.
+                await Generator.GetInstance<MapDataEditor>().GetMapData().Save(SavedDataCache(), SerializerType.MessagePack, CancellationToken.None);
         }
 
         private CacheParameters SavedDataCache()

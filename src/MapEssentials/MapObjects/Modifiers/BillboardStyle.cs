@@ -1,7 +1,7 @@
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.MapObjects;
-using MapOperator.Runtime.Utils.Extensions.DictionaryExtensions;
+using static MapOperator.Runtime.Utils.Extensions.DictionaryExtensions;
 using Pathfinding;
 using Unity.Mathematics;
 using UnityEngine;

@@ -70,6 +70,8 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs
                     nodes[3].ToVector3XZ(),
                     RoofConfig.TentHeight);
             }
+            // The slopes face up for clockwise corners; counter-clockwise ones are turned over.
+            if (GeometryUtility.GetOrientation(nodes) == Orientation.CounterClockwise) tent.triangles.Reverse();
             tent.FillMissingUvPoints(0);
             return tent;
         }
