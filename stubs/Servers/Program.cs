@@ -51,6 +51,8 @@ namespace MapOperator.Servers
             OsmMapEndpoints.Map(app, data);
             DataTileEndpoints.Map(app, data);
             TileStatsEndpoints.Map(app, data);
+            PictureTileEndpoints.Map(app, dataFolder);
+            CitySearchEndpoints.Map(app, dataFolder);
             // Started off the caller's thread: a host thread may carry the engine's main-thread context.
             Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();
             return app;

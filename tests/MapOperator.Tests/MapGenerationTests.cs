@@ -54,7 +54,13 @@ namespace MapOperator.Tests
         public void Dispose() => Servers.Dispose();
     }
 
-    public class MapGenerationTests : IClassFixture<GeneratedTown>
+    [CollectionDefinition(nameof(GeneratedTown))]
+    public class GeneratedTownCollection : ICollectionFixture<GeneratedTown>
+    {
+    }
+
+    [Collection(nameof(GeneratedTown))]
+    public class MapGenerationTests
     {
         private readonly GeneratedTown _town;
 

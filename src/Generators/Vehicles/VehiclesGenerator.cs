@@ -132,15 +132,16 @@ namespace MapOperator.Runtime.Generators.Vehicles
                 foreach (Vehicle vehicle in vehicleGenerationStrategy.Generate())
                 {
                     // A vehicle that AddMapObject rejects is not inserted in the tree and is not
-                    // saved.
+                    // saved. The strategy has put each vehicle in the tree already.
                     if (vehicle is null) continue;
-                    if (AddVehicle(vehicle))
+                    if (AddMapObject(vehicle))
                     {
                         if (_mapConfig.SaveMode)
                         {
                             SaveVehicle(vehicle);
                         }
                     }
+                    else _tree.Delete(vehicle);
                 }
 
                 // Road placement reports only the first half of progress, from 0 to 0.5.

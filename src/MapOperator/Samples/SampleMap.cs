@@ -7,30 +7,38 @@ using MapOperator.Runtime.Configs.Tiles;
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Elevation;
+using MapOperator.Runtime.Generators.GraphicTiles;
 using MapOperator.Runtime.Generators.Navigation;
 using MapOperator.Runtime.Generators.Runners;
 using MapOperator.Runtime.Generators.Trees;
 using MapOperator.Runtime.Generators.Vehicles;
 using MapOperator.Runtime.Generators.Weather;
+using MapOperator.Runtime.Geography;
+using MapOperator.Runtime.Geography.Coordinates;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.Geography.Tiles;
+using MapOperator.Runtime.Geography.Units;
 using MapOperator.Runtime.Loaders;
 using MapOperator.Runtime.MapEditor;
 using MapOperator.Runtime.Providers.Downloaders;
 using MapOperator.Runtime.Providers.Poi;
 using MapOperator.Runtime.Serializers;
+using MapOperator.Runtime.TileSelector;
+using MapOperator.Runtime.Utils.Async;
 using UnityEngine;
+using CityFinder = MapOperator.Runtime.TileSelector.CityFinder.CityFinder;
 using MapConfig = MapOperator.Runtime.TileSelector.MapConfig;
 
 namespace MapOperator.Samples
 {
     /// <summary>
-    /// Start of the sample map: generates the map around a picked tile with the generators the
-    /// config's toggles switch on.
+    /// Start of the sample map: shows the tile selector over a city, and generates the map around
+    /// the tile a click picks, with the generators the config's toggles switch on.
     /// </summary>
     public class SampleMap : MonoBehaviour
     {
         public MapConfig config;
+        public TilerConfig tilerConfig;
 
         /// <summary>
         /// Save mode writes the generated lamps and vehicles into the map data as points and saves it to the cache of the
@@ -40,6 +48,35 @@ namespace MapOperator.Samples
         public bool loadMode;
 
         public MapGenerator Generator { get; private set; }
+        public Task Generation { get; private set; }
+        private Vector3 _pressedAt;
+
+        /// <summary>
+        /// Shows the tile selector at the settings' starting zoom over the city found by name;
+        /// false when no city is found.
+        /// </summary>
+        public async Task<bool> ShowCity(string cityName, string language)
+        {
+            var finder = new CityFinder(new RequestsDispatcher(config.serversConfig), new CacheParameters(config.citySuggestionCacheConfig));
+            var cities = await finder.FindCityAsync(cityName, language, new UnityCancellationTokenSource());
+            if (cities.Length == 0) return false;
+            var center = new GeoCoordinate(new Longitude(cities[0].center[0]), new Latitude(cities[0].center[1]));
+            var tile = MercatorGrid.IdentityGrid.LatLonToTile(center, tilerConfig.Layers.Max(layer => layer.tile));
+            Tiler.Zoom = config.startingZoom;
+            Tiler.Instance.Create(MercatorGrid.ConvertToGoogleTileCoordinate(tile));
+            return true;
+        }
+
+        private void Update()
+        {
+            if (Generation != null || Tiler.Instance == null || !Tiler.Instance.TilerViewReady) return;
+            if (Input.GetMouseButtonDown(0)) _pressedAt = Input.mousePosition;
+            // A click that does not drag picks the tile under the mouse.
+            if (!Input.GetMouseButtonUp(0) || Input.mousePosition != _pressedAt) return;
+            var picked = Tiler.Instance.GetCurrentTileCoordinatesUnderMouse(tilerConfig.selectorZoom);
+            Tiler.Instance.Destroy();
+            Generation = Generate(new GoogleTile(picked.x, picked.y, tilerConfig.selectorZoom));
+        }
 
         public async Task Generate(GoogleTile pickedTile, CancellationTokenSource cancellation = null)
         {
@@ -71,6 +108,7 @@ namespace MapOperator.Samples
                 .BindGenerator<TunnelsGenerator>()
                 .BindGenerator<StreetNamesGenerator>();
             if (config.navMesh) builder.BindGenerator<NavigationGenerator>();
+            if (config.mapGeneratorConfigs.HasConfig<GraphicTileConfig>()) builder.BindGenerator<GraphicTilesGenerator>();
             if (config.graveyards) builder.BindGenerator<GraveyardGenerator>();
             if (config.decorations) builder.BindGenerator<DecorationsGenerator>();
             if (config.barriers) builder.BindGenerator<BarriersGenerator>();

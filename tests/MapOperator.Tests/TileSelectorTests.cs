@@ -1,0 +1,160 @@
+// Tests of the tile selector view (Tiler under a canvas, picture tiles from the stand-in) and of the city finder against the stand-in city search.
+using System.Linq;
+using System.Threading;
+using MapOperator.Runtime.Configs;
+using MapOperator.Runtime.Configs.Parameters;
+using MapOperator.Runtime.Configs.Tiles;
+using MapOperator.Runtime.Data;
+using MapOperator.Runtime.Data.Dto;
+using MapOperator.Runtime.Geography;
+using MapOperator.Runtime.Geography.Coordinates;
+using MapOperator.Runtime.Geography.Units;
+using MapOperator.Runtime.Providers.Downloaders;
+using MapOperator.Runtime.TileSelector;
+using MapOperator.Runtime.Utils.Async;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using CityFinder = MapOperator.Runtime.TileSelector.CityFinder.CityFinder;
+
+namespace MapOperator.Tests
+{
+    public class TileSelectorTests
+    {
+        /// <summary>A bound on the frames a step may take, so a fault fails the test instead of hanging it.</summary>
+        private const int MaxFrames = 100000;
+
+        [Fact]
+        public void TilerShowsDownloadedPictureTilesZoomsWithTheWheelAndCullsOnDrag()
+        {
+            using StandInServers servers = StandInServers.Start();
+            PlayerLoop.Install();
+            try
+            {
+                TilerConfig config = StandInServers.LoadSettings<TilerConfig>();
+                string cache = StandInServers.NewFolder();
+                GameObject view = BuildSelector(servers, config, cache);
+                Tiler.Zoom = config.startZoom;
+                Tiler.Instance.Create(new GoogleGeoTileCoordinate(34876, 21960, 16));
+
+                // The 1920x1080 view at zoom 14 holds 5x5 tiles of 512 px, each showing the stand-in's 256 px picture.
+                Assert.True(PlayerLoop.RunUntil(() => Loaded(view, 14, 25), MaxFrames));
+                Assert.All(Tiles(view, 14), t => Assert.Equal(256, t.GetComponent<RawImage>().texture.width));
+                Assert.Equal(25, System.IO.Directory.GetFiles(cache, "*.png", System.IO.SearchOption.AllDirectories).Length);
+
+                // A click at the screen centre picks the tile the view was created at, and on a lower layer the tile holding it.
+                Input.SetMousePosition(new Vector3(960, 540));
+                Assert.Equal(new Vector2Int(34876, 21960), Tiler.Instance.GetCurrentTileCoordinatesUnderMouse(16));
+                Assert.Equal(new Vector2Int(4359, 2745), Tiler.Instance.GetCurrentTileCoordinatesUnderMouse(13));
+
+                // The wheel zooms to 15 and that layer's tiles load.
+                Input.AddMouseScroll(new Vector2(0, 1));
+                Assert.True(PlayerLoop.RunUntil(() => Tiler.Zoom == 15 && Loaded(view, 15, 25), MaxFrames));
+
+                // Dragging one tile to the left spawns the next column on the right and culls the leftmost one.
+                GoogleGeoTileCoordinate[] before = Tiles(view, 15).Select(t => t.Coords).ToArray();
+                Input.SetMouseButton(0, true);
+                PlayerLoop.RunFrame();
+                Input.SetMousePosition(new Vector3(960 - 512, 540));
+                PlayerLoop.RunFrame();
+                Input.SetMouseButton(0, false);
+                PlayerLoop.RunFrame();
+                Assert.True(PlayerLoop.RunUntil(() => Loaded(view, 15, 25), MaxFrames));
+                Assert.Equal(
+                    before.Select(c => new GoogleGeoTileCoordinate(c.Tx + 1, c.Ty, 15)).OrderBy(c => c.ToString()),
+                    Tiles(view, 15).Select(t => t.Coords).OrderBy(c => c.ToString()));
+
+                // Zooming back out to 14 fades the zoom-15 layer out.
+                Input.AddMouseScroll(new Vector2(0, -1));
+                Assert.True(PlayerLoop.RunUntil(() => Tiler.Zoom == 14 && view.GetComponent<TileLayers>().GetLayerGroup(15).alpha == 0, MaxFrames));
+            }
+            finally
+            {
+                PlayerLoop.Reset();
+            }
+        }
+
+        [Fact]
+        public void CityFinderFindsTheTownByNameAndByPosition()
+        {
+            using StandInServers servers = StandInServers.Start();
+            CityFinder finder = NewFinder(servers);
+
+            CitySuggestion town = Assert.Single(StandInServers.RunInPlayerLoop(() =>
+                finder.FindCityAsync("Saalbrück", "de", new UnityCancellationTokenSource())));
+            Assert.Equal("Saalbrück", town.text);
+
+            // Its centre [lon, lat] lies in the middle of the town's zoom-17 tiles (x 69752..69755, y 43920..43923).
+            GoogleGeoTileCoordinate tile = MercatorGrid.ConvertToGoogleTileCoordinate(MercatorGrid.IdentityGrid.LatLonToTile(
+                new GeoCoordinate(new Longitude(town.center[0]), new Latitude(town.center[1])), 17));
+            Assert.InRange(tile.Tx, 69753, 69754);
+            Assert.InRange(tile.Ty, 43921, 43922);
+
+            LatLonCitySuggestion[] near = StandInServers.RunInPlayerLoop(() =>
+                finder.FindCityAsync(new Latitude(town.center[1]), new Longitude(town.center[0]), CancellationToken.None));
+            Assert.Equal("Saalbrück", near.First().name);
+        }
+
+        [Fact]
+        public void AnUnknownCityNameTakesTheFindersFailurePath()
+        {
+            using StandInServers servers = StandInServers.Start();
+            CityFinder finder = NewFinder(servers);
+            bool failed = false;
+            finder.OnFindingFailed += result => failed = result.Response != ResponseStatus.Ok;
+
+            Assert.Empty(StandInServers.RunInPlayerLoop(() => finder.FindCityAsync("Atlantis", "en", new UnityCancellationTokenSource())));
+            Assert.True(failed);
+        }
+
+        private static CityFinder NewFinder(StandInServers servers)
+        {
+            return new CityFinder(new RequestsDispatcher(servers.LoadServersConfig()),
+                new CacheParameters(StandInServers.NewFolder(), "city_", "json"));
+        }
+
+        private static TilerTile[] Tiles(GameObject view, int zoom)
+        {
+            return view.GetComponentsInChildren<TilerTile>().Where(t => t.Zoom == zoom).ToArray();
+        }
+
+        private static bool Loaded(GameObject view, int zoom, int count)
+        {
+            TilerTile[] tiles = Tiles(view, zoom);
+            return tiles.Length == count && tiles.All(t => t.GetComponent<RawImage>().enabled && t.GetComponent<RawImage>().texture != null);
+        }
+
+        /// <summary>The engine's part: placeholder prefabs, a screen-sized overlay canvas and the selector's GameObject with its components.</summary>
+        private static GameObject BuildSelector(StandInServers servers, TilerConfig config, string cache)
+        {
+            GameObject prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            GameObject layer = new GameObject("Layer", typeof(RectTransform), typeof(CanvasGroup));
+            layer.transform.SetParent(prefabs.transform, false);
+            GameObject tile = new GameObject("Tile", typeof(RectTransform), typeof(RawImage), typeof(TilerTile));
+            tile.transform.SetParent(prefabs.transform, false);
+            tile.GetComponent<RawImage>().enabled = false;
+            StandInServers.AssignAsset(tile.GetComponent<TilerTile>(), "image", tile.GetComponent<RawImage>());
+
+            OSMGraphicTileConfig graphics = StandInServers.LoadSettings<OSMGraphicTileConfig>("TilerGraphicTileConfig");
+            graphics.CacheConfig = new CacheConfig(new DirectoryPath(DirectoryType.System, cache), "", "png");
+
+            GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+            ((RectTransform)canvas.transform).sizeDelta = new Vector2(1920, 1080);
+            canvas.transform.position = new Vector3(960, 540, 0);
+            GameObject view = new GameObject("TileSelector", typeof(RectTransform));
+            view.SetActive(false);
+            view.transform.SetParent(canvas.transform, false);
+            view.AddComponent<Tiler>();
+            StandInServers.AssignAsset(view.GetComponent<Tiler>(), "config", config);
+            StandInServers.AssignAsset(view.GetComponent<TilerController>(), "_serversConfig", servers.LoadServersConfig());
+            StandInServers.AssignAsset(view.GetComponent<TilerController>(), "_graphicTileConfig", graphics);
+            StandInServers.AssignAsset(view.GetComponent<TileSpawner>(), "basicTilerTileTemplate", tile.GetComponent<TilerTile>());
+            StandInServers.AssignAsset(view.GetComponent<TileLayers>(), "layerPref", layer.GetComponent<CanvasGroup>());
+            StandInServers.AssignAsset(view.GetComponent<TileLayers>(), "container", view.transform);
+            StandInServers.AssignAsset(view.GetComponent<TilesFadeController>(), "layers", view.GetComponent<TileLayers>());
+            view.SetActive(true);
+            return view;
+        }
+    }
+}
