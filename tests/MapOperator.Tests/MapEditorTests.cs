@@ -273,9 +273,6 @@ namespace MapOperator.Tests
 
             JsonUtility.FromJsonOverwrite(CacheJson(savedFolder, "msgp"), assets.Get<SaveDataTileConfig>());
             JsonUtility.FromJsonOverwrite(CacheJson(editsFolder, "json"), assets.Get<MapEditorConfig>());
-            // The map is set up for saving: the point vehicles are the saved ones (the generator reads the first point set only).
-            JsonUtility.FromJsonOverwrite("{\"_tag\":{\"Key\":\"custom\",\"Value\":\"vehicle\"}}",
-                assets.Get<VehiclesGeneratorConfig>().VehicleFromOsmPointData[0].OsmPointSet);
             StandInServers.RunInPlayerLoop(() => sampleMap.Generate(StandInServers.TownStartTile));
             return sampleMap;
         }

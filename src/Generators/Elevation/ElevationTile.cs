@@ -61,19 +61,30 @@ namespace MapOperator.Runtime.Generators.Elevation
             {
                 TileObject = Object.Instantiate(_prefab);
                 GameObject = TileObject.gameObject;
-                _terrain = TileObject.Terrain != null ? TileObject.Terrain : GameObject.GetComponent<UnityEngine.Terrain>();
+                _terrain = TileObject.Terrain;
             }
             else
             {
-                GameObject = new GameObject("ElevationTile", typeof(UnityEngine.Terrain));
+                GameObject = new GameObject("ElevationTile");
+            }
+
+            if (_terrain == null)
+            {
                 _terrain = GameObject.GetComponent<UnityEngine.Terrain>();
+            }
+
+            if (_terrain == null)
+            {
+                _terrain = GameObject.AddComponent<UnityEngine.Terrain>();
             }
 
             GameObject.name += " " + UnityTile.GoogleTile;
             GameObject.transform.position = UnityTile.GetWorldLeftCornerPosition(Size);
             _terrain.terrainData = _terrainData;
 
-            if (TileObject != null && _textureBuilder != null)
+            // The map picture goes on a copy of the prefab terrain's material, so it needs both.
+            if (TileObject != null && TileObject.Terrain != null && TileObject.Terrain.materialTemplate != null &&
+                _textureBuilder != null)
             {
                 TileObject.Initialize(UnityTile.GoogleTile, _textureBuilder);
                 await TileObject.LoadTexture();
