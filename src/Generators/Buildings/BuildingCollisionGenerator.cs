@@ -34,6 +34,8 @@ namespace MapOperator.Runtime.Generators.Buildings
 
         protected override async Task GenerateAsync(CancellationToken token)
         {
+            // The buildings generator queues its last meshes for the next Update: wait one frame.
+            await Task.Yield();
             // This must run on the main thread. ReadPixels copies the active RenderTexture to the
             // CPU-side texture, and then the active target is reset.
             RenderTexture buildingsTexture = _buildingsGenerator.BuildingCommandBuffer.ExecuteCommandBuffer();

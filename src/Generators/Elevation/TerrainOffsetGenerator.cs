@@ -64,6 +64,8 @@ namespace MapOperator.Runtime.Generators.Elevation
                 strategy.Elevate(_mergedElevation);
             }
 
+            // The strategies edit the merged heights (water beds, building feet): the tiles get them.
+            _mergedElevation.SetTerrainElevationValues();
             return Task.CompletedTask;
         }
 

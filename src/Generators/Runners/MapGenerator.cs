@@ -293,7 +293,7 @@ namespace MapOperator.Runtime.Generators.Runners
 					hashCodeBuilder.Append(instantiatedType);
 				}
 
-				_generationHashCode = hashCodeBuilder.ToString().GetHashCode();
+				_generationHashCode = (int)hashCodeBuilder.ToString().GetDeterministicHashCode();
 			}
 
 			return _generationHashCode;

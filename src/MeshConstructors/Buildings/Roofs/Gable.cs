@@ -24,7 +24,8 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
 
         protected override async Task<MeshDraft> ConstructDraft(CancellationToken token) {
             var forceFlatRoofBasedOnTolerance = false;
-            var draft = GenerateGableRoof(out forceFlatRoofBasedOnTolerance);
+            // The straight skeleton knows no holes: a footprint with holes takes the flat fallback.
+            var draft = FoundationPolygon.HaveHoles ? new MeshDraft() : GenerateGableRoof(out forceFlatRoofBasedOnTolerance);
 
             // An empty roof or one made from too simplified an outline gets a flat roof, with no
             // ledge, added to it.
