@@ -50,6 +50,7 @@ namespace MapOperator.Servers
             WebApplication app = builder.Build();
             OsmMapEndpoints.Map(app, data);
             DataTileEndpoints.Map(app, data);
+            ElevationEndpoints.Map(app, dataFolder);
             TileStatsEndpoints.Map(app, data);
             PictureTileEndpoints.Map(app, dataFolder);
             CitySearchEndpoints.Map(app, dataFolder);

@@ -363,6 +363,7 @@ namespace MapOperator.Runtime.Generators.Buildings
                 // main thread.
                 MainThreadDispatcher.ExecuteInUpdate(() => AddBuildingMeshToBuffer(copy));
                 _poisDataGenerator.AddPoiToBuilding(building);
+                _bannersGenerator?.AddBanners(building.Data, building.PointsOfInterest);
 
                 // HightestBuilding never drops below its initial 4, even if every building is
                 // lower.

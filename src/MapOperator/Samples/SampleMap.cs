@@ -7,9 +7,12 @@ using MapOperator.Runtime.Configs.Tiles;
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Elevation;
+using MapOperator.Runtime.Generators.Entrances;
 using MapOperator.Runtime.Generators.GraphicTiles;
 using MapOperator.Runtime.Generators.Navigation;
+using MapOperator.Runtime.Generators.RoofElements;
 using MapOperator.Runtime.Generators.Runners;
+using MapOperator.Runtime.Generators.TrashContainer;
 using MapOperator.Runtime.Generators.Trees;
 using MapOperator.Runtime.Generators.Vehicles;
 using MapOperator.Runtime.Generators.Weather;
@@ -108,6 +111,13 @@ namespace MapOperator.Samples
                 .BindGenerator<TunnelsGenerator>()
                 .BindGenerator<StreetNamesGenerator>();
             if (config.navMesh) builder.BindGenerator<NavigationGenerator>();
+            if (config.entrances) builder.BindGenerator<EntrancesGenerator>();
+            if (config.driveways) builder.BindGenerator<DrivewaysGenerator>();
+            if (config.roofElements) builder.BindGenerator<RoofElementsGenerator>();
+            if (config.balconies) builder.BindGenerator<BalconiesGenerator>();
+            if (config.banners) builder.BindGenerator<PoiBannersGenerator>();
+            if (config.bins) builder.BindGenerator<TrashContainerGenerator>();
+            if (config.missingBuildings) builder.BindGenerator<MissingBuildingsGenerator>();
             if (config.mapGeneratorConfigs.HasConfig<GraphicTileConfig>()) builder.BindGenerator<GraphicTilesGenerator>();
             if (config.graveyards) builder.BindGenerator<GraveyardGenerator>();
             if (config.decorations) builder.BindGenerator<DecorationsGenerator>();
