@@ -30,6 +30,8 @@ namespace MapOperator.Runtime.Collision
 		/// </summary>
 		public readonly ConcurrentQueue<MapObject> MapObjects = new();
 
+		public readonly ConcurrentQueue<MapObject> CreatedObjects = new();
+
 		public readonly ConcurrentBag<MapObject> ObjectCreating = new();
 
 		public bool Run;
@@ -90,6 +92,7 @@ namespace MapOperator.Runtime.Collision
 		public async Task CreateTask(MapObject obj)
 		{
 			await obj.Create(CancellationToken.None);
+			CreatedObjects.Enqueue(obj);
 
 			// Removes an arbitrary item from the bag, not necessarily obj; only the count is
 			// meaningful.

@@ -53,15 +53,17 @@ namespace MapOperator.Runtime.Navigation
         }
 
         /// <summary>
-        /// Adds a road unless the graph has it already (a graph reused by a later generation keeps
-        /// its roads); its nodes are made by the next scan.
+        /// Adds a road; a graph reused by a later generation takes that generation's road in place
+        /// of the one it has with the same id. Its nodes are made by the next scan.
         /// </summary>
         public void Add(RoadData roadData)
         {
-            if (_roadSet.Add(roadData))
+            if (!_roadSet.Add(roadData))
             {
-                _roads.Add(roadData);
+                _roads.Remove(roadData);
             }
+
+            _roads.Add(roadData);
         }
 
         public List<RoadData> GetRoads()

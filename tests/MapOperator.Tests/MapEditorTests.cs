@@ -197,7 +197,7 @@ namespace MapOperator.Tests
             Assert.All(savedLamps, lamp =>
             {
                 OsmPoint point = Assert.IsType<OsmPoint>(lamp.GetComponent<MapObjectDataProvider>().Data.OsmObject);
-                Assert.True(Vector3.Distance(lamp.position, mapper.ToUnitySpace(point.Point)) < 0.2f);
+                Assert.True(Flat(lamp.position, mapper.ToUnitySpace(point.Point)) < 0.2f);
             });
 
             SampleMap load = Generate(servers, saved, StandInServers.NewFolder(), loadMode: true);
@@ -208,8 +208,8 @@ namespace MapOperator.Tests
             // Stored points are floats (steps of up to half a meter here), so a vehicle that stood just clear of a lamp
             // can collide after the round trip and is then dropped; the rest stand exactly at their points.
             Assert.InRange(loadedVehicles.Count, storedVehicles.Count * 9 / 10, storedVehicles.Count);
-            Assert.All(loadedVehicles, v => Assert.Single(storedVehicles, p => Vector3.Distance(mapper.ToUnitySpace(p.Point), v.position) < 0.001f));
-            Assert.All(loadedVehicles, v => Assert.Contains(savedVehicles, s => Vector3.Distance(s.position, v.position) < 0.3f
+            Assert.All(loadedVehicles, v => Assert.Single(storedVehicles, p => Flat(mapper.ToUnitySpace(p.Point), v.position) < 0.001f));
+            Assert.All(loadedVehicles, v => Assert.Contains(savedVehicles, s => Flat(s.position, v.position) < 0.3f
                 && Mathf.Abs(Mathf.DeltaAngle(s.eulerAngles.y, v.eulerAngles.y)) < 0.01f));
         }
 
@@ -294,11 +294,14 @@ namespace MapOperator.Tests
         }
 
         /// <summary>One placed object at each point, and nothing else.</summary>
+        /// <summary>Distance on the ground: with terrain elevation on, objects are lifted onto the terrain.</summary>
+        private static float Flat(Vector3 a, Vector3 b) => Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
+
         private static void AssertPlacedAt(List<Transform> placed, IEnumerable<OsmPoint> points, IPositionMapper mapper)
         {
             List<Vector3> expected = points.Select(p => mapper.ToUnitySpace(p.Point)).ToList();
             Assert.Equal(expected.Count, placed.Count);
-            Assert.All(expected, position => Assert.Single(placed, t => Vector3.Distance(t.position, position) < 0.001f));
+            Assert.All(expected, position => Assert.Single(placed, t => Flat(t.position, position) < 0.001f));
         }
 
         private static IEnumerable<OsmObject> Objects(DataTile tile)

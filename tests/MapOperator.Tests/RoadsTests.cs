@@ -105,7 +105,7 @@ namespace MapOperator.Tests
         {
             float distance = _data.Meters(_town.Assets.Get<RoadsDetailsConfig>().crossingDistanceFromIntersection);
             List<Vector2> places = DrawnRoads().SelectMany(r => new[] { (r.Positions[0], r.Positions[1]), (r.Positions[^1], r.Positions[^2]) })
-                .Select(e => (e.Item1 + (e.Item2 - e.Item1).normalized * distance).ToVector2XZ()).ToList();
+                .Select(e => e.Item1.ToVector2XZ() + (e.Item2.ToVector2XZ() - e.Item1.ToVector2XZ()).normalized * distance).ToList();
             List<Vector2> crossings = Children("Crossings").Select(c => c.position.ToVector2XZ()).ToList();
 
             Assert.NotEmpty(crossings);

@@ -108,7 +108,7 @@ namespace MapOperator.Runtime.Generators.Elevation
         {
             var strategies = GetStrategiesList();
 
-            foreach (var mapObject in _worldObjects.MapObjects)
+            foreach (var mapObject in _worldObjects.CreatedObjects)
             {
                 if (!AddToStrategies(strategies, mapObject))
                 {

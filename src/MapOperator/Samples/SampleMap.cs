@@ -6,6 +6,7 @@ using MapOperator.Runtime.Configs.Parameters;
 using MapOperator.Runtime.Configs.Tiles;
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Generators;
+using MapOperator.Runtime.Generators.Buildings;
 using MapOperator.Runtime.Generators.Elevation;
 using MapOperator.Runtime.Generators.Entrances;
 using MapOperator.Runtime.Generators.GraphicTiles;
@@ -109,11 +110,16 @@ namespace MapOperator.Samples
                 .BindGenerator<RoadsLinesGenerator>()
                 .BindGenerator<CrossingGenerator>()
                 .BindGenerator<TunnelsGenerator>()
-                .BindGenerator<StreetNamesGenerator>();
+                .BindGenerator<StreetNamesGenerator>()
+                .BindGenerator<PoisDataGenerator>()
+                .BindGenerator<BuildingsGenerator>()
+                .BindGenerator<BuildingCollisionGenerator>();
             if (config.navMesh) builder.BindGenerator<NavigationGenerator>();
             if (config.entrances) builder.BindGenerator<EntrancesGenerator>();
             if (config.driveways) builder.BindGenerator<DrivewaysGenerator>();
             if (config.roofElements) builder.BindGenerator<RoofElementsGenerator>();
+            if (config.mapGeneratorConfigs.HasConfig<Runtime.Configs.Building.BuildingsConfig>())
+                config.mapGeneratorConfigs.GetConfig<Runtime.Configs.Building.BuildingsConfig>().SetRoofElementsGeneration(config.roofElements);
             if (config.balconies) builder.BindGenerator<BalconiesGenerator>();
             if (config.banners) builder.BindGenerator<PoiBannersGenerator>();
             if (config.bins) builder.BindGenerator<TrashContainerGenerator>();
@@ -128,6 +134,20 @@ namespace MapOperator.Samples
             if (config.osmPoints) builder.BindGenerator<OsmPointsObjectsLoader>();
             if (config.vehicles) builder.BindGenerator<VehiclesGenerator>();
             if (config.mapGeneratorConfigs.HasConfig<Runtime.Configs.PitchGeneratorConfig>()) builder.BindGenerator<PitchGenerator>();
+            var configs = config.mapGeneratorConfigs;
+            if (config.UseTerrain && configs.HasConfig<ElevationConfig>())
+            {
+                configs.GetConfig<ElevationConfig>().FlatTerrain = !config.UseTerrainElevation;
+                builder.BindGenerator<ElevationTilesGenerator>();
+                if (config.UseTerrainElevation && configs.HasConfig<Runtime.Configs.TerrainOffsetConfig>())
+                    builder.BindGenerator<MergedElevationGenerator>().BindGenerator<TerrainOffsetGenerator>();
+            }
+            if (configs.HasConfig<Runtime.Configs.EasyRoadConfig>())
+            {
+                builder.BindGenerator<EasyRoadsGenerator>().BindGenerator<Runtime.Generators.Elevation.NavigationElevation.RoadGraphElevation>();
+                if (configs.HasConfig<Runtime.Configs.BridgePillarsConfig>()) builder.BindGenerator<BridgePillarsGenerator>();
+            }
+            builder.BindGenerator<MeshesDrawersGenerator>();
             if (saveMode) builder.ActivateSaveMode();
             if (loadMode) builder.ActivateLoadMode();
             Generator = builder.Build();

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Linq;
+using MapOperator.Runtime.Generators.Elevation;
+using MapOperator.Runtime.Generators.Navigation;
+using MapOperator.Runtime.MapObjects;
+using MapOperator.Runtime.Utils.Extensions;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace MapOperator.Tests
+{
+    [Collection(nameof(GeneratedTown))]
+    public class ElevationTests
+    {
+        private readonly GeneratedTown _town;
+        private readonly ITestOutputHelper _out;
+
+        public ElevationTests(GeneratedTown town, ITestOutputHelper output)
+        {
+            _town = town;
+            _out = output;
+        }
+
+        [Fact]
+        public void NeighbouringTilesHaveTheSameHeightsAlongTheirSharedEdge()
+        {
+            ElevationTile[,] tiles = _town.SampleMap.Generator.GetInstance<MergedElevationGenerator>().Terrains;
+            var all = tiles.Cast<ElevationTile>().ToList();
+            Assert.Contains(all, t => Heights(t).Cast<float>().Any(h => h > 0f));
+            int pairs = 0;
+            foreach (var left in all)
+            foreach (var right in all.Where(r => Mathf.Abs(r.GameObject.transform.position.x - left.GameObject.transform.position.x - left.Size) < 0.01f &&
+                                                 Mathf.Abs(r.GameObject.transform.position.z - left.GameObject.transform.position.z) < 0.01f))
+            {
+                float[,] a = Heights(left), b = Heights(right);
+                int res = a.GetLength(0);
+                for (int z = 0; z < res; z++)
+                    Assert.Equal(a[z, res - 1] * left.TerrainData.size.y, b[z, 0] * right.TerrainData.size.y, 3);
+                pairs++;
+            }
+            Assert.True(pairs > 0);
+        }
+
+        private static float[,] Heights(ElevationTile tile) =>
+            tile.TerrainData.GetHeights(0, 0, tile.TerrainData.heightmapResolution, tile.TerrainData.heightmapResolution);
+
+        [Fact]
+        public void ABuildingIsMovedToTheLowestTerrainHeightUnderItsFoot()
+        {
+            var elevation = _town.SampleMap.Generator.GetInstance<MergedElevationGenerator>();
+            var building = _town.SampleMap.Generator.GetInstance<Runtime.Generators.Buildings.BuildingsGenerator>().Buildings
+                .First(b => b.GameObject != null && b.Data.UnitySpacePosition.FoundationPolygon.Nodes.All(n => elevation.GetElevationForPoint(n.ToVector3XZ(), out _)));
+            float lowest = building.Data.UnitySpacePosition.FoundationPolygon.Nodes
+                .Select(n => { elevation.GetElevationForPoint(n.ToVector3XZ(), out float h); return h; }).Min();
+            Assert.True(lowest > 0f);
+            Assert.Equal(lowest, building.GameObject.transform.position.y, 2);
+        }
+
+        [Fact]
+        public void PillarsStandUnderTheBridgeAndNoneOnARoad()
+        {
+            var generator = _town.SampleMap.Generator;
+            List<EasyRoadDraft> bridges = generator.GetInstance<EasyRoadsGenerator>().GetResult();
+            Transform parent = generator.GetInstance<MapObjectsHolder>().GetParent<BridgePillar>();
+            var pillars = Enumerable.Range(0, parent.childCount).Select(i => parent.GetChild(i).position.ToVector2XZ()).ToList();
+            var segments = generator.GetInstance<RoadsGraphGenerator>().RoadGraph.RoadSegmentsTree.Search();
+            foreach (var p in pillars) _out.WriteLine(p.ToString());
+            Assert.NotEmpty(pillars);
+            foreach (var pillar in pillars)
+            {
+                var bridge = bridges.First(d => Enumerable.Range(1, d.Points.Count - 1)
+                    .Any(i => Runtime.Utils.Geometry.Distance.PointSegment(pillar, new Runtime.Utils.Geometry.Segment2(d.Points[i - 1].ToVector2XZ(), d.Points[i].ToVector2XZ())) < 0.01f));
+                Assert.DoesNotContain(segments, s => !bridge.UsedRoads.Contains(s.RoadData) && Runtime.Utils.Geometry.Distance.PointSegment(pillar, s.Segment) < 0.5f);
+            }
+        }
+    }
+}
