@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MapOperator.Runtime.Configs;
+using MapOperator.Runtime.Configs.Building;
+using MapOperator.Runtime.Generators;
+using MapOperator.Runtime.Generators.Buildings;
+using MapOperator.Runtime.Generators.Navigation;
+using MapOperator.Runtime.Generators.TrashContainer;
+using MapOperator.Runtime.MapObjects;
+using MapOperator.Runtime.Utils.Geometry;
+using UnityEngine;
+using Xunit;
+
+namespace MapOperator.Tests
+{
+    [Collection(nameof(GeneratedTown))]
+    public class BuildingDetailsTests
+    {
+        private readonly GeneratedTown _town;
+
+        public BuildingDetailsTests(GeneratedTown town) => _town = town;
+
+        private IReadOnlyList<Building> Buildings => _town.SampleMap.Generator.GetInstance<BuildingsGenerator>().Buildings;
+
+        private Transform Parent<T>() where T : MapObject => _town.SampleMap.Generator.GetInstance<MapObjectsHolder>().GetParent<T>();
+
+        private static float WallDistance(Building building, Vector2 point) =>
+            building.Data.UnitySpacePosition.FoundationPolygon.GetEdges().Min(e => Distance.PointSegment(point, e));
+
+        private static Vector2 XZ(Vector3 v) => new Vector2(v.x, v.z);
+
+        [Fact]
+        public void EntrancesStandOnTheirBuildingsWallsAndLeadToARoad()
+        {
+            var withEntrances = Buildings.Where(b => b.Entrances.Count > 0).ToList();
+            Assert.NotEmpty(withEntrances);
+            Assert.Equal(Parent<Entrance>().childCount, withEntrances.Sum(b => b.Entrances.Count));
+            var graph = _town.SampleMap.Generator.GetInstance<RoadsGraphGenerator>().RoadGraph;
+            foreach (var building in withEntrances)
+                foreach (var entrance in building.Entrances)
+                {
+                    Assert.True(WallDistance(building, XZ(entrance.Position)) < 0.01f);
+                    Vector3 road = entrance.GetNearestRoadPoint();
+                    var segment = graph.GetNearestRoadSegment(road);
+                    Assert.True(Distance.PointSegment(XZ(road), new Segment2(XZ(segment.a), XZ(segment.b))) < 0.01f);
+                }
+        }
+
+        [Fact]
+        public void EachDrivewayStartsAtAnEntranceAndRunsTowardItsRoadPoint()
+        {
+            var entrances = Buildings.SelectMany(b => b.Entrances).ToList();
+            var driveways = Parent<Driveway>();
+            Assert.InRange(driveways.childCount, 1, entrances.Count);
+            for (int i = 0; i < driveways.childCount; i++)
+            {
+                var go = driveways.GetChild(i);
+                Vector2 start = XZ(go.position);
+                var entrance = entrances.Single(e => Vector2.Distance(XZ(e.Position), start) < 0.01f);
+                Vector3[] corners = go.GetComponent<MeshFilter>().sharedMesh.vertices;
+                Vector2 along = XZ((corners[2] + corners[3]) * 0.5f);
+                Vector2 toRoad = XZ(entrance.GetNearestRoadPoint()) - start;
+                Assert.True(Vector2.Dot(along.normalized, toRoad.normalized) > 0.999f);
+                Assert.True(along.magnitude < toRoad.magnitude);
+            }
+        }
+
+        [Fact]
+        public void RoofElementsLieInsideTheFootprintAboveTheWalls()
+        {
+            var withElements = Buildings.Where(b => b.RoofElements.Count > 0).ToList();
+            Assert.NotEmpty(withElements);
+            foreach (var building in withElements)
+                foreach (var element in building.RoofElements)
+                {
+                    Assert.True(building.Data.ContainsPoint(XZ(element.Position)));
+                    Assert.True(element.Position.y >= building.Data.MinHeight + building.Data.Height - 0.01f);
+                }
+        }
+
+        [Fact]
+        public void BalconiesHangOnWallsBetweenGroundAndTop()
+        {
+            var withBalconies = Buildings.Where(b => b.Balconies.Count > 0).ToList();
+            Assert.NotEmpty(withBalconies);
+            foreach (var building in withBalconies)
+                foreach (var balcony in building.Balconies)
+                {
+                    Assert.True(WallDistance(building, XZ(balcony.Position)) < 2f);
+                    Assert.InRange(balcony.Position.y, building.Data.MinHeight, building.Data.MinHeight + building.Data.Height);
+                }
+        }
+
+        [Fact]
+        public void ABannerGoesOnALongWallElseOnTheRoof()
+        {
+            var generator = _town.SampleMap.Generator.GetInstance<PoiBannersGenerator>();
+            var banners = Parent<PoiBanner>();
+            Assert.True(banners.childCount > 0);
+            bool sawWall = false, sawRoof = false;
+            for (int i = 0; i < banners.childCount; i++)
+            {
+                var go = banners.GetChild(i);
+                Assert.False(string.IsNullOrEmpty(go.GetComponent<TMPro.TextMeshPro>().text));
+                Vector2 at = XZ(go.position);
+                var building = Buildings.OrderBy(b => b.Data.ContainsPoint(at) ? 0 : WallDistance(b, at)).First();
+                Segment2 longest = building.Data.UnitySpacePosition.FoundationPolygon.GetLongestEdge();
+                float top = building.Data.MinHeight + building.Data.Height;
+                if (generator.IsWallLongEnough(longest))
+                {
+                    sawWall = true;
+                    Assert.True(WallDistance(building, at) < 0.1f);
+                }
+                else
+                {
+                    sawRoof = true;
+                    Assert.True(building.Data.ContainsPoint(at));
+                    Assert.True(go.position.y > top);
+                }
+            }
+            Assert.True(sawWall || sawRoof);
+        }
+
+        [Fact]
+        public void BinsStandBesideABuildingOutsideEveryBuilding()
+        {
+            var containers = _town.SampleMap.Generator.GetInstance<TrashContainerGenerator>().Containers;
+            Assert.NotEmpty(containers);
+            Assert.Equal(Parent<TrashContainer>().childCount, containers.Count);
+            foreach (var container in containers)
+            {
+                Vector2 center = container.AABB.center;
+                Assert.DoesNotContain(Buildings, b => b.Data.ContainsPoint(center));
+                Assert.Contains(Buildings, b => WallDistance(b, center) < container.AABB.width + 1f);
+            }
+        }
+
+        [Fact]
+        public void MissingBuildingsFillTheShortfallTheConfigsMinimumsGive()
+        {
+            var config = _town.SampleMap.config.mapGeneratorConfigs.GetConfig<MissingBuildingsConfig>();
+            int roads = _town.SampleMap.Generator.GetInstance<RoadsGraphGenerator>().RoadGraph.GetRoads().Count;
+            var added = _town.SampleMap.Generator.GetInstance<MissingBuildingsGenerator>().Buildings;
+            int missing = MissingBuildingsGenerator.GetMissingCount(config, Buildings.Count, roads);
+            // 12 buildings against minimums of 40: the generator adds some, never more than are missing.
+            Assert.True(missing > 0);
+            Assert.InRange(added.Count, 1, missing);
+            foreach (var building in added)
+                Assert.DoesNotContain(Buildings, b => b.Data.ContainsPoint(building.AABB.center));
+            Assert.Equal(0, MissingBuildingsGenerator.GetMissingCount(config, 1000, roads));
+        }
+    }
+}
