@@ -183,6 +183,8 @@ namespace MapOperator.Runtime.Generators
 
             // The lamp is turned to face the centre line of the road.
             Quaternion rotation = lampPosition.LookAt(position);
+            // A saved lamp stands at the point it is stored as, so a load-mode run places it where it was checked.
+            if (_mapConfig.SaveMode) lampPosition = _positionMapper.ToUnitySpace(_positionMapper.ToGeoMeterCoordinate(lampPosition));
 
             AddLamp(lampPosition, rotation, random, _mapConfig.SaveMode);
         }

@@ -93,6 +93,19 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public void BalconiesAndRoofElementsAreDrawnInstancedEachFrameInBatchesOfAtMost1023()
+        {
+            var objects = Buildings.SelectMany(b => b.Balconies.Cast<GpuMapObject>().Concat(b.RoofElements)).ToList();
+            Assert.NotEmpty(objects);
+            Assert.All(objects, o => Assert.Null(o.GameObject));
+            PlayerLoop.RunFrame();
+            var batches = UnityEngine.Graphics.InstancedBatches;
+            Assert.All(batches, b => Assert.InRange(b.matrices.Length, 1, 1023));
+            var drawn = batches.SelectMany(b => b.matrices.Select(m => (b.mesh, m))).ToHashSet();
+            Assert.All(objects, o => Assert.Contains((o.GetMesh(), Matrix4x4.TRS(o.Position, o.Rotation, o.Scale)), drawn));
+        }
+
+        [Fact]
         public void ABannerGoesOnALongWallElseOnTheRoof()
         {
             var generator = _town.SampleMap.Generator.GetInstance<PoiBannersGenerator>();

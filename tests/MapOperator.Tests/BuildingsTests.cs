@@ -116,12 +116,7 @@ namespace MapOperator.Tests
             osm.Save(Path.Combine(folder, "town.osm"));
 
             using var servers = StandInServers.Start(folder);
-            var sampleMap = Program.Start(new SettingsAssets(StandInServers.SettingsFolder));
-            var serversConfig = sampleMap.config.serversConfig;
-            foreach (var server in serversConfig.GenerateServers.Concat(serversConfig.StorageServers))
-                server.Url = servers.BaseUrl;
-            foreach (var config in sampleMap.config.mapGeneratorConfigs.OfType<MapOperator.Runtime.Configs.Tiles.TileProviderConfig>())
-                StandInServers.UseFreshCache(config);
+            var sampleMap = servers.StartSampleMap(new SettingsAssets(StandInServers.SettingsFolder));
             StandInServers.RunInPlayerLoop(() => sampleMap.Generate(StandInServers.TownStartTile));
             return _editedTown = sampleMap;
         }

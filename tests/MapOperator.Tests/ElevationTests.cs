@@ -46,6 +46,21 @@ namespace MapOperator.Tests
             tile.TerrainData.GetHeights(0, 0, tile.TerrainData.heightmapResolution, tile.TerrainData.heightmapResolution);
 
         [Fact]
+        public void WithoutTerrainElevationEachTileOfTheGridAndBorderIsFlatTerrain()
+        {
+            using var servers = StandInServers.Start();
+            var sampleMap = servers.StartSampleMap(new MapOperator.Example.SettingsAssets(StandInServers.SettingsFolder));
+            sampleMap.config.UseTerrainElevation = false;
+            StandInServers.RunInPlayerLoop(() => sampleMap.Generate(StandInServers.TownStartTile));
+
+            ElevationTile[,] tiles = sampleMap.Generator.GetInstance<ElevationTilesGenerator>().GetResult();
+            // The start's 3x3 grid with its border.
+            Assert.Equal(25, tiles.Length);
+            Assert.All(tiles.Cast<ElevationTile>(), t => Assert.All(Heights(t).Cast<float>(), h => Assert.Equal(0f, h)));
+            Assert.Throws<System.ArgumentException>(() => sampleMap.Generator.GetInstance<MergedElevationGenerator>());
+        }
+
+        [Fact]
         public void ABuildingIsMovedToTheLowestTerrainHeightUnderItsFoot()
         {
             var elevation = _town.SampleMap.Generator.GetInstance<MergedElevationGenerator>();

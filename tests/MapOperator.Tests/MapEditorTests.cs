@@ -205,12 +205,11 @@ namespace MapOperator.Tests
             List<Transform> loadedLamps = Children<StreetLight>(load);
             List<Transform> loadedVehicles = Children<Vehicle>(load);
             AssertPlacedAt(loadedLamps, points.Where(p => p.Tags.GetValueOrDefault("highway") == "street_lamp"), mapper);
-            // Stored points are floats (steps of up to half a meter here), so a vehicle that stood just clear of a lamp
-            // can collide after the round trip and is then dropped; the rest stand exactly at their points.
-            Assert.InRange(loadedVehicles.Count, storedVehicles.Count * 9 / 10, storedVehicles.Count);
-            Assert.All(loadedVehicles, v => Assert.Single(storedVehicles, p => Flat(mapper.ToUnitySpace(p.Point), v.position) < 0.001f));
-            Assert.All(loadedVehicles, v => Assert.Contains(savedVehicles, s => Flat(s.position, v.position) < 0.3f
+            AssertPlacedAt(loadedVehicles, storedVehicles, mapper);
+            // Saved objects stand at the points they are stored as (floats, in steps of up to half a meter here).
+            Assert.All(loadedVehicles, v => Assert.Contains(savedVehicles, s => Flat(s.position, v.position) < 0.001f
                 && Mathf.Abs(Mathf.DeltaAngle(s.eulerAngles.y, v.eulerAngles.y)) < 0.01f));
+            Assert.All(loadedLamps, l => Assert.Contains(savedLamps, s => Flat(s.position, l.position) < 0.001f));
         }
 
         [Fact]
@@ -257,20 +256,9 @@ namespace MapOperator.Tests
         {
             PlayerLoop.Install();
             SettingsAssets assets = new SettingsAssets(StandInServers.SettingsFolder);
-            SampleMap sampleMap = Program.Start(assets);
+            SampleMap sampleMap = servers.StartSampleMap(assets);
             sampleMap.saveMode = saveMode;
             sampleMap.loadMode = loadMode;
-            ServersConfig serversConfig = sampleMap.config.serversConfig;
-            foreach (ServerSpecification server in serversConfig.GenerateServers.Concat(serversConfig.StorageServers))
-            {
-                server.Url = servers.BaseUrl;
-            }
-
-            foreach (TileProviderConfig config in sampleMap.config.mapGeneratorConfigs.OfType<TileProviderConfig>())
-            {
-                StandInServers.UseFreshCache(config);
-            }
-
             JsonUtility.FromJsonOverwrite(CacheJson(savedFolder, "msgp"), assets.Get<SaveDataTileConfig>());
             JsonUtility.FromJsonOverwrite(CacheJson(editsFolder, "json"), assets.Get<MapEditorConfig>());
             StandInServers.RunInPlayerLoop(() => sampleMap.Generate(StandInServers.TownStartTile));

@@ -33,12 +33,7 @@ namespace MapOperator.Tests
         public GeneratedTown()
         {
             PlayerLoop.Install();
-            SampleMap = MapOperator.Example.Program.Start(Assets);
-            var servers = SampleMap.config.serversConfig;
-            foreach (var server in servers.GenerateServers.Concat(servers.StorageServers))
-                server.Url = Servers.BaseUrl;
-            foreach (var config in SampleMap.config.mapGeneratorConfigs.OfType<MapOperator.Runtime.Configs.Tiles.TileProviderConfig>())
-                StandInServers.UseFreshCache(config);
+            SampleMap = Servers.StartSampleMap(Assets);
             StandInServers.RunInPlayerLoop(async () =>
             {
                 var generation = SampleMap.Generate(StandInServers.TownStartTile);

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Configs.Tiles;
 using MapOperator.Runtime.Geography.Tiles;
+using MapOperator.Samples;
 using MapOperator.Servers;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
@@ -94,6 +95,24 @@ namespace MapOperator.Tests
             }
 
             return config;
+        }
+
+        /// <summary>The start with its servers set to this instance and fresh tile caches, as the host's inspector would set them.</summary>
+        public SampleMap StartSampleMap(MapOperator.Example.SettingsAssets assets)
+        {
+            SampleMap sampleMap = MapOperator.Example.Program.Start(assets);
+            ServersConfig servers = sampleMap.config.serversConfig;
+            foreach (ServerSpecification server in servers.GenerateServers.Concat(servers.StorageServers))
+            {
+                server.Url = BaseUrl;
+            }
+
+            foreach (TileProviderConfig config in sampleMap.config.mapGeneratorConfigs.OfType<TileProviderConfig>())
+            {
+                UseFreshCache(config);
+            }
+
+            return sampleMap;
         }
 
         /// <summary>Points the provider's cache at a new empty folder, so a test downloads instead of reading an old cache.</summary>

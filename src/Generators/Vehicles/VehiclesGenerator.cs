@@ -129,11 +129,12 @@ namespace MapOperator.Runtime.Generators.Vehicles
                 if (vehicleGenerationStrategy is null)
                     continue;
 
-                foreach (Vehicle vehicle in vehicleGenerationStrategy.Generate())
+                foreach (Vehicle generated in vehicleGenerationStrategy.Generate())
                 {
                     // A vehicle that AddMapObject rejects is not inserted in the tree and is not
                     // saved. The strategy has put each vehicle in the tree already.
-                    if (vehicle is null) continue;
+                    if (generated is null) continue;
+                    Vehicle vehicle = _mapConfig.SaveMode ? AtStoredPoint(generated) : generated;
                     if (AddMapObject(vehicle))
                     {
                         if (_mapConfig.SaveMode)
@@ -155,6 +156,18 @@ namespace MapOperator.Runtime.Generators.Vehicles
                 return false;
             _tree.Insert(vehicle);
             return true;
+        }
+
+        /// <summary>
+        /// A saved vehicle stands at the point it is stored as, so a load-mode run places it where it was checked.
+        /// </summary>
+        private Vehicle AtStoredPoint(Vehicle vehicle)
+        {
+            _tree.Delete(vehicle);
+            Vector3 position = _positionMapper.ToUnitySpace(_positionMapper.ToGeoMeterCoordinate(vehicle.Position));
+            var stored = new Vehicle(vehicle.Draft, position, vehicle.Rotation, _carsParent);
+            _tree.Insert(stored);
+            return stored;
         }
 
         private void SaveVehicle(Vehicle vehicle)

@@ -25,7 +25,7 @@ namespace UnityEngine
             if (!s_Quitting) Application.isPlaying = true;
         }
 
-        /// <summary>One frame: Start, Update, coroutines, posted continuations, LateUpdate, then the pending Destroy calls.</summary>
+        /// <summary>One frame: Start, Update, coroutines, posted continuations, LateUpdate, the cameras' render step, then the pending Destroy calls.</summary>
         public static void RunFrame()
         {
             Install();
@@ -43,6 +43,7 @@ namespace UnityEngine
             CoroutineRunner.Tick();
             s_Context.Execute();
             Dispatch(behaviours, "LateUpdate");
+            Camera.Render();
             Lifecycle.ProcessDestroyQueue();
         }
 

@@ -144,7 +144,7 @@ namespace UnityEngine
     {
         public delegate void CameraCallback(Camera cam);
 
-        /// <summary>Invoked by the host's frame for each camera before culling; nothing else calls it.</summary>
+        /// <summary>Invoked by the frame's render step for each enabled camera before culling.</summary>
         public static CameraCallback onPreCull;
 
         private static readonly List<Camera> All = new List<Camera>();
@@ -167,6 +167,19 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The frame's render step (after LateUpdate): each live, active and enabled camera culls, so onPreCull runs for it.</summary>
+        internal static void Render()
+        {
+            Graphics.InstancedBatches.Clear();
+            Camera[] cameras;
+            lock (All)
+            {
+                All.RemoveAll(c => c == null);
+                cameras = All.FindAll(c => c.isActiveAndEnabled).ToArray();
+            }
+            foreach (var camera in cameras) onPreCull?.Invoke(camera);
+        }
+
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
     }
@@ -183,7 +196,13 @@ namespace UnityEngine
             MaterialPropertyBlock properties = null, ShadowCastingMode castShadows = ShadowCastingMode.On, bool receiveShadows = true,
             int layer = 0, Camera camera = null, LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes)
         {
+            if (count < 0) count = matrices.Length;
+            if (count > 1023) throw new ArgumentOutOfRangeException(nameof(count), "An instanced draw takes at most 1023 matrices.");
+            InstancedBatches.Add((mesh, matrices[..count]));
         }
+
+        /// <summary>What the last frame's render step was asked to draw instanced: each call's mesh and matrices (nothing is drawn).</summary>
+        public static readonly List<(Mesh mesh, Matrix4x4[] matrices)> InstancedBatches = new List<(Mesh mesh, Matrix4x4[] matrices)>();
     }
 
     public sealed class LightProbes : Object
