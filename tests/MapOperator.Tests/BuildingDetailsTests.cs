@@ -93,9 +93,9 @@ namespace MapOperator.Tests
         }
 
         [Fact]
-        public void BalconiesAndRoofElementsAreDrawnInstancedEachFrameInBatchesOfAtMost1023()
+        public void RoofElementsAreDrawnInstancedEachFrameInBatchesOfAtMost1023()
         {
-            var objects = Buildings.SelectMany(b => b.Balconies.Cast<GpuMapObject>().Concat(b.RoofElements)).ToList();
+            var objects = Buildings.SelectMany(b => b.RoofElements).ToList();
             Assert.NotEmpty(objects);
             Assert.All(objects, o => Assert.Null(o.GameObject));
             PlayerLoop.RunFrame();

@@ -70,6 +70,12 @@ namespace MapOperator.Tests
                 .Select(n => { elevation.GetElevationForPoint(n.ToVector3XZ(), out float h); return h; }).Min();
             Assert.True(lowest > 0f);
             Assert.Equal(lowest, building.GameObject.transform.position.y, 2);
+            // Entrances and roof elements move with their buildings, once.
+            var buildings = _town.SampleMap.Generator.GetInstance<Runtime.Generators.Buildings.BuildingsGenerator>().Buildings.Where(b => b.GameObject != null).ToList();
+            Assert.Contains(buildings, b => b.Entrances.Count > 0 && b.RoofElements.Count > 0);
+            Assert.All(buildings.SelectMany(b => b.Entrances), e => Assert.Equal(e.Position.y, e.GameObject.transform.position.y, 2));
+            Assert.All(buildings, b => Assert.All(b.RoofElements, r =>
+                Assert.InRange(r.Position.y - b.GameObject.transform.position.y - b.Data.MinHeight, b.Data.Height - 0.01f, 2 * b.Data.Height)));
         }
 
         [Fact]

@@ -155,31 +155,36 @@ namespace MapOperator.Runtime.Generators.Navigation
                 return false;
             }
 
-            var existing = new HashSet<NavGraph>(astarPath.data.graphs);
-            try
-            {
-                astarPath.data.DeserializeGraphsAdditive(cached.Data);
-            }
-            catch (Exception e)
-            {
-                Debug.LogWarning("Navigation cache not readable, the graph is built again: " + e.Message);
-            }
-
             NavGraph loaded = null;
-            foreach (NavGraph graph in astarPath.data.graphs)
+            // Under the data lock, as graphs are added, so a graph another generator adds meanwhile is not taken
+            // for one of the cache's and removed.
+            lock (astarPath.data)
             {
-                if (graph == null || existing.Contains(graph))
+                var existing = new HashSet<NavGraph>(astarPath.data.graphs);
+                try
                 {
-                    continue;
+                    astarPath.data.DeserializeGraphsAdditive(cached.Data);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogWarning("Navigation cache not readable, the graph is built again: " + e.Message);
                 }
 
-                if (loaded == null && graph.GetType() == GetGraphType())
+                foreach (NavGraph graph in astarPath.data.graphs)
                 {
-                    loaded = graph;
-                }
-                else
-                {
-                    astarPath.data.RemoveGraph(graph);
+                    if (graph == null || existing.Contains(graph))
+                    {
+                        continue;
+                    }
+
+                    if (loaded == null && graph.GetType() == GetGraphType())
+                    {
+                        loaded = graph;
+                    }
+                    else
+                    {
+                        astarPath.data.RemoveGraph(graph);
+                    }
                 }
             }
 

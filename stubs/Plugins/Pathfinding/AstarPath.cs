@@ -25,7 +25,8 @@ public class AstarPath : MonoBehaviour
         data = new AstarData(this);
     }
 
-    public NavGraph[] graphs => data.graphs;
+    /// <summary>Read under the data lock, so a caller never sees the graphs while another thread has them swapped out.</summary>
+    public NavGraph[] graphs { get { lock (data) return data.graphs; } }
 
     public bool isScanning { get; private set; }
 

@@ -79,9 +79,10 @@ namespace UnityEngine
             return condition();
         }
 
-        /// <summary>Destroys every scene object at once (with OnDisable/OnDestroy), drops coroutines, queued work and input; isPlaying turns false.</summary>
+        /// <summary>The end of play: raises quitting, destroys every scene object at once (with OnDisable/OnDestroy), drops coroutines, queued work and input; isPlaying turns false.</summary>
         public static void Reset()
         {
+            Application.Quit();
             Lifecycle.DestroyAll();
             CoroutineRunner.Clear();
             s_Context.Clear();
