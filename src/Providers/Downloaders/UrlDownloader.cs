@@ -103,7 +103,8 @@ namespace MapOperator.Runtime.Providers.Downloaders
         }
 
         /// <summary>
-        /// This polls once per Task.Yield until the coroutine finishes. Cancelling the token ends
+        /// This polls every millisecond (or next frame) until the coroutine finishes: a yield on a
+        /// pool thread would requeue at once and keep the pool from its other work. Cancelling the token ends
         /// only the wait, not the download.
         /// </summary>
         public async Task<URLResponse> GetData(Uri uri, CancellationToken token)
@@ -114,7 +115,7 @@ namespace MapOperator.Runtime.Providers.Downloaders
             {
                 token.ThrowIfCancellationRequested();
                 
-                await Task.Yield();
+                await Task.Delay(1);
             }
             return webRequest.Response;
         }
@@ -127,7 +128,7 @@ namespace MapOperator.Runtime.Providers.Downloaders
             {
                 token.ThrowIfCancellationRequested();
                 
-                await Task.Yield();
+                await Task.Delay(1);
             }
             return webRequest.Response as URLTextureResponse;
         }
