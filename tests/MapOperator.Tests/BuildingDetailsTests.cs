@@ -100,7 +100,7 @@ namespace MapOperator.Tests
             Assert.All(objects, o => Assert.Null(o.GameObject));
             PlayerLoop.RunFrame();
             var batches = UnityEngine.Graphics.InstancedBatches;
-            Assert.All(batches, b => Assert.InRange(b.matrices.Length, 1, 1023));
+            Assert.All(batches, b => Assert.InRange(b.matrices.Count, 1, 1023));
             var drawn = batches.SelectMany(b => b.matrices.Select(m => (b.mesh, m))).ToHashSet();
             Assert.All(objects, o => Assert.Contains((o.GetMesh(), Matrix4x4.TRS(o.Position, o.Rotation, o.Scale)), drawn));
         }

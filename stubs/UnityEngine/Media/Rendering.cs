@@ -198,11 +198,11 @@ namespace UnityEngine
         {
             if (count < 0) count = matrices.Length;
             if (count > 1023) throw new ArgumentOutOfRangeException(nameof(count), "An instanced draw takes at most 1023 matrices.");
-            InstancedBatches.Add((mesh, matrices[..count]));
+            InstancedBatches.Add((mesh, new ArraySegment<Matrix4x4>(matrices, 0, count)));
         }
 
-        /// <summary>What the last frame's render step was asked to draw instanced: each call's mesh and matrices (nothing is drawn).</summary>
-        public static readonly List<(Mesh mesh, Matrix4x4[] matrices)> InstancedBatches = new List<(Mesh mesh, Matrix4x4[] matrices)>();
+        /// <summary>What the last frame's render step was asked to draw instanced: each call's mesh and matrices, not copied (nothing is drawn).</summary>
+        public static readonly List<(Mesh mesh, ArraySegment<Matrix4x4> matrices)> InstancedBatches = new List<(Mesh mesh, ArraySegment<Matrix4x4> matrices)>();
     }
 
     public sealed class LightProbes : Object
