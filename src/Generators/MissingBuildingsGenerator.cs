@@ -69,16 +69,11 @@ namespace MapOperator.Runtime.Generators
         }
 
         /// <summary>
-        /// The buildings this generator added.
-        /// </summary>
-        public IReadOnlyList<Building> Buildings => _buildings;
-
-        /// <summary>
         /// How many buildings are missing: none when there are fewer than MinRoads roads (the area
         /// is not mapped enough to tell), else what is lacking to max(MinBuildings,
         /// roads × MinBuildingsPerRoad).
         /// </summary>
-        public static int GetMissingCount(MissingBuildingsConfig config, int buildingsCount, int roadsCount)
+        private static int GetMissingCount(MissingBuildingsConfig config, int buildingsCount, int roadsCount)
         {
             if (roadsCount < config.MinRoads)
             {

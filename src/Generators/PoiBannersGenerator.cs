@@ -161,7 +161,7 @@ namespace MapOperator.Runtime.Generators
         /// <summary>
         /// Whether banners go on this wall rather than on the roof.
         /// </summary>
-        public bool IsWallLongEnough(Segment2 wall)
+        private bool IsWallLongEnough(Segment2 wall)
         {
             return (float)_positionMapper.MetricUnits.WorldUnitsToMeter(wall.Length) >= _config.WallLengthThresholdForOnWall;
         }

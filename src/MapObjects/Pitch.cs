@@ -47,8 +47,6 @@ namespace MapOperator.Runtime.MapObjects
             SetAabb(new Rect(new Vector2(center.x, center.z) - extent, extent * 2));
         }
 
-        public IReadOnlyList<PitchAdditionalObject> AdditionalObjects => _additionalObjects;
-
         protected override Task CreateObject(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();

@@ -44,6 +44,13 @@ namespace MapOperator.Servers
                 return Results.NotFound();
             }
 
+            // A tile off the height grid has no data, as any tile this server holds nothing for.
+            MercatorGrid.GeoExtent bounds = MercatorGrid.TileLatLonBounds(new GoogleTile(tx, ty, zoom).GetTsmCoordinate());
+            if (bounds.South >= grid.North || bounds.North <= grid.South || bounds.West >= grid.East || bounds.East <= grid.West)
+            {
+                return Results.NotFound();
+            }
+
             return Results.Bytes(MessagePack.MessagePackSerializer.Serialize(Sample(grid, tx, ty, zoom)), "application/x-msgpack");
         }
 

@@ -10,7 +10,6 @@ namespace MapOperator.Servers
         public static void Map(WebApplication app, StandInData data)
         {
             app.MapGet("/api/0.6/map", (string bbox) => Answer(data, bbox));
-            app.MapGet("/api/map", (string bbox) => Answer(data, bbox));
         }
 
         private static IResult Answer(StandInData data, string bbox)

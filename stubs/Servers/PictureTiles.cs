@@ -16,7 +16,7 @@ namespace MapOperator.Servers
 
         public const string DefaultStyle = "osm";
 
-        public static void Map(WebApplication app, string dataFolder)
+        public static void Map(WebApplication app)
         {
             app.MapGet("/{z:int}/{x:int}/{y:int}.png", (int z, int x, int y) => Answer(z, x, y, DefaultStyle));
             app.MapGet(StyleServlet, (int? tx, int? ty, int? zoom, string style) =>

@@ -52,7 +52,7 @@ namespace MapOperator.Servers
             DataTileEndpoints.Map(app, data);
             ElevationEndpoints.Map(app, dataFolder);
             TileStatsEndpoints.Map(app, data);
-            PictureTileEndpoints.Map(app, dataFolder);
+            PictureTileEndpoints.Map(app);
             CitySearchEndpoints.Map(app, dataFolder);
             // Started off the caller's thread: a host thread may carry the engine's main-thread context.
             Task.Run(() => app.StartAsync()).GetAwaiter().GetResult();

@@ -72,7 +72,7 @@ namespace MapOperator.Servers
             float buildingsVolume = 0;
             foreach (OsmBuilding building in buildings)
             {
-                float area = (float)(building.Geometry?.Sum(g => Area(g.Polygon)) * areaScale ?? 0);
+                float area = (float)(building.Geometry?.Sum(g => Area(g.Polygon) - (g.Holes?.Sum(Area) ?? 0)) * areaScale ?? 0);
                 buildingsArea += area;
                 buildingsVolume += area * Height(building.Tags);
             }

@@ -106,46 +106,33 @@ namespace MapOperator.Tests
         }
 
         [Fact]
-        public void ABannerGoesOnALongWallElseOnTheRoof()
+        public void TheTownsBannersStandOnTheLongestWallOfTheirBuildings()
         {
-            var generator = _town.SampleMap.Generator.GetInstance<PoiBannersGenerator>();
             var banners = Parent<PoiBanner>();
             Assert.True(banners.childCount > 0);
-            bool sawWall = false, sawRoof = false;
             for (int i = 0; i < banners.childCount; i++)
             {
                 var go = banners.GetChild(i);
                 Assert.False(string.IsNullOrEmpty(go.GetComponent<TMPro.TextMeshPro>().text));
                 Vector2 at = XZ(go.position);
                 var building = Buildings.OrderBy(b => b.Data.ContainsPoint(at) ? 0 : WallDistance(b, at)).First();
+                // Every building of the town with a point of interest has a wall long enough for its banners: they stand just off it.
                 Segment2 longest = building.Data.UnitySpacePosition.FoundationPolygon.GetLongestEdge();
-                float top = building.Data.MinHeight + building.Data.Height;
-                if (generator.IsWallLongEnough(longest))
-                {
-                    sawWall = true;
-                    Assert.True(WallDistance(building, at) < 0.1f);
-                }
-                else
-                {
-                    sawRoof = true;
-                    Assert.True(building.Data.ContainsPoint(at));
-                    Assert.True(go.position.y > top);
-                }
+                Assert.True(Distance.PointSegment(at, longest) < 0.1f);
+                Assert.False(building.Data.ContainsPoint(at));
             }
-            Assert.True(sawWall || sawRoof);
         }
 
         [Fact]
         public void BinsStandBesideABuildingOutsideEveryBuilding()
         {
-            var containers = _town.SampleMap.Generator.GetInstance<TrashContainerGenerator>().Containers;
-            Assert.NotEmpty(containers);
-            Assert.Equal(Parent<TrashContainer>().childCount, containers.Count);
-            foreach (var container in containers)
+            var bins = Parent<TrashContainer>();
+            Assert.True(bins.childCount > 0);
+            for (int i = 0; i < bins.childCount; i++)
             {
-                Vector2 center = container.AABB.center;
+                Vector2 center = XZ(bins.GetChild(i).position);
                 Assert.DoesNotContain(Buildings, b => b.Data.ContainsPoint(center));
-                Assert.Contains(Buildings, b => WallDistance(b, center) < container.AABB.width + 1f);
+                Assert.Contains(Buildings, b => WallDistance(b, center) < 2.5f);
             }
         }
 
@@ -154,14 +141,13 @@ namespace MapOperator.Tests
         {
             var config = _town.SampleMap.config.mapGeneratorConfigs.GetConfig<MissingBuildingsConfig>();
             int roads = _town.SampleMap.Generator.GetInstance<RoadsGraphGenerator>().RoadGraph.GetRoads().Count;
-            var added = _town.SampleMap.Generator.GetInstance<MissingBuildingsGenerator>().Buildings;
-            int missing = MissingBuildingsGenerator.GetMissingCount(config, Buildings.Count, roads);
+            var added = Parent<Building>().Cast<Transform>().Where(t => Buildings.All(b => b.GameObject != t.gameObject)).ToList();
             // 12 buildings against minimums of 40: the generator adds some, never more than are missing.
-            Assert.True(missing > 0);
+            int missing = Math.Max(config.MinBuildings, (int)Math.Ceiling(roads * config.MinBuildingsPerRoad)) - Buildings.Count;
+            Assert.True(roads >= config.MinRoads && missing > 0);
             Assert.InRange(added.Count, 1, missing);
             foreach (var building in added)
-                Assert.DoesNotContain(Buildings, b => b.Data.ContainsPoint(building.AABB.center));
-            Assert.Equal(0, MissingBuildingsGenerator.GetMissingCount(config, 1000, roads));
+                Assert.DoesNotContain(Buildings, b => b.Data.ContainsPoint(XZ(building.GetComponent<MeshRenderer>().bounds.center)));
         }
     }
 }

@@ -43,7 +43,6 @@ namespace MapOperator.Runtime.Generators.TrashContainer
         private readonly TrashContainerConfig _config;
         private readonly IPositionMapper _positionMapper;
         private readonly Transform _parent;
-        private readonly List<TrashContainerObject> _containers = new List<TrashContainerObject>();
 
         public TrashContainerGenerator(TrashContainerConfig config, IPositionMapper positionMapper,
             MapObjectsHolder mapObjectsHolder) : base(config)
@@ -52,8 +51,6 @@ namespace MapOperator.Runtime.Generators.TrashContainer
             _positionMapper = positionMapper;
             _parent = mapObjectsHolder.GetParent<TrashContainerObject>();
         }
-
-        public IReadOnlyList<TrashContainerObject> Containers => _containers;
 
         protected override MapObjectsGeneratorConfig GetConfig() => _config;
 
@@ -113,7 +110,6 @@ namespace MapOperator.Runtime.Generators.TrashContainer
                 };
                 if (AddMapObject(container))
                 {
-                    _containers.Add(container);
                     return;
                 }
             }

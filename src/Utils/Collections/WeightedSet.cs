@@ -8,8 +8,8 @@ using Random = Unity.Mathematics.Random;
 namespace MapOperator.Runtime.Utils.Collections
 {
     /// <summary>
-    /// _partialSums[i] is the running weight total of elements 0 to i. It is built only by Add and
-    /// is not serialized.
+    /// _partialSums[i] is the running weight total of elements 0 to i. It is built by Add and, as it
+    /// is not serialized, rebuilt on a restored set's first pick.
     /// </summary>
     [System.Serializable]
     public class WeightedSet<T> : IEnumerable<T> where T : IHasWeight

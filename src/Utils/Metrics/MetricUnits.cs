@@ -85,7 +85,7 @@ namespace MapOperator.Runtime.Utils.Metrics
 
         public float KilometersPerHourToWorldUnitsPerSecond(float kmh)
         {
-            return (float) (KmhToMs(kmh) / 3600f / _metersPerUnit) * _meterScale;
+            return (float) (KmhToMs(kmh) / 3600f / _metersPerUnit) / _meterScale;
         }
 
 

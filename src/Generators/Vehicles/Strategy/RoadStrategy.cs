@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Drafts.Vehicles;
 using MapOperator.Runtime.MapObjects;
+using TriangleNet.Geometry;
 using UnityEngine;
 using RTreeLib = RBush.RTree<MapOperator.Runtime.MapObjects.Vehicle>;
 
