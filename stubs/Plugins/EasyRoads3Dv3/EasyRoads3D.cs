@@ -9,7 +9,6 @@ namespace EasyRoads3Dv3
     /// </summary>
     public class ERRoadType
     {
-        public string roadName = "Road";
         public float roadWidth = 6f;
         public Material roadMaterial;
     }

@@ -31,8 +31,6 @@ namespace MapOperator.Packages.LibTessDotNet
 
     public struct Vec3
     {
-        public static readonly Vec3 Zero = new Vec3();
-
         public float X, Y, Z;
 
         public Vec3(float x, float y, float z)

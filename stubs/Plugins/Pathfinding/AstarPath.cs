@@ -202,8 +202,6 @@ namespace Pathfinding
             graphs = new NavGraph[0];
         }
 
-        public NavGraph FindGraphOfType(Type type) => Array.Find(graphs, g => g != null && g.GetType() == type);
-
         /// <summary>All graphs as bytes: type, public settings (JSON), nodes, then the links between nodes.</summary>
         public byte[] SerializeGraphs()
         {
@@ -226,13 +224,6 @@ namespace Pathfinding
                 foreach (NavGraph graph in saved) graph.GetNodes(node => node.SerializeReferences(ctx));
             }
             return stream.ToArray();
-        }
-
-        /// <summary>Replaces all graphs with the ones in bytes.</summary>
-        public void DeserializeGraphs(byte[] bytes)
-        {
-            ClearGraphs();
-            DeserializeGraphsAdditive(bytes);
         }
 
         /// <summary>Adds the graphs in bytes to the current ones.</summary>

@@ -25,7 +25,6 @@ namespace Pathfinding
     public class GraphUpdateObject
     {
         public Bounds bounds;
-        public bool updatePhysics = true;
         public bool modifyWalkability;
         public bool setWalkability;
         public int addPenalty;
@@ -54,7 +53,6 @@ namespace Pathfinding
         [NonSerialized] public AstarPath active;
         [NonSerialized] public uint graphIndex;
         public string name;
-        public bool drawGizmos = true;
 
         public virtual int CountNodes()
         {
@@ -115,7 +113,6 @@ namespace Pathfinding
         [NonSerialized] public int nodeCount;
         public float maxDistance;
         public Vector3 limits;
-        public bool raycast = true;
         public bool optimizeForSparseGraph;
 
         public override int CountNodes() => nodeCount;

@@ -57,21 +57,11 @@ namespace Pathfinding
         /// <summary>Removes all links of this node, and with alsoReverse the links other nodes have to it.</summary>
         public abstract void ClearConnections(bool alsoReverse = true);
 
-        public void AddConnection(GraphNode node, uint cost) => AddPartialConnection(node, cost);
-
-        public void RemoveConnection(GraphNode node) => RemovePartialConnection(node);
-
         /// <summary>Links two nodes both ways with the same cost.</summary>
         public static void Connect(GraphNode a, GraphNode b, uint cost)
         {
             a.AddPartialConnection(b, cost);
             b.AddPartialConnection(a, cost);
-        }
-
-        public static void Disconnect(GraphNode a, GraphNode b)
-        {
-            a.RemovePartialConnection(b);
-            b.RemovePartialConnection(a);
         }
 
         public virtual void Destroy()

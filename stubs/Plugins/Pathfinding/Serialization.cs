@@ -43,14 +43,5 @@ namespace Pathfinding.Serialization
         }
 
         public Int3 DeserializeInt3() => new Int3(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32());
-
-        public void SerializeVector3(Vector3 v)
-        {
-            writer.Write(v.x);
-            writer.Write(v.y);
-            writer.Write(v.z);
-        }
-
-        public Vector3 DeserializeVector3() => new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
     }
 }

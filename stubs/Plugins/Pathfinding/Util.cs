@@ -70,8 +70,6 @@ namespace Pathfinding.Util
 
             public bool valid => _path != null;
 
-            public int segmentIndex => _segmentIndex;
-
             public float distance
             {
                 get => _distance;

@@ -217,7 +217,5 @@ namespace UnityEngine
             }
             return CoroutineRunner.Start(this, routine);
         }
-
-        public void StopAllCoroutines() => CoroutineRunner.Stop(this, null);
     }
 }

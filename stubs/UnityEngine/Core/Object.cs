@@ -36,7 +36,6 @@ namespace UnityEngine
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string value) => m_Name = value ?? "";
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_InstanceID;
         internal static bool IsAlive(Object o) => !ReferenceEquals(o, null) && !o.m_Destroyed;
 
         public static bool operator ==(Object x, Object y) => IsAlive(x) ? IsAlive(y) && ReferenceEquals(x, y) : !IsAlive(y);
@@ -50,7 +49,6 @@ namespace UnityEngine
 
         /// <summary>Takes effect at the end of the current frame (or t seconds later); until then the object is still alive.</summary>
         public static void Destroy(Object obj, float t) => Lifecycle.QueueDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Lifecycle.DestroyNow(obj);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object =>

@@ -459,7 +459,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
         public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
 
         internal static void BeginFrame()

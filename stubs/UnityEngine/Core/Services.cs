@@ -91,9 +91,6 @@ namespace UnityEngine
     {
         private static readonly ConcurrentDictionary<string, object> s_Values = new ConcurrentDictionary<string, object>();
         public static bool HasKey(string key) => s_Values.ContainsKey(key);
-        public static void DeleteKey(string key) => s_Values.TryRemove(key, out _);
-        public static void DeleteAll() => s_Values.Clear();
-        public static void SetString(string key, string value) => s_Values[key] = value ?? "";
         public static string GetString(string key, string defaultValue = "") => s_Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
     }
 

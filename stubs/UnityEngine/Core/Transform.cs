@@ -46,8 +46,6 @@ namespace UnityEngine
             }
         }
 
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-
         public Vector3 TransformPoint(Vector3 point)
         {
             var p = LocalPos + localRotation * Vector3.Scale(localScale, point);

@@ -38,12 +38,6 @@ namespace UnityEngine
             Encapsulate(bounds.center + bounds.extents);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
         public bool Contains(Vector3 point)
         {
             Vector3 lo = min, hi = max;

@@ -46,11 +46,6 @@ namespace UnityEngine
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
         public Vector3 GetPosition() => new Vector3(m03, m13, m23);
 
         public Quaternion rotation
@@ -114,13 +109,6 @@ namespace UnityEngine
                 lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
                 lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
                 lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-        }
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector3 res = MultiplyPoint3x4(p);
-            float w = 1f / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
-            return new Vector3(res.x * w, res.y * w, res.z * w);
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 p)

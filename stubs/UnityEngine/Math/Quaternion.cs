@@ -129,16 +129,6 @@ namespace UnityEngine
             return deg;
         }
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            Vector3 n = axis.normalized;
-            if (n.sqrMagnitude == 0f)
-                return identity;
-            double half = angle * Mathf.Deg2Rad * 0.5;
-            float s = (float)Math.Sin(half);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
-        }
-
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
         {
             Vector3 from = fromDirection.normalized, to = toDirection.normalized;

@@ -61,14 +61,10 @@ namespace UnityEngine
         public Color GetColor(int nameID) => Get(nameID, Color.white);
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Set(nameID, value);
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Get(nameID, 0f);
         public void SetInt(string name, int value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => Set(nameID, value);
-        public Vector4 GetVector(string name) => Get(Shader.PropertyToID(name), default(Vector4));
 
         private void Set(int id, object value) => _props = new Dictionary<int, object>(_props) { [id] = value };
         private T Get<T>(int id, T fallback) => _props.TryGetValue(id, out var v) && v is T t ? t : fallback;
@@ -78,7 +74,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> _props = new Dictionary<int, object>();
 
-        public bool isEmpty => _props.Count == 0;
         public void Clear() => _props.Clear();
 
         public void SetColor(string name, Color value) => _props[Shader.PropertyToID(name)] = value;
@@ -95,9 +90,6 @@ namespace UnityEngine
         public void SetVectorArray(string name, List<Vector4> values) => _props[Shader.PropertyToID(name)] = values.ToArray();
         public void SetVectorArray(string name, Vector4[] values) => _props[Shader.PropertyToID(name)] = (Vector4[])values.Clone();
         public Color GetColor(string name) => _props.TryGetValue(Shader.PropertyToID(name), out var v) && v is Color c ? c : default;
-        public float GetFloat(string name) => _props.TryGetValue(Shader.PropertyToID(name), out var v) && v is float f ? f : 0f;
-        public float[] GetFloatArray(string name) => _props.TryGetValue(Shader.PropertyToID(name), out var v) ? v as float[] : null;
-        public Vector4[] GetVectorArray(string name) => _props.TryGetValue(Shader.PropertyToID(name), out var v) ? v as Vector4[] : null;
 
         public void CopySHCoefficientArraysFrom(SphericalHarmonicsL2[] lightProbes) => _props[Shader.PropertyToID("unity_SHCoefficients")] = lightProbes.Clone();
         public void CopySHCoefficientArraysFrom(List<SphericalHarmonicsL2> lightProbes) => _props[Shader.PropertyToID("unity_SHCoefficients")] = lightProbes.ToArray();

@@ -60,12 +60,10 @@ namespace UnityEngine
         }
 
         public Vector3[] normals { get => (Vector3[])_normals.Clone(); set => _normals = Channel(value, "normals") ?? _normals; }
-        public Vector4[] tangents { get => (Vector4[])_tangents.Clone(); set => _tangents = Channel(value, "tangents") ?? _tangents; }
         public Color[] colors { get => (Color[])_colors.Clone(); set => _colors = Channel(value, "colors") ?? _colors; }
         public Vector2[] uv { get => GetUV(0); set => SetUVs(0, value); }
         public Vector2[] uv2 { get => GetUV(1); set => SetUVs(1, value); }
         public Vector2[] uv3 { get => GetUV(2); set => SetUVs(2, value); }
-        public Vector2[] uv4 { get => GetUV(3); set => SetUVs(3, value); }
 
         /// <summary>All submeshes' indices one after another; setting makes one submesh and recomputes bounds.</summary>
         public int[] triangles
@@ -99,13 +97,9 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
         public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
-        public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(_vertices); }
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals?.ToArray();
-        public void GetNormals(List<Vector3> result) { result.Clear(); result.AddRange(_normals); }
-        public void SetTangents(List<Vector4> inTangents) => tangents = inTangents?.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
         public void SetUVs(int channel, List<Vector2> inUVs) => SetUVs(channel, inUVs?.ToArray());
-        public void GetUVs(int channel, List<Vector2> result) { result.Clear(); result.AddRange(_uvs[channel]); }
 
         public void SetUVs(int channel, Vector2[] inUVs)
         {
@@ -218,10 +212,6 @@ namespace UnityEngine
             }
             _tangents = result;
         }
-
-        public void MarkDynamic() { }
-        public void Optimize() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
 
         /// <summary>Appends the meshes through their matrices; mirrored matrices flip the winding.</summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true, bool hasLightmapData = false)

@@ -110,7 +110,6 @@ namespace UnityEngine.Networking
         private static readonly HttpRequestOptionsKey<UnityWebRequest> RequestKey = new HttpRequestOptionsKey<UnityWebRequest>("UnityWebRequest");
         private static readonly HttpClient Client = CreateClient();
         private readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        private Dictionary<string, string> _responseHeaders;
         private CancellationTokenSource _cts;
         private UnityWebRequestAsyncOperation _operation;
         private volatile bool _isDone;
@@ -142,7 +141,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone => _isDone;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.Received?.Length ?? 0);
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer());
         public static UnityWebRequest Get(Uri uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer());
@@ -152,10 +150,6 @@ namespace UnityEngine.Networking
             if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a request header with an empty name");
             _requestHeaders[name] = value;
         }
-
-        public string GetRequestHeader(string name) => _requestHeaders.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name) => _responseHeaders != null && _responseHeaders.TryGetValue(name, out var v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => _responseHeaders == null ? null : new Dictionary<string, string>(_responseHeaders);
 
         /// <summary>Starts the request on a worker thread; the operation's isDone turns true when it has ended.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -200,10 +194,6 @@ namespace UnityEngine.Networking
                 request.Options.Set(RequestKey, this);
                 using var response = await Client.SendAsync(request, HttpCompletionOption.ResponseContentRead, token).ConfigureAwait(false);
                 responseCode = (long)response.StatusCode;
-                var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var h in response.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                foreach (var h in response.Content.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                _responseHeaders = headers;
                 var body = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
                 Complete(body, responseCode >= 400
                     ? $"HTTP/{response.Version.Major}.{response.Version.Minor} {responseCode} {response.ReasonPhrase}"

@@ -10,7 +10,6 @@ namespace UnityEngine
         [NonSerialized] private bool _ownsFirst;
 
         public bool enabled { get; set; } = true;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
 
         /// <summary>World AABB of the local bounds through the transform chain.</summary>
@@ -83,9 +82,6 @@ namespace UnityEngine
 
         public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
 
         public int positionCount
         {
@@ -137,7 +133,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
 
         internal override Bounds LocalBounds() => sharedMesh != null ? sharedMesh.bounds : default;
     }

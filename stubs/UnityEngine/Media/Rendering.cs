@@ -47,7 +47,6 @@ namespace UnityEngine.Rendering
         private readonly List<Action<State>> _commands = new List<Action<State>>();
 
         public string name { get; set; }
-        public int sizeInBytes => _commands.Count;
 
         public void Clear() => _commands.Clear();
         public void Dispose() => _commands.Clear();
@@ -179,9 +178,6 @@ namespace UnityEngine
             }
             foreach (var camera in cameras) onPreCull?.Invoke(camera);
         }
-
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
     }
 
     public static class Graphics
@@ -218,14 +214,6 @@ namespace UnityEngine
 
         public static void DrawLine(Vector3 from, Vector3 to) { }
 
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-
         public static void DrawCube(Vector3 center, Vector3 size) { }
-
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-
-        public static void DrawSphere(Vector3 center, float radius) { }
-
-        public static void DrawWireSphere(Vector3 center, float radius) { }
     }
 }

@@ -5,10 +5,7 @@ namespace UnityEngine
 {
     public sealed class TerrainLayer : Object
     {
-        public Texture2D diffuseTexture { get; set; }
-        public Texture2D normalMapTexture { get; set; }
         public Vector2 tileSize { get; set; } = new Vector2(15f, 15f);
-        public Vector2 tileOffset { get; set; }
     }
 
     /// <summary>
@@ -20,8 +17,6 @@ namespace UnityEngine
         private int _resolution = 33;
         private Vector3 _scale = new Vector3(1f, 600f, 1f);
         private float[,] _heights = new float[33, 33];
-
-        public TerrainLayer[] terrainLayers { get; set; } = Array.Empty<TerrainLayer>();
 
         /// <summary>Rounded to a power of two plus one in 33..4097.</summary>
         public int heightmapResolution
@@ -36,8 +31,6 @@ namespace UnityEngine
                 _heights = new float[_resolution, _resolution];
             }
         }
-
-        public Vector3 heightmapScale => _scale;
 
         public Vector3 size
         {
@@ -75,20 +68,5 @@ namespace UnityEngine
     {
         public TerrainData terrainData { get; set; }
         public Material materialTemplate { get; set; }
-        public bool drawInstanced { get; set; }
-        public Terrain leftNeighbor { get; private set; }
-        public Terrain rightNeighbor { get; private set; }
-        public Terrain topNeighbor { get; private set; }
-        public Terrain bottomNeighbor { get; private set; }
-
-        public void SetNeighbors(Terrain left, Terrain top, Terrain right, Terrain bottom)
-        {
-            leftNeighbor = left;
-            topNeighbor = top;
-            rightNeighbor = right;
-            bottomNeighbor = bottom;
-        }
-
-        public void Flush() { }
     }
 }

@@ -43,13 +43,6 @@ namespace UnityEngine
         MirrorOnce = 3
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
-    }
-
     public class Texture : Object
     {
         internal int w, h;
@@ -58,7 +51,6 @@ namespace UnityEngine
         public virtual int height { get => h; set => throw new NotSupportedException("Texture size is fixed at creation."); }
         public GraphicsFormat graphicsFormat { get; set; } = GraphicsFormat.R8G8B8A8_UNorm;
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     /// <summary>Pixels are stored bottom row first, as the engine's GetPixels32 returns them.</summary>
@@ -102,21 +94,6 @@ namespace UnityEngine
 
         public Color32[] GetPixels32(int miplevel = 0) => (Color32[])pixels.Clone();
 
-        public void SetPixels32(Color32[] colors, int miplevel = 0)
-        {
-            if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be width * height.");
-            pixels = (Color32[])colors.Clone();
-        }
-
-        public Color[] GetPixels(int miplevel = 0) => Array.ConvertAll(pixels, c => (Color)c);
-        public void SetPixels(Color[] colors, int miplevel = 0) => SetPixels32(Array.ConvertAll(colors, c => (Color32)c));
-        public Color GetPixel(int x, int y) => pixels[Wrap(y, h) * w + Wrap(x, w)];
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color;
-        }
-
         /// <summary>Copies a pixel rect (bottom-left origin) of RenderTexture.active to (destX, destY), clipped to both.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
@@ -139,12 +116,6 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
         public void Compress(bool highQuality) { }
-
-        private int Wrap(int v, int size)
-        {
-            if (wrapMode == TextureWrapMode.Repeat) return ((v % size) + size) % size;
-            return Math.Clamp(v, 0, size - 1);
-        }
 
         /// <summary>Pixels from encoded PNG/JPEG bytes (top row first in the file), or null when they can't be decoded.</summary>
         internal static Color32[] Decode(byte[] data, out int width, out int height)
