@@ -116,7 +116,7 @@ namespace MapOperator.Tests
             osm.Save(Path.Combine(folder, "town.osm"));
 
             using var servers = StandInServers.Start(folder);
-            var sampleMap = servers.StartSampleMap(new SettingsAssets(StandInServers.SettingsFolder));
+            var sampleMap = servers.StartSampleMap(StandInServers.Settings());
             StandInServers.RunInPlayerLoop(() => sampleMap.Generate(StandInServers.TownStartTile));
             return _editedTown = sampleMap;
         }

@@ -29,7 +29,7 @@ namespace MapOperator.Tests
         public void LoadsEachTownTileFromTheOsmServer()
         {
             using StandInServers servers = StandInServers.Start();
-            OverpassTileProviderConfig config = StandInServers.LoadOverpassConfig();
+            OverpassTileProviderConfig config = StandInServers.Settings().Get<OverpassTileProviderConfig>();
             StandInServers.UseFreshCache(config);
 
             AssertTownTiles(Load(servers.LoadServersConfig(), config), false);
@@ -119,7 +119,7 @@ namespace MapOperator.Tests
 
         private static DataTileProviderConfig FreshDataTileConfig()
         {
-            DataTileProviderConfig config = StandInServers.LoadSettings<DataTileProviderConfig>();
+            DataTileProviderConfig config = StandInServers.Settings().Get<DataTileProviderConfig>();
             StandInServers.UseFreshCache(config);
             return config;
         }

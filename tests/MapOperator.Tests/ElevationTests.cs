@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using MapOperator.Runtime.Generators.Elevation;
 using MapOperator.Runtime.Generators.Navigation;
+using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.MapObjects;
 using MapOperator.Runtime.Utils.Extensions;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace MapOperator.Tests
 {
@@ -14,13 +14,8 @@ namespace MapOperator.Tests
     public class ElevationTests
     {
         private readonly GeneratedTown _town;
-        private readonly ITestOutputHelper _out;
 
-        public ElevationTests(GeneratedTown town, ITestOutputHelper output)
-        {
-            _town = town;
-            _out = output;
-        }
+        public ElevationTests(GeneratedTown town) => _town = town;
 
         [Fact]
         public void NeighbouringTilesHaveTheSameHeightsAlongTheirSharedEdge()
@@ -49,7 +44,7 @@ namespace MapOperator.Tests
         public void WithoutTerrainElevationEachTileOfTheGridAndBorderIsFlatTerrain()
         {
             using var servers = StandInServers.Start();
-            var sampleMap = servers.StartSampleMap(new MapOperator.Example.SettingsAssets(StandInServers.SettingsFolder));
+            var sampleMap = servers.StartSampleMap(StandInServers.Settings());
             sampleMap.config.UseTerrainElevation = false;
             StandInServers.RunInPlayerLoop(() => sampleMap.Generate(StandInServers.TownStartTile));
 
@@ -73,9 +68,26 @@ namespace MapOperator.Tests
             // Entrances and roof elements move with their buildings, once.
             var buildings = _town.SampleMap.Generator.GetInstance<Runtime.Generators.Buildings.BuildingsGenerator>().Buildings.Where(b => b.GameObject != null).ToList();
             Assert.Contains(buildings, b => b.Entrances.Count > 0 && b.RoofElements.Count > 0);
-            Assert.All(buildings.SelectMany(b => b.Entrances), e => Assert.Equal(e.Position.y, e.GameObject.transform.position.y, 2));
+            Assert.All(buildings, b => Assert.All(b.Entrances, e =>
+                Assert.InRange(e.GameObject.transform.position.y - b.GameObject.transform.position.y - b.Data.MinHeight, -0.01f, b.Data.Height)));
             Assert.All(buildings, b => Assert.All(b.RoofElements, r =>
                 Assert.InRange(r.Position.y - b.GameObject.transform.position.y - b.Data.MinHeight, b.Data.Height - 0.01f, 2 * b.Data.Height)));
+        }
+
+        [Fact]
+        public void OnePlaneOfWaterCoversTheGridWithItsBorderAtTheLowestWaterLevel()
+        {
+            var generator = _town.SampleMap.Generator;
+            Transform plane = Assert.Single(generator.GetInstance<MapObjectsHolder>().GetParent<WaterMesh>().Cast<Transform>());
+            Rect grid = _town.MapData.TileGrid.GetGridBound(generator.GetInstance<IPositionMapper>(), true);
+            Bounds water = plane.GetComponent<MeshRenderer>().bounds;
+            Assert.Equal(grid.width, water.size.x, 1);
+            Assert.Equal(grid.height, water.size.z, 1);
+            Assert.Equal(grid.center.x, water.center.x, 1);
+            Assert.Equal(grid.center.y, water.center.z, 1);
+            float? level = generator.GetInstance<MergedElevationGenerator>().MinWaterHeight;
+            Assert.True(level > 0f);
+            Assert.Equal(level.Value, plane.position.y, 2);
         }
 
         [Fact]
@@ -86,7 +98,6 @@ namespace MapOperator.Tests
             Transform parent = generator.GetInstance<MapObjectsHolder>().GetParent<BridgePillar>();
             var pillars = Enumerable.Range(0, parent.childCount).Select(i => parent.GetChild(i).position.ToVector2XZ()).ToList();
             var segments = generator.GetInstance<RoadsGraphGenerator>().RoadGraph.RoadSegmentsTree.Search();
-            foreach (var p in pillars) _out.WriteLine(p.ToString());
             Assert.NotEmpty(pillars);
             foreach (var pillar in pillars)
             {

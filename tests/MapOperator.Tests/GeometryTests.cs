@@ -15,20 +15,12 @@ using MapOperator.Runtime.Utils.Mesh;
 using MapOperator.Runtime.Utils.TriangleNET;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using GeometryUtility = MapOperator.Runtime.Utils.Geometry.GeometryUtility;
 
 namespace MapOperator.Tests
 {
     public class GeometryTests
     {
-        private readonly ITestOutputHelper _output;
-
-        public GeometryTests(ITestOutputHelper output)
-        {
-            _output = output;
-        }
-
         private const float WallHeight = 12f;
 
         // L-shaped footprint (20 x 20 minus the 10 x 10 corner) with a 4 x 4 courtyard, oriented the way
@@ -206,7 +198,6 @@ namespace MapOperator.Tests
                 var c = vertices[triangles[i + 2]];
                 area += Math.Abs((b.x - a.x) * (double)(c.z - a.z) - (c.x - a.x) * (double)(b.z - a.z)) * 0.5;
             }
-            _output.WriteLine($"triangulated area {area}, {triangles.Length / 3} triangles");
             // The facade adds the hole as a plain contour, so Triangle.NET fills it: the whole 400 is covered.
             Assert.Equal(400.0, area, 1);
         }

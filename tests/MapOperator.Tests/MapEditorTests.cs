@@ -255,7 +255,7 @@ namespace MapOperator.Tests
         private static SampleMap Generate(StandInServers servers, string savedFolder, string editsFolder, bool saveMode = false, bool loadMode = false)
         {
             PlayerLoop.Install();
-            SettingsAssets assets = new SettingsAssets(StandInServers.SettingsFolder);
+            SettingsAssets assets = StandInServers.Settings();
             SampleMap sampleMap = servers.StartSampleMap(assets);
             sampleMap.saveMode = saveMode;
             sampleMap.loadMode = loadMode;
@@ -281,7 +281,6 @@ namespace MapOperator.Tests
             return Enumerable.Range(0, parent.childCount).Select(parent.GetChild).ToList();
         }
 
-        /// <summary>One placed object at each point, and nothing else.</summary>
         /// <summary>Distance on the ground: with terrain elevation on, objects are lifted onto the terrain.</summary>
         private static float Flat(Vector3 a, Vector3 b) => Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
 
@@ -300,7 +299,7 @@ namespace MapOperator.Tests
         private static MapData LoadTown()
         {
             using StandInServers servers = StandInServers.Start();
-            DataTileProviderConfig config = StandInServers.LoadSettings<DataTileProviderConfig>();
+            DataTileProviderConfig config = StandInServers.Settings().Get<DataTileProviderConfig>();
             StandInServers.UseFreshCache(config);
             MapData mapData = new MapData(new RequestsDispatcher(servers.LoadServersConfig()));
             StandInServers.RunInPlayerLoop(() => mapData.Load(StandInServers.TownGrid(), config, CancellationToken.None));

@@ -13,6 +13,7 @@ using MapOperator.Runtime.Generators.Runners;
 using MapOperator.Runtime.Generators.Weather;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.MapObjects;
+using MapOperator.Runtime.MapObjects.Graphics;
 using MapOperator.Runtime.Providers.Poi;
 using MapOperator.Runtime.Utils.Attributes;
 using MapOperator.Samples;
@@ -25,7 +26,7 @@ namespace MapOperator.Tests
     public sealed class GeneratedTown : IDisposable
     {
         public readonly StandInServers Servers = StandInServers.Start();
-        public readonly SettingsAssets Assets = new SettingsAssets(StandInServers.SettingsFolder);
+        public readonly SettingsAssets Assets = StandInServers.Settings();
         public readonly SampleMap SampleMap;
         public float Progress;
         public bool Finished;
@@ -73,15 +74,38 @@ namespace MapOperator.Tests
         }
 
         [Fact]
-        public void WeatherRepeatsForTheSameSeedAndDateAndChangesWithTheDate()
+        public void EachTileOfTheGridAndBorderGetsAPictureTileWithThePictureTheServerSentForIt()
         {
-            var day = new DateTime(2024, 7, 15);
+            var tiles = _town.SampleMap.Generator.GetResult<GraphicTile[]>();
+            var grid = _town.MapData.TileGrid;
+            Assert.Equal(grid.WidthWithBorder * grid.HeightWithBorder, tiles.Length);
+            Assert.Equal(tiles.Length, _town.SampleMap.Generator.GetInstance<MapObjectsHolder>().GetParent<GraphicTile>().childCount);
+            Assert.Equal(tiles.Length, tiles.Select(t => t.UnityTile.GoogleTile.ToString()).Distinct().Count());
+            foreach (var tile in tiles)
+            {
+                var texture = (Texture2D)((GraphicTileObject)tile.GraphicObject).TileRenderer.material.mainTexture;
+                Color32 pixel = texture.GetPixels32()[16 * texture.width + 16];
+                var at = tile.UnityTile.GoogleTile;
+                Assert.Equal(MapOperator.Servers.PictureTileEndpoints.TileColour(at.Zoom, at.Tx, at.Ty, "go-maps-city"), (pixel.r, pixel.g, pixel.b));
+            }
+        }
+
+        [Fact]
+        public void WeatherRepeatsForTheSameSeedAndDateAndFollowsTheMonthsClimate()
+        {
+            var july = new DateTime(2024, 7, 15);
+            var january = new DateTime(2024, 1, 15);
             var first = GenerateOnly<WeatherDataGenerator>().GetResult<WeatherData>();
             var second = GenerateOnly<WeatherDataGenerator>().GetResult<WeatherData>();
 
-            Assert.Equal(first.GetWeatherForDay(day).Temperature, second.GetWeatherForDay(day).Temperature);
-            Assert.Equal(first.GetWeatherForDay(day).Clouds, second.GetWeatherForDay(day).Clouds);
-            Assert.NotEqual(first.GetWeatherForDay(day).Temperature, first.GetWeatherForDay(day.AddDays(40)).Temperature);
+            Assert.Equal(first.GetWeatherForDay(july).Temperature, second.GetWeatherForDay(july).Temperature);
+            Assert.Equal(first.GetWeatherForDay(july).Clouds, second.GetWeatherForDay(july).Clouds);
+            // The climate the data-tile server sent (stubs/Servers/data/climate.csv): a day's mean lies within its month's range.
+            var climate = _town.MapData.GetDataTileSet().Climate.Temperature;
+            float Mean(DateTime day) => first.GetWeatherForDay(day).Temperature.Average();
+            Assert.True(Mean(july) > Mean(january));
+            foreach (var day in new[] { january, july })
+                Assert.InRange(Mean(day), climate.AvgMin[day.Month - 1] - climate.DailyAmp[day.Month - 1], climate.AvgMax[day.Month - 1] + climate.DailyAmp[day.Month - 1]);
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Configs;
@@ -52,60 +51,28 @@ namespace MapOperator.Tests
             return new TileGrid(TownStartTile, new Vector2Int(2, 2), new Vector2Int(1, 1), TileGridAlignment.LeftBottom);
         }
 
-        /// <summary>A settings asset: src/Settings/{fileName or type name}.json read into a new instance.</summary>
-        public static T LoadSettings<T>(string fileName = null) where T : ScriptableObject
-        {
-            T asset = ScriptableObject.CreateInstance<T>();
-            JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(SettingsFolder, (fileName ?? typeof(T).Name) + ".json")), asset);
-            return asset;
-        }
+        /// <summary>The settings assets of src/Settings, as the host example loads them.</summary>
+        public static MapOperator.Example.SettingsAssets Settings() => new MapOperator.Example.SettingsAssets(SettingsFolder);
 
-        /// <summary>The engine's part for an asset reference (JSON holds none): sets the serialized field to the asset.</summary>
-        public static void AssignAsset(object target, string field, UnityEngine.Object asset)
+        /// <summary>Moves every server of the config to this instance.</summary>
+        public ServersConfig PointAtThis(ServersConfig config)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            foreach (ServerSpecification server in config.GenerateServers.Concat(config.StorageServers))
             {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, asset);
-                    return;
-                }
-            }
-
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        /// <summary>OverpassTileProviderConfig.json with its mapping asset, OsmMapping.json.</summary>
-        public static OverpassTileProviderConfig LoadOverpassConfig()
-        {
-            OverpassTileProviderConfig config = LoadSettings<OverpassTileProviderConfig>();
-            AssignAsset(config, "overpassMapping", new TextAsset(File.ReadAllText(Path.Combine(SettingsFolder, "OsmMapping.json"))));
-            return config;
-        }
-
-        /// <summary>ServersConfig.json with every server moved to this instance's port.</summary>
-        public ServersConfig LoadServersConfig()
-        {
-            ServersConfig config = LoadSettings<ServersConfig>();
-            Uri local = new Uri(BaseUrl);
-            foreach (ServerSpecification server in config.StorageServers.Concat(config.GenerateServers))
-            {
-                server.Url = new UriBuilder(server.Url) { Host = local.Host, Port = local.Port }.Uri.ToString();
+                server.Url = BaseUrl;
             }
 
             return config;
         }
+
+        /// <summary>ServersConfig.json with every server moved to this instance.</summary>
+        public ServersConfig LoadServersConfig() => PointAtThis(Settings().Get<ServersConfig>());
 
         /// <summary>The start with its servers set to this instance and fresh tile caches, as the host's inspector would set them.</summary>
         public SampleMap StartSampleMap(MapOperator.Example.SettingsAssets assets)
         {
             SampleMap sampleMap = MapOperator.Example.Program.Start(assets);
-            ServersConfig servers = sampleMap.config.serversConfig;
-            foreach (ServerSpecification server in servers.GenerateServers.Concat(servers.StorageServers))
-            {
-                server.Url = BaseUrl;
-            }
+            PointAtThis(sampleMap.config.serversConfig);
 
             foreach (TileProviderConfig config in sampleMap.config.mapGeneratorConfigs.OfType<TileProviderConfig>())
             {

@@ -6,6 +6,10 @@ using MapOperator.Runtime.Configs.Parameters;
 using MapOperator.Runtime.Configs.Tiles;
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Data.Dto;
+using MapOperator.Example;
+using MapOperator.Runtime.Geography.Tiles;
+using MapOperator.Runtime.MapObjects;
+using MapOperator.Samples;
 using MapOperator.Runtime.Geography;
 using MapOperator.Runtime.Geography.Coordinates;
 using MapOperator.Runtime.Geography.Units;
@@ -16,6 +20,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using CityFinder = MapOperator.Runtime.TileSelector.CityFinder.CityFinder;
+using MapConfig = MapOperator.Runtime.TileSelector.MapConfig;
 
 namespace MapOperator.Tests
 {
@@ -31,9 +36,13 @@ namespace MapOperator.Tests
             PlayerLoop.Install();
             try
             {
-                TilerConfig config = StandInServers.LoadSettings<TilerConfig>();
+                SettingsAssets assets = StandInServers.Settings();
+                MapConfig map = assets.Get<MapConfig>();
+                servers.PointAtThis(map.serversConfig);
                 string cache = StandInServers.NewFolder();
-                GameObject view = BuildSelector(servers, config, cache);
+                map.tilerGraphicsConfig.CacheConfig = new CacheConfig(new DirectoryPath(DirectoryType.System, cache), "", "png");
+                TilerConfig config = assets.Get<TilerConfig>();
+                GameObject view = TileSelectorScene.Build(map, config).gameObject;
                 Tiler.Zoom = config.startZoom;
                 Tiler.Instance.Create(new GoogleGeoTileCoordinate(34876, 21960, 16));
 
@@ -67,6 +76,31 @@ namespace MapOperator.Tests
                 // Zooming back out to 14 fades the zoom-15 layer out.
                 Input.AddMouseScroll(new Vector2(0, -1));
                 Assert.True(PlayerLoop.RunUntil(() => Tiler.Zoom == 14 && view.GetComponent<TileLayers>().GetLayerGroup(15).alpha == 0, MaxFrames));
+            }
+            finally
+            {
+                PlayerLoop.Reset();
+            }
+        }
+
+        [Fact]
+        public void AClickAtTheScreensCentreOverTheCityGeneratesTheGridAroundTheTileUnderTheMouse()
+        {
+            using StandInServers servers = StandInServers.Start();
+            // The scene holds this start alone: the starts other tests left would take the click too.
+            PlayerLoop.Reset();
+            PlayerLoop.Install();
+            try
+            {
+                SettingsAssets assets = StandInServers.Settings();
+                SampleMap sampleMap = servers.StartSampleMap(assets);
+                StandInServers.RunInPlayerLoop(() => Program.PickTile(sampleMap, assets, "Saalbrück", "en"));
+
+                // The town's centre lies under the screen's centre in zoom-16 tile (34876, 21961): the padded 3x3 grid starts south-west of it.
+                TileGrid grid = sampleMap.Generator.GetInstance<MapData>().TileGrid;
+                Assert.Equal(new GoogleTile(34875, 21962, 16).ToString(), grid.StartingTile.ToString());
+                Assert.Equal((3, 3), (grid.Width, grid.Height));
+                Assert.True(sampleMap.Generator.GetInstance<MapObjectsHolder>().GetParent<Runtime.MapObjects.Building>().childCount > 0);
             }
             finally
             {
@@ -122,39 +156,6 @@ namespace MapOperator.Tests
         {
             TilerTile[] tiles = Tiles(view, zoom);
             return tiles.Length == count && tiles.All(t => t.GetComponent<RawImage>().enabled && t.GetComponent<RawImage>().texture != null);
-        }
-
-        /// <summary>The engine's part: placeholder prefabs, a screen-sized overlay canvas and the selector's GameObject with its components.</summary>
-        private static GameObject BuildSelector(StandInServers servers, TilerConfig config, string cache)
-        {
-            GameObject prefabs = new GameObject("Prefabs");
-            prefabs.SetActive(false);
-            GameObject layer = new GameObject("Layer", typeof(RectTransform), typeof(CanvasGroup));
-            layer.transform.SetParent(prefabs.transform, false);
-            GameObject tile = new GameObject("Tile", typeof(RectTransform), typeof(RawImage), typeof(TilerTile));
-            tile.transform.SetParent(prefabs.transform, false);
-            tile.GetComponent<RawImage>().enabled = false;
-            StandInServers.AssignAsset(tile.GetComponent<TilerTile>(), "image", tile.GetComponent<RawImage>());
-
-            OSMGraphicTileConfig graphics = StandInServers.LoadSettings<OSMGraphicTileConfig>("TilerGraphicTileConfig");
-            graphics.CacheConfig = new CacheConfig(new DirectoryPath(DirectoryType.System, cache), "", "png");
-
-            GameObject canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-            ((RectTransform)canvas.transform).sizeDelta = new Vector2(1920, 1080);
-            canvas.transform.position = new Vector3(960, 540, 0);
-            GameObject view = new GameObject("TileSelector", typeof(RectTransform));
-            view.SetActive(false);
-            view.transform.SetParent(canvas.transform, false);
-            view.AddComponent<Tiler>();
-            StandInServers.AssignAsset(view.GetComponent<Tiler>(), "config", config);
-            StandInServers.AssignAsset(view.GetComponent<TilerController>(), "_serversConfig", servers.LoadServersConfig());
-            StandInServers.AssignAsset(view.GetComponent<TilerController>(), "_graphicTileConfig", graphics);
-            StandInServers.AssignAsset(view.GetComponent<TileSpawner>(), "basicTilerTileTemplate", tile.GetComponent<TilerTile>());
-            StandInServers.AssignAsset(view.GetComponent<TileLayers>(), "layerPref", layer.GetComponent<CanvasGroup>());
-            StandInServers.AssignAsset(view.GetComponent<TileLayers>(), "container", view.transform);
-            StandInServers.AssignAsset(view.GetComponent<TilesFadeController>(), "layers", view.GetComponent<TileLayers>());
-            view.SetActive(true);
-            return view;
         }
     }
 }
