@@ -200,7 +200,7 @@ namespace MapOperator.Runtime.Generators
                                 (wallHeight < b.MaxWallHeight.AsWorldUnits(_positionMapper))
                     ).ToList()
             );
-            return availableBalconies.Count > 0 ? availableBalconies.GetRandomElement(random) : null;
+            return availableBalconies.Count > 0 ? availableBalconies.GetRandomElement(ref random) : null;
         }
 
         private bool EnoughSpaceForBalcony(BalconyDraft balcony, float availableLength)

@@ -74,7 +74,7 @@ namespace MapOperator.Runtime.Generators
 
         private void CreateDecoration(Vector3 position, Random random)
         {
-            DecorationDraft decorationDraft = _config.DecorationsSet.decorationsDrafts.GetRandomElement(random);
+            DecorationDraft decorationDraft = _config.DecorationsSet.decorationsDrafts.GetRandomElement(ref random);
 
             var meterSize = random.NextMeter(decorationDraft.MINSize, decorationDraft.MAXSize);
             float eulerAnglesRotation = random.NextFloat(0, 360);

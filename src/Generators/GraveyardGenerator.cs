@@ -208,7 +208,7 @@ namespace MapOperator.Runtime.Generators
 
         private Tombstone CreateTombstone(Vector3 position, Random random, float rotation = 0)
         {
-            MapObjectDraft tombstoneDraft = GetRandomTombstone(random);
+            MapObjectDraft tombstoneDraft = GetRandomTombstone(ref random);
             Vector3 tombPos = new Vector3(position.x, position.y, position.z);
             // A rotation of exactly 0 counts as unset and is replaced by a random angle.
             rotation = rotation == 0 ? random.NextFloat(0, 360) : rotation;
@@ -219,9 +219,9 @@ namespace MapOperator.Runtime.Generators
             };
         }
 
-        private MapObjectDraft GetRandomTombstone(Random random)
+        private MapObjectDraft GetRandomTombstone(ref Random random)
         {
-            return _config.TombstoneSet.Tombstones.GetRandomElement(random);
+            return _config.TombstoneSet.Tombstones.GetRandomElement(ref random);
         }
 
         public IEnumerable<Utils.Collections.IBoundingBoxUser> GetQuadTreeObjects() { return _tombstones; }

@@ -54,7 +54,7 @@ namespace MapOperator.Runtime.Loaders
                     if (random.NextFloat() < selectedSet.Aligned2RoadFraction)
                         rotation = _roadsGraphGenerator.GetRotationAligned2Road(position, selectedSet.RoadAlignmentAngle);
                     
-                    var amenityMapObject = CreateOsmPointObject(selectedSet.OsmPointDrafts.GetRandomElement(random), position, rotation, amenity);
+                    var amenityMapObject = CreateOsmPointObject(selectedSet.OsmPointDrafts.GetRandomElement(ref random), position, rotation, amenity);
                     
                     if (_mapBound.Contains(position.ToVector2XZ(), true))
                         AddMapObject(amenityMapObject);

@@ -5,11 +5,13 @@ using System.Threading;
 using MapOperator.Packages.ClipperLib;
 using MapOperator.Runtime.Configs.Building;
 using MapOperator.Runtime.Data.ConvertedData;
+using MapOperator.Runtime.Drafts;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.MeshConstructors.Buildings;
 using MapOperator.Runtime.MeshConstructors.Buildings.Roofs;
 using MapOperator.Runtime.Providers.Poi;
 using MapOperator.Runtime.Utils.Clipper;
+using MapOperator.Runtime.Utils.Collections;
 using MapOperator.Runtime.Utils.Geometry;
 using MapOperator.Runtime.Utils.Mesh;
 using MapOperator.Runtime.Utils.TriangleNET;
@@ -198,8 +200,48 @@ namespace MapOperator.Tests
                 var c = vertices[triangles[i + 2]];
                 area += Math.Abs((b.x - a.x) * (double)(c.z - a.z) - (c.x - a.x) * (double)(b.z - a.z)) * 0.5;
             }
-            // The facade adds the hole as a plain contour, so Triangle.NET fills it: the whole 400 is covered.
-            Assert.Equal(400.0, area, 1);
+            // The hole is cut out: 400 minus the hole's 100.
+            Assert.Equal(300.0, area, 1);
+            Assert.Contains(mesh.uv, uv => uv.y > 0);
+        }
+
+        [Fact]
+        public void SeededRandomPointInsideRepeatsWhateverTheGlobalRandomState()
+        {
+            var polygon = LShapeWithHole();
+            var points = Enumerable.Range(1, 5).Select(seed =>
+            {
+                UnityEngine.Random.InitState(seed);
+                return polygon.GetRandomPointInsideUsingTriangulation(new Unity.Mathematics.Random(7));
+            });
+            Assert.Single(points.Distinct());
+        }
+
+        [Fact]
+        public void QuadTreeFindsAnItemSpanningQuadrantsFromEachOfThem()
+        {
+            static Polygon Box(float x0, float y0, float x1, float y1) =>
+                new(new List<Vector2> { new(x0, y0), new(x1, y0), new(x1, y1), new(x0, y1) });
+            // The second item splits the root; the first spans TL and TR and is probed only inside TR.
+            var wide = Box(40, 10, 60, 20);
+            var tree = new QuadTree<Polygon>(new Rect(0, 0, 100, 100), maxObjects: 1);
+            tree.Insert(wide);
+            tree.Insert(Box(5, 5, 8, 8));
+            Assert.Equal(2, tree.Count());
+            Assert.Equal(new[] { wide }, tree.FindObjects(new Rect(55, 12, 3, 3)));
+            Assert.True(tree.IsOverlapping(new Rect(55, 12, 3, 3)));
+            Assert.True(tree.IsOverlapping(Box(55, 12, 58, 15)));
+        }
+
+        [Fact]
+        public void WeightedSetRestoredByTheEnginePicksByWeightAndAdvancesTheCallersGenerator()
+        {
+            var set = JsonUtility.FromJson<WeightedSet<MapObjectDraft>>(
+                "{\"elements\":[{\"_spawnChance\":1,\"_prefabName\":\"a\"},{\"_spawnChance\":3,\"_prefabName\":\"b\"}]}");
+            Assert.Equal("a", set.GetRandomElementByBias(0.2f).PrefabName);
+            Assert.Equal("b", set.GetRandomElementByBias(0.3f).PrefabName);
+            var random = new Unity.Mathematics.Random(1);
+            Assert.Equal(2, Enumerable.Range(0, 20).Select(_ => set.GetRandomElement(ref random).PrefabName).Distinct().Count());
         }
     }
 }

@@ -135,7 +135,7 @@ namespace MapOperator.Runtime.Generators.Entrances
             }
 
             Random random = data.GetRandom();
-            EntranceDraft draft = _drafts.GetRandomElement(random);
+            EntranceDraft draft = _drafts.GetRandomElement(ref random);
             Vector3 scale = GetScale(draft, ref random);
             float doorWidth = draft.Bounds.size.x * scale.x;
             Segment2 wall = default;
@@ -163,7 +163,7 @@ namespace MapOperator.Runtime.Generators.Entrances
 
         private void AddEntrance(Building building, Segment2 wall, Vector2 position, ref Random random)
         {
-            EntranceDraft draft = _drafts.GetRandomElement(random);
+            EntranceDraft draft = _drafts.GetRandomElement(ref random);
             AddEntrance(building, wall, position, draft, GetScale(draft, ref random));
         }
 

@@ -70,7 +70,7 @@ namespace MapOperator.Runtime.Generators.TrashContainer
                     var random = new Random(buildingRandom.NextUInt() ^ 0x2545F491u | 1u);
                     if (random.NextFloat() < _config.ChanceToGenerateOnBuilding)
                     {
-                        TryPlace(building, drafts.GetRandomElement(random), ref random);
+                        TryPlace(building, drafts.GetRandomElement(ref random), ref random);
                     }
                 }
 

@@ -163,7 +163,7 @@ namespace MapOperator.Runtime.Generators.Trees
 
         private void AddTree(Vector2 position, ref Random random)
         {
-            MapObjectDraft draft = _config.TreeSet.Trees.GetRandomElement(random);
+            MapObjectDraft draft = _config.TreeSet.Trees.GetRandomElement(ref random);
             if (draft == null) return;
 
             Meter height = random.NextMeter(draft.MINSize, draft.MAXSize);

@@ -8,9 +8,9 @@ using UnityEngine;
 namespace MapOperator.Runtime.Utils.Collections
 {
     /// <summary>
-    /// Each node either holds items itself or, once split, passes them to its four children and
-    /// keeps none of its own. An item is stored in exactly one node, so an item spanning several
-    /// quadrants sits only in the first child it overlaps, in the order TL, TR, BL, BR.
+    /// Each node either holds items itself or, once split, passes them to its four children. An item
+    /// is stored in exactly one node: an item overlapping exactly one child goes down into it, and an
+    /// item spanning several quadrants stays in the split node, where a query of any of them finds it.
     /// </summary>
     public class QuadTree<T> : IEnumerable<T> where T : IBoundingBoxUser
     {
@@ -119,8 +119,9 @@ namespace MapOperator.Runtime.Utils.Collections
 
             var nextLevel = CurrentLevel + 1;
 
-            // Must be set before the loop below. Insert then routes each item into a child instead
-            // of adding it back to _objects while _objects is being enumerated, which would throw.
+            // Must be set before the loop below. Insert then routes each item into a child, or leaves
+            // an item spanning several quadrants in _objects, where it already is, so the set being
+            // enumerated is not changed.
             _hasChildren = true;
 
             // Each child is half the width and height. For Area (0, 0, 100, 50) the children are
@@ -138,7 +139,13 @@ namespace MapOperator.Runtime.Utils.Collections
                 Insert(obj);
             }
 
-            _objects.Clear();
+            _objects.RemoveWhere(FitsOneQuadrant);
+        }
+
+        private bool FitsOneQuadrant(T obj)
+        {
+            return (_quadTL.IsObjectInside(obj) ? 1 : 0) + (_quadTR.IsObjectInside(obj) ? 1 : 0) +
+                   (_quadBL.IsObjectInside(obj) ? 1 : 0) + (_quadBR.IsObjectInside(obj) ? 1 : 0) == 1;
         }
 
         public void Clear()
@@ -189,6 +196,12 @@ namespace MapOperator.Runtime.Utils.Collections
 
             if (_hasChildren)
             {
+                if (!FitsOneQuadrant(obj))
+                {
+                    _objects.Add(obj);
+                    return true;
+                }
+
                 if (_quadTL.Insert(obj)) return true;
                 if (_quadTR.Insert(obj)) return true;
                 if (_quadBL.Insert(obj)) return true;
@@ -214,12 +227,12 @@ namespace MapOperator.Runtime.Utils.Collections
         }
 
         /// <summary>
-        /// Split nodes hold no items, so only leaf sets are summed. This walks the whole tree on
-        /// every call.
+        /// Split nodes hold only items spanning several quadrants, so their sets are summed with the
+        /// leaves'. This walks the whole tree on every call.
         /// </summary>
         public int Count()
         {
-            var count = 0;
+            var count = _objects.Count;
 
             if (_hasChildren)
             {
@@ -227,10 +240,6 @@ namespace MapOperator.Runtime.Utils.Collections
                 count += _quadTR.Count();
                 count += _quadBL.Count();
                 count += _quadBR.Count();
-            }
-            else
-            {
-                count = _objects.Count;
             }
 
             return count;

@@ -9,13 +9,14 @@ namespace MapOperator.Runtime.Utils.Collections
 {
     /// <summary>
     /// _partialSums[i] is the running weight total of elements 0 to i. It is built by Add and, as it
-    /// is not serialized, rebuilt on a restored set's first pick.
+    /// is not serialized (a restored set may not even have the list), rebuilt on a restored set's
+    /// first pick.
     /// </summary>
     [System.Serializable]
     public class WeightedSet<T> : IEnumerable<T> where T : IHasWeight
     {
         [SerializeField] private List<T> elements = new();
-        private readonly List<float> _partialSums = new();
+        private List<float> _partialSums = new();
 
         public WeightedSet(IEnumerable<T> elements)
         {
@@ -27,6 +28,7 @@ namespace MapOperator.Runtime.Utils.Collections
 
         public void Add(T e)
         {
+            _partialSums ??= new List<float>();
             elements.Add(e);
             if (_partialSums.Count == 0)
             {
@@ -52,7 +54,7 @@ namespace MapOperator.Runtime.Utils.Collections
             return GetRandomElementByBias(randomValue);
         }
 
-        public T GetRandomElement(Random random)
+        public T GetRandomElement(ref Random random)
         {
             var randomValue = random.NextFloat();
             return GetRandomElementByBias(randomValue, random);
@@ -67,6 +69,7 @@ namespace MapOperator.Runtime.Utils.Collections
         public T GetRandomElementByBias(float bias, Random? random = null)
         {
             // The sums are not serialized, so a set restored by the engine rebuilds them here.
+            _partialSums ??= new List<float>();
             if (_partialSums.Count != elements.Count)
             {
                 _partialSums.Clear();

@@ -276,7 +276,7 @@ namespace MapOperator.Runtime.Utils.Geometry
             if(mesh.triangles.Count < 3) 
                 return Vector2.zero;
             
-            int triIndex = Random.Range(0, mesh.triangles.Count / 3);
+            int triIndex = random.NextInt(0, mesh.triangles.Count / 3);
             var a = mesh.vertices[mesh.triangles[triIndex * 3]].ToVector2XZ();
             var b = mesh.vertices[mesh.triangles[triIndex * 3 + 1]].ToVector2XZ();
             var c = mesh.vertices[mesh.triangles[triIndex * 3 + 2]].ToVector2XZ();

@@ -101,13 +101,13 @@ namespace MapOperator.Runtime.Utils.TriangleNET
                 }
                 foreach (var hole in polygon.Holes)
                 {
-                    AddContour(hole, poly, boundary++);
+                    AddContour(hole, poly, boundary++, true);
                 }
             }
             return poly;
         }
 
-        private static void AddContour(Geometry.Polygon basePolygon, Polygon triangleNetPolygon, int boundary)
+        private static void AddContour(Geometry.Polygon basePolygon, Polygon triangleNetPolygon, int boundary, bool hole = false)
         {
             var list = new List<Vertex>();
             foreach (var point in basePolygon.Nodes)
@@ -116,7 +116,7 @@ namespace MapOperator.Runtime.Utils.TriangleNET
                 list.Add(new Vertex(point.x, point.y, boundary));
             }
 
-            triangleNetPolygon.Add(new Contour(list.ToArray(), boundary), false);
+            triangleNetPolygon.Add(new Contour(list.ToArray(), boundary), hole);
         }
     }
 }
