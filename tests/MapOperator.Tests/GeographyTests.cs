@@ -4,6 +4,7 @@ using MapOperator.Runtime.Geography.Coordinates;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.Geography.Tiles;
 using MapOperator.Runtime.Geography.Units;
+using MapOperator.Runtime.Utils.Metrics;
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +29,7 @@ namespace MapOperator.Tests
             var google = MercatorGrid.ConvertToGoogleTileCoordinate(tms);
             Assert.Equal(new GoogleGeoTileCoordinate(8802, 5373, 14), google);
             Assert.Equal(tms.Ty, MercatorGrid.ConvertToTileMapSystemCoordinate(google).Ty);
+            Assert.Equal(new TmsGeoTileCoordinate(tms.Tx / 4, tms.Ty / 4, 12), tms.GetRoot(12));
 
             var bounds = MercatorGrid.TileLatLonBounds(tms);
             Assert.InRange(52.52, bounds.South, bounds.North);
@@ -45,6 +47,10 @@ namespace MapOperator.Tests
             var south = MercatorGrid.TileLatLonBounds(start.GetTsmCoordinate()).South;
             var groundWidth = 40075016.68557849 * Math.Cos(south * Math.PI / 180) / (1 << 14);
             Assert.Equal(groundWidth, mapper.GetUnityTileSize(start.GetTsmCoordinate()), 1);
+
+            // 36 km/h is 10 m/s, scaled into world units as a length is.
+            Assert.Equal(10f, MetricUnits.KmhToMs(36), 4);
+            Assert.Equal(mapper.MetricUnits.MeterToWorldUnits(new Meter(10)), mapper.MetricUnits.KilometersPerHourToWorldUnitsPerSecond(36), 3);
 
             var point = new Vector3(123.5f, 0, -45.25f);
             Assert.True(Vector3.Distance(point, mapper.ToUnitySpace(mapper.ToGeoMeterCoordinate(point))) < 0.5f);

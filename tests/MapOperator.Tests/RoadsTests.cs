@@ -233,6 +233,21 @@ namespace MapOperator.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => middle.GetOtherNode(alone.FromNavNode));
         }
 
+        [Fact]
+        public void AtAJunctionAtTheRoadsEndTheAngleAndPointsFollowItsLastSegment()
+        {
+            RoadData corner = Road(1, false, 0, new[] { Vector3.zero, new Vector3(10, 0, 0), new Vector3(10, 0, 10) });
+            RoadData east = Road(2, false, 0, new[] { new Vector3(10, 0, 10), new Vector3(20, 0, 10) });
+            var graph = new RoadGraph { active = AstarPathExtensions.GetActiveSafe() };
+            graph.Add(corner);
+            graph.Add(east);
+            graph.Scan();
+
+            // Leaving the junction, the corner road heads south and the other road east.
+            Assert.Equal(270f, corner.AngleBetweenRoads(east, corner.ToNavNode), 3);
+            AssertNear(new[] { new Vector3(10, 0, 10), new Vector3(10, 0, 0), Vector3.zero }, corner.GetPointsOrdered(corner.ToNavNode));
+        }
+
         private RoadData Road(long id, bool tunnel, int layer, Vector3[] positions, string key = "highway", string value = "service", bool oneWay = false) =>
             new RoadData(new OsmRoad { ID = id, OsmId = id, Tags = new Dictionary<string, string> { { key, value } } }, positions.ToList(),
                 new RoadData.ConvertedOsmRoadData(0, 0, oneWay, tunnel, false, layer), 1, _data.Mapper, Navigation.roadsConfig.Thickness);

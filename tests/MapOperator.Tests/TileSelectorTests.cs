@@ -1,5 +1,7 @@
 // Tests of the tile selector view (Tiler under a canvas, picture tiles from the stand-in) and of the city finder against the stand-in city search.
+using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Configs.Parameters;
@@ -16,6 +18,7 @@ using MapOperator.Runtime.Geography.Units;
 using MapOperator.Runtime.Providers.Downloaders;
 using MapOperator.Runtime.TileSelector;
 using MapOperator.Runtime.Utils.Async;
+using MapOperator.Runtime.Utils.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -139,6 +142,52 @@ namespace MapOperator.Tests
 
             Assert.Empty(StandInServers.RunInPlayerLoop(() => finder.FindCityAsync("Atlantis", "en", new UnityCancellationTokenSource())));
             Assert.True(failed);
+        }
+
+        [Fact]
+        public void ALineBetweenTwoElementsOnAScaledCanvasSpansThemInTheCanvasUnits()
+        {
+            PlayerLoop.Install();
+            try
+            {
+                var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+                canvas.transform.localScale = new Vector3(2, 2, 2);
+                GameObject End(float x)
+                {
+                    var end = new GameObject("End", typeof(RectTransform));
+                    end.transform.SetParent(canvas.transform, false);
+                    end.transform.localPosition = new Vector3(x, 0, 0);
+                    return end;
+                }
+                var line = new GameObject("Line", typeof(RectTransform), typeof(Image), typeof(UILineRenderer));
+                line.transform.SetParent(canvas.transform, false);
+                line.GetComponent<UILineRenderer>().SetObjects(End(0), End(100));
+                PlayerLoop.RunFrame();
+
+                Assert.Equal(100f, ((RectTransform)line.transform).sizeDelta.x, 3);
+            }
+            finally
+            {
+                PlayerLoop.Reset();
+            }
+        }
+
+        [Fact]
+        public void ADisposedCancellationSourceIsNotKeptByTheQuitEvent()
+        {
+            WeakReference source = CreateAndDispose();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            Assert.False(source.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference CreateAndDispose()
+        {
+            var source = new UnityCancellationTokenSource();
+            source.Dispose();
+            return new WeakReference(source);
         }
 
         private static CityFinder NewFinder(StandInServers servers)

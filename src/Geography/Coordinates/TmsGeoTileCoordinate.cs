@@ -49,14 +49,14 @@ namespace MapOperator.Runtime.Geography.Coordinates
         }
 
         /// <summary>
-        /// Steps up while the zoom is at least rootZoom, so the result is at rootZoom - 1; from
-        /// zoom 5 with rootZoom 3 it returns zoom 2.
+        /// Steps up while the zoom is above rootZoom, so the result is at rootZoom; from zoom 5
+        /// with rootZoom 3 it returns zoom 3.
         /// </summary>
         public TmsGeoTileCoordinate GetRoot(int rootZoom)
         {
             var previous = this;
             // A rootZoom above the current zoom returns this unchanged.
-            while (previous.Zoom >= rootZoom)
+            while (previous.Zoom > rootZoom)
             {
                 previous = previous.GetParent();
             }

@@ -31,8 +31,7 @@ namespace MapOperator.Runtime.Utils.Async
 
         public void AssignQuitEvents()
         {
-            // The static quitting event keeps a reference to this source; the handler is never
-            // removed.
+            // The static quitting event keeps a reference to this source until it is disposed.
             Application.quitting += CheckIfDisposedAndCancel;
         }
 
@@ -50,6 +49,7 @@ namespace MapOperator.Runtime.Utils.Async
         protected override void Dispose(bool disposing)
         {
             IsDisposed = true;
+            Application.quitting -= CheckIfDisposedAndCancel;
             base.Dispose(disposing);
         }
     }

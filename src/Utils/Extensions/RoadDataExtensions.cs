@@ -36,12 +36,13 @@ namespace MapOperator.Runtime.Utils.Extensions
         /// </summary>
         public static PointNode GetNextNode(this RoadData road, PointNode currentNode)
         {
-            // Only Nodes is searched, and the first match wins.
+            // Only Nodes is searched, and the first match wins; from the last node (ToNavNode) the
+            // next one goes back towards FromNavNode.
             for (int i = 0; i < road.Nodes.Count; i++)
             {
                 if (road.Nodes[i] == currentNode)
                 {
-                    return road.Nodes.GetLoopedReadOnly(i + 1);
+                    return i + 1 < road.Nodes.Count ? road.Nodes[i + 1] : road.GetSecondLastPoint();
                 }
             }
 
@@ -54,14 +55,15 @@ namespace MapOperator.Runtime.Utils.Extensions
         /// <param name="node">Needs to be either the starting or ending node of this road.</param>
         public static List<Vector3> GetPointsOrdered(this RoadData road, NavNode node)
         {
-            // Room for the inner points plus both end nodes.
+            // Room for the inner points plus both end nodes; Nodes itself begins and ends with the
+            // end nodes, so only its inner points are copied.
             var points = new List<Vector3>((road.Nodes?.Count ?? 0) + 2);
 
             // If FromNavNode and ToNavNode are the same node, this branch always wins.
             if (node == road.FromNavNode)
             {
                 points.Add((Vector3)node.position);
-                for (int i = 0; i < road.Nodes.Count; i++)
+                for (int i = 1; i < road.Nodes.Count - 1; i++)
                 {
                     points.Add((Vector3)road.Nodes[i].position);
                 }
@@ -73,7 +75,7 @@ namespace MapOperator.Runtime.Utils.Extensions
                 // Reversed so the list still begins at the given node and ends at the opposite
                 // end.
                 points.Add((Vector3)road.ToNavNode.position);
-                for (int i = road.Nodes.Count - 1; i >= 0; i--)
+                for (int i = road.Nodes.Count - 2; i >= 1; i--)
                 {
                     points.Add((Vector3)road.Nodes[i].position);
                 }

@@ -29,8 +29,9 @@ namespace MapOperator.Runtime.Utils.Gizmo
         }
         private void OnDestroy()
         {
-            // Destroying the drawer drops every subscriber.
-            onDrawGizmos = null;
+            // Destroying the drawer drops every subscriber; a destroyed duplicate leaves them.
+            if (s_instance == this)
+                onDrawGizmos = null;
         }
         private void OnDrawGizmos()
         {

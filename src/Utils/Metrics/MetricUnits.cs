@@ -85,7 +85,7 @@ namespace MapOperator.Runtime.Utils.Metrics
 
         public float KilometersPerHourToWorldUnitsPerSecond(float kmh)
         {
-            return (float) (KmhToMs(kmh) / 3600f / _metersPerUnit) / _meterScale;
+            return (float) (KmhToMs(kmh) / _metersPerUnit) * _meterScale;
         }
 
 
@@ -97,7 +97,7 @@ namespace MapOperator.Runtime.Utils.Metrics
 
         public static float KmhToMs(float kmh)
         {
-            return kmh * 1000;
+            return kmh / 3.6f;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace MapOperator.Runtime.Utils.UI
                     return;
                 rectTransform.position = (object1.position + object2.position) / 2;
                 var difference = object2.position - object1.position;
-                rectTransform.sizeDelta = new Vector3(difference.magnitude, 5);
+                rectTransform.sizeDelta = new Vector3(difference.magnitude / rectTransform.lossyScale.x, 5);
                 // Atan of the slope covers -90 to 90 degrees. A vertical line gives an infinite
                 // slope, which becomes 90.
                 rectTransform.rotation = Quaternion.Euler(new Vector3(0, 0, 180 * Mathf.Atan(difference.y / difference.x) / Mathf.PI));

@@ -16,6 +16,7 @@ namespace MapOperator.Runtime.Utils.Visuals
             {
                 return texture;
             }
+            Object.Destroy(texture);
             return null;
         }
     }
