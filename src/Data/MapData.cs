@@ -131,8 +131,8 @@ namespace MapOperator.Runtime.Data
                 for (int i = 0; i < DataTiles.Count; i++)
                 {
                     KeyValuePair<GoogleGeoTileCoordinate, DataTile> keyValuePair = DataTiles.ElementAt(i);
-                    // A tile that fails to write is logged inside SaveResult and not rethrown, so
-                    // Save still returns true for it.
+                    // A tile that fails to write is logged inside SaveResult and rethrown, so Save
+                    // stops and returns false.
                     await SaveResult(new GoogleTile(keyValuePair.Key), keyValuePair.Value, cacheParameters, serializerType,
                         token);
                 }
@@ -200,6 +200,7 @@ namespace MapOperator.Runtime.Data
             catch (Exception e)
             {
                 Debug.LogError($"Exception during saving file: {cachePath} - {e}");
+                throw;
             }
         }
 

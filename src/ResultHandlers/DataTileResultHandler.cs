@@ -71,8 +71,9 @@ namespace MapOperator.Runtime.ResultHandlers
         public async Task<DataTile> ProcessURLResponse(URLResponse response, CancellationToken cancellationToken)
         {
             var data = await ProcessBytes(response.Data,cancellationToken);
-            // ProcessBytes may return null, which makes this assignment throw.
-            data.Coordinate = _geoTile.GetGoogleCoordinate();
+            // ProcessBytes may return null, which then fails validation.
+            if (data != null)
+                data.Coordinate = _geoTile.GetGoogleCoordinate();
             return data;
         }
 

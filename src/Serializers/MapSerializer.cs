@@ -49,10 +49,11 @@ namespace MapOperator.Runtime.Serializers
 
             // Stored type names are resolved only within the assembly holding MapGenerator.
             var typeData = typeof(MapGenerator).Assembly;
+            string path = null;
 
             try
             {
-                var path = Path.Combine(_cacheParameters.GetCachePath(), _cacheParameters.GetFileName(_generationID.ToString()));
+                path = Path.Combine(_cacheParameters.GetCachePath(), _cacheParameters.GetFileName(_generationID.ToString()));
 
                 if (!File.Exists(path))
                 {
@@ -65,11 +66,13 @@ namespace MapOperator.Runtime.Serializers
                     {
                         // Each record is a type name string, a 32-bit length and that many bytes,
                         // read until the stream ends.
-                        while (fs.Position < fs.Length - 1)
+                        while (fs.Position < fs.Length)
                         {
                             var type = typeData.GetType(reader.ReadString());
                             var length = reader.ReadInt32();
                             var data = reader.ReadBytes(length);
+                            if (data.Length != length)
+                                throw new EndOfStreamException();
                             _data.Add(type, data);
                         }
                     }
@@ -77,8 +80,12 @@ namespace MapOperator.Runtime.Serializers
             }
             catch (Exception exception)
             {
-                // Load errors are logged and records read before the error stay in the cache.
+                // A truncated or corrupt file is dropped whole, so the generation runs afresh and
+                // saves a new file.
                 Debug.LogError($"Exception during loading file: {_cacheParameters} - {exception}");
+                _data.Clear();
+                if (path != null)
+                    File.Delete(path);
             }
         }
 

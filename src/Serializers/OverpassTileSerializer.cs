@@ -76,8 +76,9 @@ namespace MapOperator.Runtime.Serializers
                                    .ToList()
                                    .ToComplete();
             // OsmMappedData keeps only completed objects whose id was recorded by CheckTags, so
-            // unmatched geometry is dropped after completion.
-            var mappedData = new OsmMappedData(completedSource.ToArray(), mappedObjects);
+            // unmatched geometry is dropped after completion. Objects of other types are dropped
+            // first, since nodes, ways and relations number their ids separately.
+            var mappedData = new OsmMappedData(completedSource.Where(c => mappedGeoTypes.Contains(c.Type)).ToArray(), mappedObjects);
             completedSource.Dispose();
             return mappedData;
         }

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Configs.Parameters;
@@ -14,7 +16,10 @@ using MapOperator.Runtime.Geography.Coordinates;
 using MapOperator.Runtime.Geography.Tiles;
 using MapOperator.Runtime.Providers.Downloaders;
 using MapOperator.Runtime.Providers.Exceptions;
+using MapOperator.Runtime.Providers.IO;
+using MapOperator.Runtime.ResultHandlers;
 using MapOperator.Runtime.Serializers;
+using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using Xunit;
 
@@ -60,12 +65,34 @@ namespace MapOperator.Tests
             foreach (SerializerType type in new[] { SerializerType.MessagePack, SerializerType.Json })
             {
                 CacheParameters cache = new CacheParameters(StandInServers.NewFolder(), "town_", type.ToString());
+                Assert.False(StandInServers.RunInPlayerLoop(() => downloaded.Save(cache, type, new CancellationToken(true))));
                 Assert.True(StandInServers.RunInPlayerLoop(() => downloaded.Save(cache, type, CancellationToken.None)));
 
                 MapData loaded = new MapData(null);
                 Assert.True(StandInServers.RunInPlayerLoop(() => loaded.Load(StandInServers.TownGrid(), cache, type, CancellationToken.None)));
                 AssertSameTiles(downloaded, loaded);
             }
+
+            // A cancelled cache write leaves no file that would block the next write.
+            string path = Path.Combine(StandInServers.NewFolder(), "tile");
+            StandInServers.RunInPlayerLoop(() => FileWriter.WriteFileAsync(path, new byte[] { 1, 2 }, new CancellationToken(true)));
+            StandInServers.RunInPlayerLoop(() => FileWriter.WriteFileAsync(path, new byte[] { 1, 2 }, CancellationToken.None));
+            Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void ResponsesThatMakeNoTileFailValidationAndObjectsKeepToTheirKind()
+        {
+            DataTileResultHandler handler = new DataTileResultHandler(StandInServers.TownStartTile, new TileProviderParameters(FreshDataTileConfig()));
+            Assert.Null(StandInServers.RunInPlayerLoop(() => handler.ProcessURLResponse(new URLResponse(Encoding.UTF8.GetBytes("null"), 200), CancellationToken.None)));
+
+            // Node 1 is a bench and way 1 a building: ids of nodes and ways are counted apart.
+            string osm = "<osm version='0.6'><node id='1' lat='52' lon='13'><tag k='amenity' v='bench'/></node><node id='2' lat='52.001' lon='13'/>"
+                + "<node id='3' lat='52.001' lon='13.001'/><way id='1'><nd ref='1'/><nd ref='2'/><nd ref='3'/><nd ref='1'/><tag k='building' v='yes'/></way></osm>";
+            DataTile tile = StandInServers.RunInPlayerLoop(() =>
+                StandInServers.Settings().Get<OverpassTileProviderConfig>().TileSerializer.Deserialize(Encoding.UTF8.GetBytes(osm), CancellationToken.None));
+            Assert.Equal("1 amenity=bench", Describe(tile.Points).Single());
+            Assert.Equal("1 building=yes", Describe(tile.Buildings).Single());
         }
 
         [Fact]
@@ -95,6 +122,23 @@ namespace MapOperator.Tests
             Assert.Throws<FailedToDownloadException>(() => StandInServers.RunInPlayerLoop(() =>
                 mapData.Load(StandInServers.TownGrid(), FreshDataTileConfig(), CancellationToken.None)));
             Assert.Empty(mapData.DataTiles);
+
+            // A server that answers with an empty body is left like one that is down.
+            WebApplication blank = WebApplication.Create();
+            blank.Urls.Add("http://127.0.0.1:0");
+            blank.MapGet("/{**path}", () => "");
+            Task.Run(() => blank.StartAsync()).GetAwaiter().GetResult();
+            try
+            {
+                ServersConfig blankAndDown = AllServersDown();
+                blankAndDown.GenerateServers[0].Url = blank.Urls.First() + "/";
+                Assert.Throws<FailedToDownloadException>(() => StandInServers.RunInPlayerLoop(() =>
+                    new MapData(new RequestsDispatcher(blankAndDown)).Load(StandInServers.TownGrid(), FreshDataTileConfig(), CancellationToken.None)));
+            }
+            finally
+            {
+                Task.Run(() => blank.DisposeAsync().AsTask()).GetAwaiter().GetResult();
+            }
         }
 
         private static ServersConfig AllServersDown()

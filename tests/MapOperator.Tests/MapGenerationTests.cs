@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MapOperator.Example;
 using MapOperator.Runtime;
 using MapOperator.Runtime.Configs;
+using MapOperator.Runtime.Configs.Parameters;
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Interfaces;
@@ -137,6 +139,19 @@ namespace MapOperator.Tests
             Assert.Contains(nameof(LoopGenerator), loop.Message);
         }
 
+        [Fact]
+        public void ATruncatedGenerationCacheIsDroppedAndSavedAnew()
+        {
+            var first = GenerateOnly<StoredGenerator>();
+            var cache = new CacheParameters(_town.Assets.Get<MapOperator.Runtime.Configs.MapConfig>("GenerationMapConfig").LocalDataCache, new Version(0, 1));
+            var path = Path.Combine(cache.GetCachePath(), cache.GetFileName(first.GetInstance<GenerationID>().ToString()));
+            var whole = File.ReadAllBytes(path);
+            File.WriteAllBytes(path, whole[..^1]);
+
+            GenerateOnly<StoredGenerator>();
+            Assert.Equal(whole, File.ReadAllBytes(path));
+        }
+
         private MapGenerator GenerateOnly<T>() where T : Generator
         {
             var generator = Builder(_town.SampleMap.config.mapGeneratorConfigs.OfType<WeatherGeneratorConfig>().First())
@@ -188,6 +203,15 @@ namespace MapOperator.Tests
                 _log.Runs.Enqueue(GetType().Name);
                 return Task.CompletedTask;
             }
+        }
+
+        public class StoredGenerator : Generator, ISerializedGenerator
+        {
+            public byte[] SerializeGenerator() => new byte[] { 1, 2, 3 };
+
+            public void DeserializeGenerator(byte[] bytes) { }
+
+            protected override Task GenerateAsync(CancellationToken token) => Task.CompletedTask;
         }
 
         public class EarlyConfig : CollidingObjectConfig { }

@@ -89,9 +89,9 @@ namespace MapOperator.Runtime.Providers.Downloaders
                 token.ThrowIfCancellationRequested();
                 
                 response = await _generateServers[serverIterator].Download(request, token);
-                // Only a missing response or missing data moves to the next server. A response
-                // that has data but fails validation is retried on the same server.
-                if (response?.Data == null)
+                // A missing response, missing data or a response that fails validation moves to
+                // the next server.
+                if (!request.ValidateResponse(response))
                 {
                     serverIterator++;
                     if (serverIterator >= _generateServers.Length)

@@ -8,7 +8,8 @@ using UnityEngine;
 namespace MapOperator.Runtime.Providers.IO
 {
     /// <summary>
-    /// Writes cache files. Errors are logged rather than thrown.
+    /// Writes cache files. Errors are logged rather than thrown, except by the text overload,
+    /// which logs and rethrows them.
     /// </summary>
     public class FileWriter
     {
@@ -37,7 +38,17 @@ namespace MapOperator.Runtime.Providers.IO
             {
                 await using var sourceStream = new FileStream(filePath,
                     FileMode.CreateNew, FileAccess.Write, FileShare.None, 4096, true);
-                await sourceStream.WriteAsync(data, 0, data.Length, token);
+                try
+                {
+                    await sourceStream.WriteAsync(data, 0, data.Length, token);
+                }
+                catch
+                {
+                    // A cancelled or failed write leaves no partial file behind.
+                    await sourceStream.DisposeAsync();
+                    File.Delete(filePath);
+                    throw;
+                }
             }
             catch (IOException ex)
             {
@@ -63,11 +74,13 @@ namespace MapOperator.Runtime.Providers.IO
             catch (IOException ex)
             {
                 Debug.LogError(ex);
+                throw;
             }
             catch (Exception e)
             {
                 if (e is not TaskCanceledException)
                     Debug.LogError("Failed to write file: " + filePath + " - " + e);
+                throw;
             }
         }
     }
