@@ -91,7 +91,7 @@ namespace MapOperator.Runtime.Utils.Metrics
 
         public float KilometersPerHourToWorldUnits(float kmh)
         {
-            return (float) (KmhToMs(kmh) / _metersPerUnit) * _meterScale;
+            return (float) (KmhToMs(kmh) * 3600f / _metersPerUnit) * _meterScale;
         }
 
 
