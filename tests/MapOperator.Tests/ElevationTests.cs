@@ -75,6 +75,24 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public void AnElevationEntryWhoseTypeNameDoesNotResolveIsSkipped()
+        {
+            var config = _town.Assets.Get<Runtime.Configs.TerrainOffsetConfig>();
+            config.MapObjectTypes.Add("MapOperator.Runtime.MapObjects.NoSuchObject");
+            config.ElevationStrategies.Add(config.ElevationStrategies[0]);
+            try
+            {
+                // The configured entries but the unresolved one, and the default strategy.
+                Assert.Equal(config.MapObjectTypes.Count, _town.SampleMap.Generator.GetInstance<TerrainOffsetGenerator>().GetStrategies().Count);
+            }
+            finally
+            {
+                config.MapObjectTypes.RemoveAt(config.MapObjectTypes.Count - 1);
+                config.ElevationStrategies.RemoveAt(config.ElevationStrategies.Count - 1);
+            }
+        }
+
+        [Fact]
         public void OnePlaneOfWaterCoversTheGridWithItsBorderAtTheLowestWaterLevel()
         {
             var generator = _town.SampleMap.Generator;

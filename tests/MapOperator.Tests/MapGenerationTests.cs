@@ -6,14 +6,17 @@ using System.Threading.Tasks;
 using MapOperator.Example;
 using MapOperator.Runtime;
 using MapOperator.Runtime.Configs;
+using MapOperator.Runtime.Configs.Tiles;
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Interfaces;
 using MapOperator.Runtime.Generators.Runners;
 using MapOperator.Runtime.Generators.Weather;
 using MapOperator.Runtime.Geography.PositionMappers;
+using MapOperator.Runtime.Geography.Tiles;
 using MapOperator.Runtime.MapObjects;
 using MapOperator.Runtime.MapObjects.Graphics;
+using MapOperator.Runtime.Providers.Downloaders;
 using MapOperator.Runtime.Providers.Poi;
 using MapOperator.Runtime.Utils.Attributes;
 using MapOperator.Samples;
@@ -137,6 +140,18 @@ namespace MapOperator.Tests
             Assert.Contains(nameof(LoopGenerator), loop.Message);
         }
 
+        [Fact]
+        public void SubtypesOfTheGridAndOfTheWorldObjectsGeneratorStandForTheirBaseTypes()
+        {
+            var grid = new OwnGrid(StandInServers.TownStartTile);
+            var mapData = new MapData(new RequestsDispatcher(_town.SampleMap.config.serversConfig));
+            StandInServers.RunInPlayerLoop(() => mapData.Load(grid, _town.SampleMap.config.mapGeneratorConfigs.OfType<TileProviderConfig>().First(), CancellationToken.None));
+            var generator = Builder(mapData).BindGenerator<OwnWorldObjectsGenerator>().Build();
+
+            Assert.Same(grid, generator.GetInstance<TileGrid>());
+            Assert.IsType<OwnWorldObjectsGenerator>(Assert.Single(generator.GeneratorChainsFactory.GetAllChainParts()).Generator);
+        }
+
         private MapGenerator GenerateOnly<T>() where T : Generator
         {
             var generator = Builder(_town.SampleMap.config.mapGeneratorConfigs.OfType<WeatherGeneratorConfig>().First())
@@ -145,12 +160,13 @@ namespace MapOperator.Tests
             return generator;
         }
 
-        private MapGeneratorBuilder Builder(params GeneratorConfig[] configs)
+        private MapGeneratorBuilder Builder(params GeneratorConfig[] configs) => Builder(_town.MapData, configs);
+
+        private MapGeneratorBuilder Builder(MapData mapData, params GeneratorConfig[] configs)
         {
             var list = ScriptableObject.CreateInstance<MapGeneratorConfigs>();
             list.Configs.Add(_town.Assets.Get<MapOperator.Runtime.Configs.MapConfig>("GenerationMapConfig"));
             list.Configs.AddRange(configs);
-            var mapData = _town.MapData;
             return new MapGeneratorBuilder(list, mapData, WebMercatorMapper.Create(mapData.TileGrid.StartingTile, 1),
                 _town.SampleMap.config.serversConfig, new EmptyUsedPoiProvider()).BindInstance(new RunLog());
         }
@@ -219,6 +235,10 @@ namespace MapOperator.Tests
         {
             public LateGenerator(LateConfig config) : base(config) { }
         }
+
+        public class OwnGrid(GoogleTile start) : TileGrid(start, Vector2Int.one, Vector2Int.zero, TileGridAlignment.LeftBottom);
+
+        public class OwnWorldObjectsGenerator : WorldObjectsGenerator { }
 
         public class LoopGenerator : Generator
         {

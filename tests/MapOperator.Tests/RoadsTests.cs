@@ -233,6 +233,23 @@ namespace MapOperator.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => middle.GetOtherNode(alone.FromNavNode));
         }
 
+        [Fact]
+        public void BridgeLinesStopAroundARingAndRampShortBridgesDownToTheirEnds()
+        {
+            Vector3 P(int x, int z) => new Vector3(x, 0, z);
+            RoadData[] ring = { Road(1, false, 1, new[] { P(0, 0), P(30, 0) }), Road(2, false, 1, new[] { P(30, 0), P(0, 30) }), Road(3, false, 1, new[] { P(0, 30), P(0, 0) }) };
+            RoadData bridge = Road(5, false, 1, new[] { P(100, 0), P(115, 0) });
+            RoadData[] all = ring.Append(Road(4, false, 0, new[] { P(90, 0), P(100, 0) })).Append(bridge).Append(Road(6, false, 0, new[] { P(115, 0), P(125, 0) })).ToArray();
+            var graph = new RoadGraph { active = AstarPathExtensions.GetActiveSafe() };
+            foreach (RoadData road in all) graph.Add(road);
+            graph.Scan();
+
+            List<EasyRoadDraft> lines = Gen.GetInstance<EasyRoadsGenerator>().GetRoadLines(all.ToList(), CancellationToken.None);
+            Assert.Equal(ring, Assert.Single(lines, l => l.RootRoad == ring[0]).UsedRoads.OrderBy(r => r.Id));
+            // A bridge of 15 units is split once: both its ends are on layer 0, its middle on the bridge's layer.
+            Assert.Equal(new[] { 0f, 6f, 0f }, Assert.Single(lines, l => l.RootRoad == bridge).Points.Select(p => p.y));
+        }
+
         private RoadData Road(long id, bool tunnel, int layer, Vector3[] positions, string key = "highway", string value = "service", bool oneWay = false) =>
             new RoadData(new OsmRoad { ID = id, OsmId = id, Tags = new Dictionary<string, string> { { key, value } } }, positions.ToList(),
                 new RoadData.ConvertedOsmRoadData(0, 0, oneWay, tunnel, false, layer), 1, _data.Mapper, Navigation.roadsConfig.Thickness);

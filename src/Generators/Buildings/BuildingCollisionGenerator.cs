@@ -50,9 +50,15 @@ namespace MapOperator.Runtime.Generators.Buildings
 
             var pixelArray = renderTexture.GetPixels32();
             // Only the grid fill runs off the main thread. The pixel array is a copy, so the
-            // texture can be destroyed afterwards.
-            await Task.Run(() => _worldObjects.CollisionGrid.FillCollisionGrid(pixelArray), token);
-            Object.Destroy(renderTexture);
+            // texture can be destroyed afterwards, also when the fill throws or is cancelled.
+            try
+            {
+                await Task.Run(() => _worldObjects.CollisionGrid.FillCollisionGrid(pixelArray), token);
+            }
+            finally
+            {
+                Object.Destroy(renderTexture);
+            }
 
             // The command buffer is used up here and set to null, so it cannot be executed again.
             _buildingsGenerator.BuildingCommandBuffer.Dispose();

@@ -96,9 +96,9 @@ namespace MapOperator.Runtime.Generators.Elevation
 
         public Tuple<Type, MapObjectElevationStrategy> GetStrategy(string type, string strategy)
         {
-            // Both strings must be type names that Type.GetType can resolve, and the strategy type
-            // needs a parameterless constructor.
-            var t = Type.GetType(type);
+            // Both strings must be type names that Type.GetType can resolve (else this throws), and
+            // the strategy type needs a parameterless constructor.
+            var t = Type.GetType(type, true);
             var s = Activator.CreateInstance(Type.GetType(strategy)) as IObjectElevationStrategy;
 
             return new Tuple<Type, MapObjectElevationStrategy>(t, new MapObjectElevationStrategy(s));

@@ -40,7 +40,7 @@ namespace MapOperator.Runtime.Generators.Interfaces
                 if (RunOnMainThread)
                     await GenerateAsync(token);
                 else
-                    await Task.Run(GenerateAsync, token);
+                    await Task.Run(() => GenerateAsync(token), token);
             }
             catch (Exception e)
             {
@@ -52,15 +52,6 @@ namespace MapOperator.Runtime.Generators.Interfaces
 
             IsDone = true;
             Progress = 1;
-        }
-
-        /// <summary>
-        /// For the thread pool path the token is only passed to Task.Run, so cancellation inside
-        /// the step is not seen.
-        /// </summary>
-        private async Task GenerateAsync()
-        {
-            await GenerateAsync(CancellationToken.None);
         }
 
         protected abstract Task GenerateAsync(CancellationToken token);

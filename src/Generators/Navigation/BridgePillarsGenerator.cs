@@ -46,11 +46,10 @@ namespace MapOperator.Runtime.Generators.Navigation
                 _positionMapper.MetricUnits.MeterToWorldUnits(new Utils.Metrics.Meter(
                     _config.MinDistanceFromRoads));
 
-            // Declared outside the loop, so leftover distance carries over from one draft into the
-            // next.
-            float distanceSinceLastSpawn = 0;
             foreach (EasyRoadDraft currentDraft in draftRoads)
             {
+                // Each draft counts its own distance from its start.
+                float distanceSinceLastSpawn = 0;
                 token.ThrowIfCancellationRequested();
                 int stopSpawningIndex = GetStopSpawningIndex(currentDraft.Points);
                 // The last stretch shorter than MinDistanceBetween is skipped, so no pillar lands

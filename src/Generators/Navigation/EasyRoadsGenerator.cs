@@ -39,8 +39,8 @@ namespace MapOperator.Runtime.Generators.Navigation
             for (int i = 0; i < roads.Count; i++)
             {
                 // A road already absorbed into an earlier line is skipped so that it is not built
-                // twice.
-                if (checkedRoad.Contains(roads[i]) || roads[i].Layer < 1) continue;
+                // twice. The root road is marked too, so a ring of roads stops when it comes back.
+                if (roads[i].Layer < 1 || !checkedRoad.Add(roads[i])) continue;
 
                 EasyRoadDraft currentLine = new EasyRoadDraft(roads[i]);
                 currentLine.Points.AddRange(GetBridgeMesh(roads[i]));
@@ -73,13 +73,13 @@ namespace MapOperator.Runtime.Generators.Navigation
             RoadData nextRoad =
                 currentNode.RoadConnections.FirstOrDefault(r => r != lastRoad);
 
-            if (nextRoad == null || nextRoad.Layer < 1)
+            // A road already in a line ends the chain, so a closed ring of roads stops.
+            if (nextRoad == null || nextRoad.Layer < 1 || checkedRoads.Contains(nextRoad))
             {
                 return;
             }
 
-            // Roads added here are marked as checked. The root road itself is not added to this
-            // set.
+            // Roads added here are marked as checked, like the root road.
             checkedRoads.Add(nextRoad);
             NavNode nextNode = nextRoad.GetOtherNode(currentNode);
             if (isPreviousRoad)
@@ -178,8 +178,8 @@ namespace MapOperator.Runtime.Generators.Navigation
         {
             float iterator = 0;
             // This is the divisor for t from 0 to 1 over the range. A range of a single point
-            // divides by zero.
-            int iteratorCount = endingIndex - startingIndex - 1;
+            // takes t = 0.
+            int iteratorCount = Mathf.Max(1, endingIndex - startingIndex - 1);
             for (int i = startingIndex; i < endingIndex; i++)
             {
                 points[i] += new Vector3(0,

@@ -468,13 +468,13 @@ namespace MapOperator.Runtime.Generators.Runners
 		private void AddGenerator(Type type)
 		{
 			// A registered subtype of the requested type counts as already present, so the base
-			// type is not added again.
+			// type is not added again and the subtype is built in its place.
 			if (GetGenerator(type) == null)
 			{
 				_generatorTypes.Add(type);
 			}
 
-			GetInstance(type, IncludeDerivativesClass(type));
+			GetInstance(GetGenerator(type), IncludeDerivativesClass(type));
 		}
 
 		private Type GetGenerator(Type type)

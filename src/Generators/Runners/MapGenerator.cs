@@ -48,9 +48,8 @@ namespace MapOperator.Runtime.Generators.Runners
 			_instantiatedTypes = new Dictionary<Type, object>();
 			
 			_instantiatedTypes.Merge(builder.InstantiatedTypes);
-			// The grid is registered under its runtime type, which is the key
-			// GetGenerationHashCode later looks up as TileGrid.
-			_instantiatedTypes.Add(builder.TileGrid.GetType(), builder.TileGrid);
+			// The grid is registered as TileGrid, the key GetGenerationHashCode later looks up.
+			_instantiatedTypes.Add(typeof(TileGrid), builder.TileGrid);
 			_instantiatedTypes.Add(typeof(IPositionMapper), builder.PosMapper);
 
 			ValidateMapBoundProvider(builder);
