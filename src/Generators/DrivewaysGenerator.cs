@@ -80,8 +80,8 @@ namespace MapOperator.Runtime.Generators
                 {
                     Segment2 driveway = GetDrivewaySegment(entrance.Position, entrance.GetNearestRoadPoint());
                     // Driveway length is compared after the setback, so an entrance further than
-                    // MaxLength from the road edge gets no driveway.
-                    if (driveway.Length < _config.MaxLength.AsWorldUnits(_positionMapper))
+                    // MaxLength from the road edge, or within the setback, gets no driveway.
+                    if (driveway.Length > 0 && driveway.Length < _config.MaxLength.AsWorldUnits(_positionMapper))
                         _drivewaysData.Add(driveway);
                 }
             }
@@ -92,9 +92,9 @@ namespace MapOperator.Runtime.Generators
             var startWorldPoint = new Vector2(start.x, start.z);
             Segment2 driveway = new(startWorldPoint, new Vector2(end.x, end.z));
             // This trims the segment end to leave _roadThickness free. Example: a length of 10 and
-            // a thickness of 1.5 give a fraction of 0.85. A zero-length segment divides by zero
-            // here, and a segment shorter than the thickness gives a negative fraction.
-            float fraction = (driveway.Length - _roadThickness) / driveway.Length;
+            // a thickness of 1.5 give a fraction of 0.85. A segment no longer than the thickness
+            // shrinks to its start.
+            float fraction = driveway.Length > _roadThickness ? (driveway.Length - _roadThickness) / driveway.Length : 0;
             return new Segment2(startWorldPoint, driveway.GetPoint(fraction));
         }
     }

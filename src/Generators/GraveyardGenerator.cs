@@ -206,14 +206,14 @@ namespace MapOperator.Runtime.Generators
         }
 
 
-        private Tombstone CreateTombstone(Vector3 position, Random random, float rotation = 0)
+        private Tombstone CreateTombstone(Vector3 position, Random random, float? rotation = null)
         {
             MapObjectDraft tombstoneDraft = GetRandomTombstone(random);
             Vector3 tombPos = new Vector3(position.x, position.y, position.z);
-            // A rotation of exactly 0 counts as unset and is replaced by a random angle.
-            rotation = rotation == 0 ? random.NextFloat(0, 360) : rotation;
+            // A missing rotation is replaced by a random angle.
+            rotation ??= random.NextFloat(0, 360);
             Meter tombScale = random.NextMeter(tombstoneDraft.MINSize, tombstoneDraft.MAXSize);
-            return new Tombstone(tombstoneDraft, tombPos, tombScale, rotation, PositionMapper.MetricUnits)
+            return new Tombstone(tombstoneDraft, tombPos, tombScale, rotation.Value, PositionMapper.MetricUnits)
             {
                 GameObjectParent = GraveyardParent,
             };

@@ -59,9 +59,8 @@ namespace MapOperator.Runtime.Generators
                 };
                 _landsTree.Insert(land);
                 AddMapObject(land); 
+                Progress = ++currentIndex / count;
             }
-            // Runs once after the loop, so progress jumps from 0 to done with nothing in between.
-            Progress = ++currentIndex / count;
             Progress = 1;
             
         }

@@ -233,7 +233,9 @@ namespace MapOperator.Runtime.Generators
         {
             // An explicit rotation tag, in degrees about Y, wins. Otherwise the lamp faces the
             // nearest point on the nearest road segment.
-            if (!osmAmenity.TryGetOsmValue("rotation", float.TryParse, out float rotation))
+            if (!osmAmenity.TryGetOsmValue("rotation",
+                    (string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value),
+                    out float rotation))
             {
                 var pos2D = position.ToVector2XZ();
                 Segment2 nearestRoad = _roadsGraphGenerator.RoadGraph.GetNearestRoadSegment(position).ToSegment2XZ();

@@ -31,19 +31,18 @@ namespace MapOperator.Runtime.Generators
 
         protected override async Task GenerateAsync(CancellationToken token)
         {
-            // Parallel.ForEach only starts the tasks. WrapErrors lets them run on unawaited, so
-            // Progress reaches 1 before the tracks finish.
-            Parallel.ForEach(_mapData.GetDataTileSet().Roads, osmRoad =>
+            // Each track is awaited, so Progress reaches 1 only after every track is added.
+            foreach (OsmRoad osmRoad in _mapData.GetDataTileSet().Roads)
             {
                 // Skip railways below ground level.
                 osmRoad.TryGetOsmValue("layer", int.TryParse, out int layer);
                 // A missing or unparseable layer leaves the value at 0, which counts as ground
                 // level.
-                if (layer < 0) return;
+                if (layer < 0) continue;
                 
-                if (!osmRoad.Tags.TryGetValue("railway", out string railwayValue)) return;
-                CreateTrack(osmRoad, railwayValue, token).WrapErrors();
-            });
+                if (!osmRoad.Tags.TryGetValue("railway", out string railwayValue)) continue;
+                await CreateTrack(osmRoad, railwayValue, token);
+            }
 
             Progress = 1f;
         }

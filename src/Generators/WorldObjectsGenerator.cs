@@ -20,9 +20,10 @@ namespace MapOperator.Runtime.Generators
         protected override async Task GenerateAsync(CancellationToken token)
         {
             _worldObjects.Run = true;
-            // If the queues never drain, this loop never ends. Cancellation is not checked here.
+            // If the queues never drain, this loop ends only when generation is cancelled.
             while (_worldObjects.MapObjects.Count > 0 || _worldObjects.ObjectCreating.Count > 0)
             {
+                token.ThrowIfCancellationRequested();
                 await Task.Yield();
             }
 

@@ -5,7 +5,10 @@ using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Configs.Building;
 using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Buildings;
+using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Generators.Navigation;
+using MapOperator.Runtime.Generators.RoofElements;
+using MapOperator.Runtime.Generators.RoofElements.GenerateStrategics;
 using MapOperator.Runtime.Generators.TrashContainer;
 using MapOperator.Runtime.MapObjects;
 using MapOperator.Runtime.Utils.Geometry;
@@ -50,8 +53,26 @@ namespace MapOperator.Tests
         [Fact]
         public void EachDrivewayStartsAtAnEntranceAndRunsTowardItsRoadPoint()
         {
-            var entrances = Buildings.SelectMany(b => b.Entrances).ToList();
-            var driveways = Parent<Driveway>();
+            AssertDrivewaysRunTowardTheirRoads(Parent<Driveway>(), Buildings);
+        }
+
+        [Fact]
+        public void AnEntranceWithinTheRoadAndPavementGetsNoDriveway()
+        {
+            // A pavement as wide as the longest driveway: entrances nearer the road than the setback get none.
+            var config = UnityEngine.Object.Instantiate(_town.Assets.Get<DrivewaysConfig>());
+            JsonUtility.FromJsonOverwrite("{\"pavementThickness\":{\"_value\":40}}", config);
+            var generator = new TownData(_town).Generate(b => b.BindGenerator<BuildingsGenerator>()
+                .BindGenerator<Runtime.Generators.Entrances.EntrancesGenerator>().BindGenerator<DrivewaysGenerator>(), _town.SampleMap.config.mapGeneratorConfigs.Configs
+                .Where(c => c is not DrivewaysConfig && c is not MapConfig).Append(config).ToArray());
+            var driveways = generator.GetInstance<MapObjectsHolder>().GetParent<Driveway>();
+            Assert.True(driveways.childCount < Parent<Driveway>().childCount);
+            AssertDrivewaysRunTowardTheirRoads(driveways, generator.GetInstance<BuildingsGenerator>().Buildings);
+        }
+
+        private static void AssertDrivewaysRunTowardTheirRoads(Transform driveways, IReadOnlyList<Building> buildings)
+        {
+            var entrances = buildings.SelectMany(b => b.Entrances).ToList();
             Assert.InRange(driveways.childCount, 1, entrances.Count);
             for (int i = 0; i < driveways.childCount; i++)
             {
@@ -64,6 +85,19 @@ namespace MapOperator.Tests
                 Assert.True(Vector2.Dot(along.normalized, toRoad.normalized) > 0.999f);
                 Assert.True(along.magnitude < toRoad.magnitude);
             }
+        }
+
+        [Fact]
+        public void RandomOnLongestWallPlacesNothingOnAFullGrid()
+        {
+            Building building = Buildings.First(b => b.RoofElements.Count > 0);
+            var grid = RoofElementsGrid.CreateGridForPolygon(_town.Assets.Get<RoofElementDraft>("RoofChimney"),
+                building.Data.UnitySpacePosition.FoundationPolygon, Vector2.one, building.Data.GetRandom());
+            for (int column = 0; column < grid.ColumnCount; column++)
+                for (int row = 0; row < grid.RowCount; row++)
+                    grid.MarkPositionAsOccupy(column, row);
+            var units = _town.SampleMap.Generator.GetInstance<Runtime.Geography.PositionMappers.IPositionMapper>().MetricUnits;
+            Assert.Empty(new RandomOnLongestWallGenerateStrategy(null, units, grid, building, new List<Bounds>()).Generate());
         }
 
         [Fact]

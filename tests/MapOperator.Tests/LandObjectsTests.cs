@@ -200,6 +200,23 @@ namespace MapOperator.Tests
             Assert.True(parking < few && few < many, $"{parking} < {few} < {many}");
         }
 
+        [Fact]
+        public void ARoadSetSpawnsWithTheMeanOfItsOwnAndTheTilesChance()
+        {
+            List<RoadData> roads = Gen.GetInstance<Runtime.Generators.Navigation.RoadsGraphGenerator>().GetResult();
+            int Spawned(float setChance)
+            {
+                var set = UnityEngine.Object.Instantiate(_town.Assets.Get<Runtime.Drafts.Vehicles.VehicleSet>("RoadVehicleSet"));
+                JsonUtility.FromJsonOverwrite(FormattableString.Invariant($"{{\"VehiclesGenerationType\":0,\"chanceToSpawnVehicle\":{setChance}}}"), set);
+                var tree = new RTree<Vehicle>();
+                return roads.Sum(r => set.GetVehicleGenerationStrategy(tree, r, _data.Mapper.MetricUnits, null, new Unity.Mathematics.Random(1), 1, 0).Generate().Count);
+            }
+
+            // With the tiles' chance at 1, a set's chance of 0 gives a mean of 0.5, so fewer vehicles than a set's chance of 1.
+            int half = Spawned(0), all = Spawned(1);
+            Assert.True(0 < half && half < all, $"0 < {half} < {all}");
+        }
+
         private void AssertMeshesAlong(IEnumerable<XElement> ways, string prefix, IEnumerable<Transform> objects)
         {
             Assert.Equal(ways.Select(w => prefix + w.Attribute("id").Value).OrderBy(n => n), objects.Select(o => o.name).OrderBy(n => n));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -228,14 +229,20 @@ namespace MapOperator.Tests
             // What an editor writes: the stored lamp (an object without OSM id, found by its id) two meters west, and a new lamp.
             var edits = new EditedMapData(new CacheParameters(new CacheConfig(new DirectoryPath(DirectoryType.System, overlays), "edits_", "json")));
             var moved = new OsmPoint { ID = lamp.ID, Point = new GeoMetersCoordinates(lamp.Point.Mx - 2, lamp.Point.My), Tags = lamp.Tags };
-            var added = new OsmPoint { ID = stored.GetDataTileSet().Points.Min(p => p.ID) - 1, Point = new GeoMetersCoordinates(lamp.Point.Mx + 12, lamp.Point.My + 12), Tags = new Dictionary<string, string>(lamp.Tags) };
+            var added = new OsmPoint { ID = stored.GetDataTileSet().Points.Min(p => p.ID) - 1, Point = new GeoMetersCoordinates(lamp.Point.Mx + 12, lamp.Point.My + 12), Tags = new Dictionary<string, string>(lamp.Tags) { ["rotation"] = "22.5" } };
             edits.Add(lamp.Point.GetTile(14), moved);
             edits.Add(added.Point.GetTile(14), added);
             edits.SaveData();
 
-            SampleMap load = Generate(servers, saved, overlays, loadMode: true);
+            // A stored rotation reads alike where the decimal separator is a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            SampleMap load;
+            try { load = Generate(servers, saved, overlays, loadMode: true); }
+            finally { CultureInfo.CurrentCulture = culture; }
 
             AssertPlacedAt(Children<StreetLight>(load), lamps.Where(p => p != lamp).Append(moved).Append(added), mapper);
+            Assert.Equal(22.5f, Children<StreetLight>(load).Single(l => Flat(l.position, mapper.ToUnitySpace(added.Point)) < 0.001f).eulerAngles.y, 0.01f);
             // The stored lamp was moved, not copied (a copy would only be dropped as colliding).
             Assert.Equal(lamps.Count + 1, load.Generator.GetInstance<MapData>().GetDataTileSet().Points.Count(p => p.Tags.GetValueOrDefault("highway") == "street_lamp"));
         }

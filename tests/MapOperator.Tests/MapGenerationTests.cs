@@ -109,6 +109,21 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public void AWetDaysPrecipitationStaysWithinTheAmountTheClimateGivesIt()
+        {
+            var climate = _town.MapData.GetDataTileSet().Climate;
+            var config = _town.SampleMap.config.mapGeneratorConfigs.OfType<WeatherGeneratorConfig>().First();
+            for (uint seed = 1; seed <= 10; seed++)
+            {
+                // January's amount for one wet day at the drawn multiplier; the hours are fitted to it, then tapered.
+                float amount = climate.Precipitation.NormP[0] * 31 / climate.Precipitation.WetDays[0]
+                    * new Unity.Mathematics.Random(seed).NextFloat(config.minPrecMultiplier, config.maxPrecMultiplier);
+                float[] hours = new PrecipitationGenerator(climate, config).GetPrecipitation(0, new Unity.Mathematics.Random(seed), 1, 1);
+                Assert.InRange(hours.Sum(), 0, amount * 1.001f);
+            }
+        }
+
+        [Fact]
         public void DependenciesAndCollidingPrioritiesOrderTheRun()
         {
             var late = Config<LateConfig>(2);

@@ -40,12 +40,10 @@ namespace MapOperator.Runtime.Drafts.Vehicles
             switch (VehiclesGenerationType)
             {
                 case VehiclesGenerationType.Road:
-                    // Unlike the other cases, this one adds the tile chance again on top of the
-                    // mean, so 0.4 and 0.8 pass 1.4 here.
                     return new RoadStrategy(tree, roadData, _vehicles, parent,
                         metricUnits.MeterToWorldUnits(minSpacingBetweenVehicles),
                         metricUnits.MeterToWorldUnits(maxSpacingBetweenVehicles),
-                        chance + fromTileChanceToSpawn, false, spread, distanceFromIntersection);
+                        chance, false, spread, distanceFromIntersection);
                 case VehiclesGenerationType.RoadOneWay:
                     return new RoadStrategy(tree, roadData, _vehicles, parent,
                         metricUnits.MeterToWorldUnits(minSpacingBetweenVehicles),

@@ -213,7 +213,9 @@ namespace MapOperator.Runtime.Generators.Vehicles
                 Vector3 position = _positionMapper.ToUnitySpace(point.Point);
                 // A stored rotation wins; otherwise the angle is random, and with probability
                 // Aligned2RoadFraction it is aligned to the nearest road instead.
-                if (point.TryGetOsmValue<float>("rotation", float.TryParse, out float angle) == false)
+                if (point.TryGetOsmValue<float>("rotation", (string text, out float value) => float.TryParse(text,
+                        System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value),
+                        out float angle) == false)
                 {
                     angle = random.NextFloat(0, 360);
                     if (random.NextFloat() < data.OsmPointSet.Aligned2RoadFraction)

@@ -78,7 +78,7 @@ namespace MapOperator.Runtime.Generators.Weather
         /// </summary>
         private void FitChartToPrecipitation(float[] prec, float totalPrec)
         {
-            var decreaseValue = (prec.Sum() - totalPrec) / prec.Where(p => p > 0).Count();
+            var decreaseValue = (prec.Where(p => p > 0).Sum() - totalPrec) / prec.Where(p => p > 0).Count();
             var decreased = false;
 
             for (var i = 0; i < prec.Length; i++)

@@ -29,7 +29,7 @@ namespace MapOperator.Runtime.Generators.Weather
         public float[] Generate(int monthIndex, float[] prec, Random rng, float? startingValue = null, float? endingValue = null)
         {
             var amp = climate.Temperature.DailyAmp[monthIndex];
-            var tmp = GetBaseTemperature(monthIndex, rng, startingValue, endingValue);
+            var tmp = GetBaseTemperature(monthIndex, ref rng, startingValue, endingValue);
 
             ApplyAmplitude(tmp, amp);
             tmp.ApplyNoise(config.tempNoiseDelta, rng.NextFloat(0, 1000), rng.NextFloat(0, 1000),
@@ -57,7 +57,7 @@ namespace MapOperator.Runtime.Generators.Weather
             }
         }
 
-        private float[] GetBaseTemperature(int monthIndex, Random rng, float? startingValue = null, float? endingValue = null)
+        private float[] GetBaseTemperature(int monthIndex, ref Random rng, float? startingValue = null, float? endingValue = null)
         {
             var value = rng.NextFloat(climate.Temperature.AvgMin[monthIndex], climate.Temperature.AvgMax[monthIndex]);
             // Lowers the base so the added daytime swing lands the peak near the drawn value; the

@@ -22,7 +22,7 @@ namespace MapOperator.Runtime.Generators.RoofElements.GenerateStrategics
             var wall = RoofElementsGrid.GetLongestWall();
             if (wall == null || wall.Count == 0)
             {
-                return null;
+                return new List<RoofElement>();
             }
 
             // The exclusive upper bound keeps at least two cells of a wall that has two or more.
