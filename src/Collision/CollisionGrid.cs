@@ -59,6 +59,7 @@ namespace MapOperator.Runtime.Collision
 			RenderTexture.active = null;
 
 			FillCollisionGrid(text.GetPixels32());
+			Object.Destroy(text);
 		}
 
 		/// <summary>
@@ -140,16 +141,17 @@ namespace MapOperator.Runtime.Collision
 
 		/// <summary>
 		/// Marks cells whose world position falls inside the rotated box, scanning a square that is
-		/// twice the x extent in each direction.
+		/// twice the larger extent in each direction.
 		/// </summary>
 		public void Block(Vector2 origin, Vector2 extend, float rotationInDegrease)
 		{
 			var box = new Box2D(origin, extend, rotationInDegrease);
+			var reach = Mathf.Max(extend.x, extend.y) * 2;
 
 			Cell minCell = GridHelper.WorldToCellPosition(
-				new Vector3(origin.x - (extend.x * 2), 0, origin.y - (extend.x * 2)), _cellSize);
+				new Vector3(origin.x - reach, 0, origin.y - reach), _cellSize);
 			Cell maxCell = GridHelper.WorldToCellPosition(
-				new Vector3(origin.x + (extend.x * 2), 0, origin.y + (extend.x * 2)), _cellSize);
+				new Vector3(origin.x + reach, 0, origin.y + reach), _cellSize);
 
 			for (var i = minCell.X; i < maxCell.X; i++)
 			{

@@ -33,9 +33,9 @@ namespace MapOperator.Runtime.Collision
 
 			float halfOfTile = _tileSize * 0.5f;
 			var halfWidth = tileGrid.Width * halfOfTile;
-			// Square volume sized by grid width, so a non-square grid is framed by its width only;
-			// far plane 1e7 keeps all heights in view.
-			_orthoMapMatrix = Matrix4x4.Ortho(-halfWidth, halfWidth, -halfWidth, halfWidth, 0, 1e7f);
+			var halfHeight = tileGrid.Height * halfOfTile;
+			// Volume framing the whole grid, width by height; far plane 1e7 keeps all heights in view.
+			_orthoMapMatrix = Matrix4x4.Ortho(-halfWidth, halfWidth, -halfHeight, halfHeight, 0, 1e7f);
 			_orthoTileMatrix = Matrix4x4.Ortho(-halfOfTile, halfOfTile, -halfOfTile, halfOfTile, 0, 1e7f);
 		}
 
@@ -58,8 +58,8 @@ namespace MapOperator.Runtime.Collision
 	}
 
 	/// <summary>
-	/// Owns a temporary render texture and a command buffer; Dispose releases both, so the returned
-	/// texture is only valid until Dispose.
+	/// Owns a temporary render texture, a command buffer and its default material; Dispose releases
+	/// them, so the returned texture is only valid until Dispose.
 	/// </summary>
 	public class MapCommandBuffer : System.IDisposable
 	{
@@ -119,6 +119,7 @@ namespace MapOperator.Runtime.Collision
 		{
 			_commandBuffer?.Dispose();
 			RenderTexture.ReleaseTemporary(_renderTexture);
+			Object.Destroy(_spriteDefaultMat);
 		}
 	}
 }

@@ -74,6 +74,37 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public void BlockingATallBoxBlocksItsFarEnds()
+        {
+            // 1 m cells; the box reaches 10 m north of its origin but only 1 m east.
+            var grid = new CollisionGrid(100, 100, 100f);
+            grid.Block(new Vector2(50, 50), new Vector2(1, 10), 0);
+            Assert.True(grid.IsColliding(new Rect(50, 57, 1, 1)));
+        }
+
+        [Fact]
+        public void TheMapRenderOfAGridWiderThanHighFillsTheCollisionGridUnderItsFirstTileAlone()
+        {
+            // A 2x1 grid rendered at 4x4 pixels a tile into an 8x4 grid of quarter-tile cells, a quad over the first tile.
+            var tiles = new Runtime.Geography.Tiles.TileGrid(StandInServers.TownStartTile, new Vector2Int(2, 1), Vector2Int.zero,
+                Runtime.Geography.Tiles.TileGridAlignment.LeftBottom);
+            var mapper = new Runtime.Geography.PositionMappers.IdentityMapper();
+            float size = mapper.GetUnityTileSize(tiles.ZeroTile.GetTsmCoordinate());
+            var quad = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, new Vector3(1, 0, 1), Vector3.forward }, triangles = new[] { 0, 2, 1, 0, 3, 2 } };
+            var grid = new CollisionGrid(8, 4, 2 * size);
+            using (var buffer = new OrthographicalTextureDrawer(tiles, mapper).GetCommandBuffer(4, 4))
+            {
+                buffer.DrawMesh(quad, Vector3.zero, Quaternion.identity, new Vector3(size, 1, size));
+                grid.FillCollisionGrid(buffer.ExecuteCommandBuffer());
+            }
+
+            // The first tile's south and north rows of cells are blocked, the second tile is free.
+            Assert.True(grid.IsColliding(new Rect(0.1f * size, 0.1f * size, 0.2f * size, 0.2f * size)));
+            Assert.True(grid.IsColliding(new Rect(0.6f * size, 0.8f * size, 0.2f * size, 0.3f * size)));
+            Assert.False(grid.IsColliding(new Rect(1.1f * size, 0.1f * size, 0.2f * size, 0.2f * size)));
+        }
+
+        [Fact]
         public void AnOverlappingDuplicateIsDroppedAndAPoiInsideABuildingIsAttachedToIt()
         {
             var buildings = EditedTown().Generator.GetInstance<BuildingsGenerator>().Buildings;
