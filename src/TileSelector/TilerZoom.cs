@@ -60,6 +60,9 @@ namespace MapOperator.Runtime.TileSelector
                 elapsedTime += Time.deltaTime;
                 yield return null;
             }
+
+            // The loop ends before t reaches 1, so the scales are set to the target zoom here.
+            RefreshLayersScale(endValue);
             
             // A realtime pause after the lerp keeps IsZooming set, delaying the next scroll.
             yield return new WaitForSecondsRealtime(0.2f);

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using MapOperator.Runtime.TileSelector.Grid;
 using UnityEngine;
 
@@ -13,6 +14,7 @@ namespace MapOperator.Runtime.TileSelector
         private readonly TileLayers _layers;
         private readonly float _fadeInTime;
         private readonly float _fadeOutTime;
+        private readonly Dictionary<CanvasGroup, Coroutine> _fades = new Dictionary<CanvasGroup, Coroutine>();
 
         public TilesFadeSystem(TileLayers layers, float fadeInTime, float fadeOutTime)
         {
@@ -24,7 +26,10 @@ namespace MapOperator.Runtime.TileSelector
         public void FadeLayer(TileGrid grid)
         {
             var canvas = _layers.GetLayerGroup(grid.StartTile.Zoom);
-            _layers.StartCoroutine(FadeAlpha(grid.IsVisible, canvas));
+            // A fade still running on this layer is stopped, so only the newest one writes alpha.
+            if (_fades.TryGetValue(canvas, out var running) && running != null)
+                _layers.StopCoroutine(running);
+            _fades[canvas] = _layers.StartCoroutine(FadeAlpha(grid.IsVisible, canvas));
         }
 
         private IEnumerator FadeAlpha(bool fadeIn, CanvasGroup canvas)

@@ -59,6 +59,9 @@ namespace MapOperator.Tests
                 // The wheel zooms to 15 and that layer's tiles load.
                 Input.AddMouseScroll(new Vector2(0, 1));
                 Assert.True(PlayerLoop.RunUntil(() => Tiler.Zoom == 15 && Loaded(view, 15, 25), MaxFrames));
+                // The layers end at zoom 15's scales: its own at 1, zoom 14's at 2.
+                TileLayers layers = view.GetComponent<TileLayers>();
+                Assert.Equal((1f, 2f), (layers.GetLayer(15).localScale.x, layers.GetLayer(14).localScale.x));
 
                 // Dragging one tile to the left spawns the next column on the right and culls the leftmost one.
                 GoogleGeoTileCoordinate[] before = Tiles(view, 15).Select(t => t.Coords).ToArray();
@@ -81,6 +84,14 @@ namespace MapOperator.Tests
             {
                 PlayerLoop.Reset();
             }
+        }
+
+        [Fact]
+        public void APointInsideATileMapsBackToThatTileOnAGridWhoseFirstTileIsOffset()
+        {
+            var grid = new Runtime.TileSelector.Grid.TileGrid(512, 512, new Vector2(256, -256), 100, 200, 15);
+            Vector2 corner = grid.GetTileWorldPosition(101, 201);
+            Assert.Equal(new Vector2Int(101, 201), grid.GetTileCoordinates(corner.x + 10, corner.y - 10));
         }
 
         [Fact]
@@ -130,7 +141,7 @@ namespace MapOperator.Tests
         }
 
         [Fact]
-        public void AnUnknownCityNameTakesTheFindersFailurePath()
+        public void AnUnknownCityNameOrAFailedReverseLookupTakesTheFindersFailurePath()
         {
             using StandInServers servers = StandInServers.Start();
             CityFinder finder = NewFinder(servers);
@@ -139,6 +150,9 @@ namespace MapOperator.Tests
 
             Assert.Empty(StandInServers.RunInPlayerLoop(() => finder.FindCityAsync("Atlantis", "en", new UnityCancellationTokenSource())));
             Assert.True(failed);
+
+            // A reverse lookup the server rejects (a latitude past the pole) finds no city either.
+            Assert.Empty(StandInServers.RunInPlayerLoop(() => finder.FindCityAsync(new Latitude(91), new Longitude(0), CancellationToken.None)));
         }
 
         private static CityFinder NewFinder(StandInServers servers)

@@ -94,6 +94,10 @@ namespace MapOperator.Runtime.TileSelector.CityFinder
             // token to the provider.
             token.ThrowIfCancellationRequested();
 
+            // A failed lookup (network or server error) carries no data: no city is found.
+            if (citySuggestionAsync.Response != Data.ResponseStatus.Ok)
+                return Array.Empty<LatLonCitySuggestion>();
+
             return citySuggestionAsync.Data.cities;
         }
     }

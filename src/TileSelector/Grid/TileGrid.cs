@@ -90,16 +90,16 @@ namespace MapOperator.Runtime.TileSelector.Grid
             // column or row zero relative to the first tile.
             if (worldPosX == 0f)
             {
-                worldPosX = -_firstTilePosition.x;
+                worldPosX = _firstTilePosition.x;
             }
 
             if (worldPosY == 0f)
             {
-                worldPosY = -_firstTilePosition.y;
+                worldPosY = _firstTilePosition.y;
             }
 
-            var posX = (int)((worldPosX + _firstTilePosition.x - _moveOffset.x) / _tileSize.x);
-            var posY = (int)((worldPosY + _firstTilePosition.y - _moveOffset.y) / _tileSize.y);
+            var posX = (int)((worldPosX - _firstTilePosition.x - _moveOffset.x) / _tileSize.x);
+            var posY = (int)((worldPosY - _firstTilePosition.y - _moveOffset.y) / _tileSize.y);
 
             // Screen y grows upward while tile y grows downward, hence the negated row.
             return new Vector2Int(posX + _firstTileTx, -posY + _firstTileTy);

@@ -217,5 +217,7 @@ namespace UnityEngine
             }
             return CoroutineRunner.Start(this, routine);
         }
+
+        public void StopCoroutine(Coroutine routine) => CoroutineRunner.Stop(this, routine);
     }
 }
