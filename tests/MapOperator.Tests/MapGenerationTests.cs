@@ -91,6 +91,19 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public void APictureTileWhosePictureTheServerHasNotIsNotShownAsLoaded()
+        {
+            var generator = _town.SampleMap.Generator;
+            var parameters = generator.GetInstance<Runtime.Configs.Parameters.GraphicTileParameters>();
+            var tile = UnityEngine.Object.Instantiate(parameters.TilePrefab);
+            // A tile past the map's east edge: the picture server answers 404.
+            tile.Initialize(new Runtime.Geography.Tiles.GoogleTile(1 << 17, 0, 17),
+                new Runtime.Providers.TileTextureProvider.Builder(parameters, generator.GetInstance<Runtime.Providers.Downloaders.GraphicRequestsDispatcher>()));
+            StandInServers.RunInPlayerLoop(() => tile.LoadTexture());
+            Assert.False(tile.IsTextureLoaded);
+        }
+
+        [Fact]
         public void WeatherRepeatsForTheSameSeedAndDateAndFollowsTheMonthsClimate()
         {
             var july = new DateTime(2024, 7, 15);

@@ -28,10 +28,14 @@ namespace MapOperator.Runtime.MapObjects.Graphics
         private Builder _builder;
 
         /// <summary>
-        /// Cancels any pending load so it does not write into a destroyed object.
+        /// Cancels any pending load so it does not write into a destroyed object, and destroys the
+        /// tile's material copy.
         /// </summary>
         private void OnDestroy()
         {
+            // Initialize copied the material; without it the template is the shared one.
+            if (_builder != null)
+                Destroy(_terrain.materialTemplate);
             _texture = null;
             _loadingTextureToken?.CheckIfDisposedAndCancel();
             _loadingTextureToken?.Dispose();
@@ -96,8 +100,11 @@ namespace MapOperator.Runtime.MapObjects.Graphics
                 _isLoadingTexture = false;
             }
 
-            // Also reached after a logged non-cancel error, in which case the texture set may be
-            // null.
+            // A failed load (logged error or no texture) leaves the tile not loaded, so a later
+            // LoadTexture tries again.
+            if (_texture == null)
+                return;
+
             Set(_texture);
         }
 

@@ -86,7 +86,11 @@ namespace MapOperator.Runtime.MapObjects.Graphics
                 _isLoadingTexture = false;
             }
 
-            // Also reached after a logged error, possibly with a null texture.
+            // A failed load (logged error or no texture) leaves the tile not loaded, so a later
+            // LoadTexture tries again.
+            if (_texture == null)
+                return;
+
             Set(_texture);
         }
 
