@@ -114,11 +114,15 @@ namespace MapOperator.Runtime.Graphics
             _positions.AddRange(positions);
             _rotations.AddRange(rotations);
             _scales.AddRange(scales);
-            // A null wrapper list skips the wrappers only, leaving MaterialPropertyBlockWrappers
-            // shorter than Length.
+            // A null wrapper list gives each instance a null wrapper, so MaterialPropertyBlockWrappers
+            // stays as long as Length.
             if (mpbWrapper != null)
             {
                 MaterialPropertyBlockWrappers.AddRange(mpbWrapper);
+            }
+            else
+            {
+                MaterialPropertyBlockWrappers.AddRange(new MaterialPropertyBlockWrapper[positions.Count]);
             }
         }
 

@@ -11,17 +11,30 @@ namespace MapOperator.Runtime.Graphics
 {
     /// <summary>
     /// Draws one mesh many times per camera with DrawMeshInstanced, using baked matrices and
-    /// light-probe data in a single property block.
+    /// light-probe data in one property block per batch of at most 1023 instances.
     /// </summary>
     public class MeshesDrawer : MonoBehaviour
     {
         [SerializeField] private Mesh mesh;
         
-        private IMeshInstancedPropertyBlock _meshInstancedPropertyBlock;
         private Material _material;
         private Matrix4x4[] _matrices;
-        private MaterialPropertyBlock _mpb;
+        /// <summary>
+        /// One wrapper per matrix, in the same slots, so properties follow their instance through
+        /// Add and Remove.
+        /// </summary>
+        private MaterialPropertyBlockWrapper[] _wrappers;
+        /// <summary>
+        /// One property block and one matrix array per batch; null until the next draw builds them
+        /// from _matrices.
+        /// </summary>
+        private MaterialPropertyBlock[] _mpbs;
+        private Matrix4x4[][] _batches;
         private List<Tuple<string,string>> _materialArrays;
+        /// <summary>
+        /// Instanced draw calls take at most 1023 matrices, so larger drawers draw in batches.
+        /// </summary>
+        private const int BatchSize = 1023;
 
         public static MeshesDrawer CreateInstance()
         {
@@ -49,42 +62,46 @@ namespace MapOperator.Runtime.Graphics
 
         private void Draw(Camera cam)
         {
-            // The property block is built lazily on the first draw, then the source block is
-            // released; UpdateMaterialArrays called after that point reads
-            // _meshInstancedPropertyBlock and would hit a null.
-            if (_mpb == null)
+            // The property blocks are built lazily on the first draw after the instances changed.
+            if (_mpbs == null)
             {
-                InitializeMaterialPropertyBlock(_meshInstancedPropertyBlock);
-                _meshInstancedPropertyBlock = null;
+                InitializeMaterialPropertyBlock();
             }
             
-            // Light-probe data is CustomProvided, so the SH and occlusion arrays copied into _mpb
-            // must hold one entry per matrix.
-            UnityEngine.Graphics.DrawMeshInstanced(mesh, 0, _material, _matrices,
-           _matrices.Length, _mpb, ShadowCastingMode.On, true, 0,cam, LightProbeUsage.CustomProvided);
+            // Light-probe data is CustomProvided, so the SH and occlusion arrays copied into each
+            // batch's block must hold one entry per matrix of the batch.
+            for (int b = 0; b < _batches.Length; b++)
+            {
+                UnityEngine.Graphics.DrawMeshInstanced(mesh, 0, _material, _batches[b],
+               _batches[b].Length, _mpbs[b], ShadowCastingMode.On, true, 0,cam, LightProbeUsage.CustomProvided);
+            }
         }
         
         /// <summary>
-        /// Takes the mesh, material and matrices from the block and enables drawing; the block is
-        /// kept only until the first Draw.
+        /// Takes the mesh, material, matrices and wrappers from the block and enables drawing; the
+        /// block itself is not kept.
         /// </summary>
         public void DrawMeshInstanced(IMeshInstancedPropertyBlock meshInstancedPropertyBlock)
         {
-            _meshInstancedPropertyBlock = meshInstancedPropertyBlock;
             name = meshInstancedPropertyBlock.Mesh.name + " drawer";
             mesh = meshInstancedPropertyBlock.Mesh;
             _material = meshInstancedPropertyBlock.Material;
+            // The block replaces every earlier instance, so the index and the property blocks
+            // start anew.
+            _matrixIndex.Clear();
             _matrices = GetMatrices(meshInstancedPropertyBlock);
+            _mpbs = null;
             enabled = true;
 
         }
         /// <summary>
-        /// Also fills _matrixIndex; a second instance with an identical matrix is logged and left
+        /// Also fills _wrappers and _matrixIndex; a second instance with an identical matrix is logged and left
         /// out of the index, yet still drawn.
         /// </summary>
         private Matrix4x4[] GetMatrices(IMeshInstancedPropertyBlock meshInstancedPropertyBlock)
         {
             Matrix4x4[] matrices =new Matrix4x4[meshInstancedPropertyBlock.Length];
+            _wrappers = new MaterialPropertyBlockWrapper[meshInstancedPropertyBlock.Length];
             
             for (int i = 0; i < meshInstancedPropertyBlock.Length; i++)
             {
@@ -93,6 +110,7 @@ namespace MapOperator.Runtime.Graphics
                 Vector3 scale = meshInstancedPropertyBlock.GetScale(i);
 
                 matrices[i] = Matrix4x4.TRS(position, rotation, scale);
+                _wrappers[i] = meshInstancedPropertyBlock.GetMaterialPropertyBlockWrapper(i);
 
                 if (_matrixIndex.ContainsKey(matrices[i]))
                 {
@@ -107,28 +125,37 @@ namespace MapOperator.Runtime.Graphics
             return matrices;
         }
 
-        private void InitializeMaterialPropertyBlock(IMeshInstancedPropertyBlock meshInstancedPropertyBlock)
+        private void InitializeMaterialPropertyBlock()
         {
-            _mpb = new MaterialPropertyBlock();
+            // Each batch gets its own block, because a draw call reads its per-instance arrays from
+            // index 0.
+            int batchesCount = (_matrices.Length + BatchSize - 1) / BatchSize;
+            _batches = new Matrix4x4[batchesCount][];
+            _mpbs = new MaterialPropertyBlock[batchesCount];
 
-            // All three arrays are sized by Length, matching the matrix count at this moment;
-            // matrices added later have no probe data.
-            SphericalHarmonicsL2[] harmonics = new SphericalHarmonicsL2[meshInstancedPropertyBlock.Length];
-            Vector4[] occlusionProbes = new Vector4[meshInstancedPropertyBlock.Length];
-            
-            Vector3[] points = new Vector3[meshInstancedPropertyBlock.Length];
-            
-            for (int i = 0; i < meshInstancedPropertyBlock.Length; i++)
+            for (int b = 0; b < batchesCount; b++)
             {
-                points[i] = meshInstancedPropertyBlock.GetPosition(i);
-            }
+                _batches[b] = _matrices.AsSpan(b * BatchSize, Math.Min(BatchSize, _matrices.Length - b * BatchSize)).ToArray();
+                _mpbs[b] = new MaterialPropertyBlock();
 
-            // Samples the baked light probes at each instance position, so instances are lit by
-            // their surroundings.
-            LightProbes.CalculateInterpolatedLightAndOcclusionProbes(points,harmonics,occlusionProbes);
-            
-            _mpb.CopySHCoefficientArraysFrom(harmonics);
-            _mpb.CopyProbeOcclusionArrayFrom(occlusionProbes);
+                // All three arrays are sized by the batch, matching its matrices.
+                SphericalHarmonicsL2[] harmonics = new SphericalHarmonicsL2[_batches[b].Length];
+                Vector4[] occlusionProbes = new Vector4[_batches[b].Length];
+                
+                Vector3[] points = new Vector3[_batches[b].Length];
+                
+                for (int i = 0; i < points.Length; i++)
+                {
+                    points[i] = _batches[b][i].GetPosition();
+                }
+
+                // Samples the baked light probes at each instance position, so instances are lit by
+                // their surroundings.
+                LightProbes.CalculateInterpolatedLightAndOcclusionProbes(points,harmonics,occlusionProbes);
+                
+                _mpbs[b].CopySHCoefficientArraysFrom(harmonics);
+                _mpbs[b].CopyProbeOcclusionArrayFrom(occlusionProbes);
+            }
 
             UpdateMaterialArrays();
         }
@@ -145,13 +172,16 @@ namespace MapOperator.Runtime.Graphics
 
         public void UpdateMaterialArrays()
         {
-            if (_materialArrays == null || _materialArrays.Count <= 0)
+            // Until the next draw builds the blocks there is nothing to update; that draw sets the
+            // arrays.
+            if (_materialArrays == null || _materialArrays.Count <= 0 || _mpbs == null)
             { return; }
             
             List<Vector4> colors = new List<Vector4>();
             List<float> floats = new List<float>();
             List<float> ints = new List<float>();
             
+            for (int b = 0; b < _mpbs.Length; b++)
             foreach ((string name, string property) in _materialArrays)
             {
                 // The lists are reused across pairs, so they must be emptied before each pair.
@@ -159,9 +189,9 @@ namespace MapOperator.Runtime.Graphics
                 floats.ClearFast();
                 ints.ClearFast();
                 
-                for (int i = 0; i < _meshInstancedPropertyBlock.Length; i++)
+                for (int i = b * BatchSize; i < b * BatchSize + _batches[b].Length; i++)
                 {
-                    MaterialPropertyBlockWrapper mpb = _meshInstancedPropertyBlock.GetMaterialPropertyBlockWrapper(i);
+                    MaterialPropertyBlockWrapper mpb = _wrappers[i];
                     if (mpb == null) continue;
                     
                     if (mpb.Colors != null && mpb.Colors.ContainsKey(property))
@@ -181,22 +211,22 @@ namespace MapOperator.Runtime.Graphics
                 }
                 
                 
-                // An array is set only when every instance supplied the property; if even one is
-                // missing, the property is skipped to avoid misaligned data.
-                if (colors.Count > 0 && colors.Count ==  _meshInstancedPropertyBlock.Length)
+                // An array is set only when every instance of the batch supplied the property; if
+                // even one is missing, the property is skipped to avoid misaligned data.
+                if (colors.Count > 0 && colors.Count ==  _batches[b].Length)
                 {
-                    _mpb.SetVectorArray(name, colors);
+                    _mpbs[b].SetVectorArray(name, colors);
                 }
                 
-                if (floats.Count > 0 && floats.Count ==  _meshInstancedPropertyBlock.Length)
+                if (floats.Count > 0 && floats.Count ==  _batches[b].Length)
                 {
-                    _mpb.SetFloatArray(name, floats);
+                    _mpbs[b].SetFloatArray(name, floats);
                 }
                 
-                if (ints.Count > 0 && ints.Count ==  _meshInstancedPropertyBlock.Length)
+                if (ints.Count > 0 && ints.Count ==  _batches[b].Length)
                 {
                     // Ints are sent as floats because the property block takes float arrays.
-                    _mpb.SetFloatArray(name, ints);
+                    _mpbs[b].SetFloatArray(name, ints);
                 }
             }
            
@@ -208,7 +238,7 @@ namespace MapOperator.Runtime.Graphics
         /// </summary>
         private readonly Dictionary<Matrix4x4, int> _matrixIndex = new Dictionary<Matrix4x4, int>();
         
-        public void Add(Vector3 position, Quaternion rotation, Vector3 scale)
+        public void Add(Vector3 position, Quaternion rotation, Vector3 scale, MaterialPropertyBlockWrapper wrapper = null)
         {
             Matrix4x4 matrix = Matrix4x4.TRS(position, rotation, scale);
 
@@ -223,7 +253,11 @@ namespace MapOperator.Runtime.Graphics
             // Grows the array by one on each add, so each call costs a full copy.
             Array.Resize(ref _matrices, _matrices.Length + 1);
             _matrices[^1] = matrix;
+            Array.Resize(ref _wrappers, _wrappers.Length + 1);
+            _wrappers[^1] = wrapper;
             _matrixIndex.Add(matrix,_matrices.Length-1);
+            // The next draw rebuilds the blocks, so the new instance gets its probes and properties.
+            _mpbs = null;
         }
 
         public void Remove(Vector3 position, Quaternion rotation, Vector3 scale)
@@ -238,26 +272,37 @@ namespace MapOperator.Runtime.Graphics
         }
         
         /// <summary>
-        /// Shifts every later matrix down one slot and rewrites its index entry, keeping
-        /// _matrixIndex in step with _matrices.
+        /// Drops the matrix's index entry, shifts every later matrix and wrapper down one slot and
+        /// rewrites its index entry, keeping _matrixIndex in step with _matrices.
         /// </summary>
         public void RemoveAt(int index)
         {
+            if (_matrixIndex.TryGetValue(_matrices[index], out int slot) && slot == index)
+            {
+                _matrixIndex.Remove(_matrices[index]);
+            }
+            
             Matrix4x4[] matrices = new Matrix4x4[_matrices.Length - 1];
+            MaterialPropertyBlockWrapper[] wrappers = new MaterialPropertyBlockWrapper[_wrappers.Length - 1];
             for (int i = 0; i < _matrices.Length -1; i++)
             {
                 if (i < index)
                 {                  
                     matrices[i] = _matrices[i];
+                    wrappers[i] = _wrappers[i];
                 }
                 else
                 {
                     _matrixIndex[ _matrices[i + 1]] = i;
                     matrices[i] = _matrices[i + 1];
+                    wrappers[i] = _wrappers[i + 1];
                 }
             }
             
             _matrices = matrices;
+            _wrappers = wrappers;
+            // The next draw rebuilds the blocks, so probes and properties shift with the matrices.
+            _mpbs = null;
         }
     }
 }

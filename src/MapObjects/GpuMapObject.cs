@@ -57,7 +57,7 @@ namespace MapOperator.Runtime.MapObjects
                 // Its matrix was a duplicate of another instance, so it was never indexed.
             }
 
-            MeshesDrawer.Add(Position, Rotation, Scale);
+            MeshesDrawer.Add(Position, Rotation, Scale, MaterialPropertyBlockWrapper);
         }
     }
 }

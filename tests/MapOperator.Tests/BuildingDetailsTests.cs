@@ -7,6 +7,7 @@ using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Buildings;
 using MapOperator.Runtime.Generators.Navigation;
 using MapOperator.Runtime.Generators.TrashContainer;
+using MapOperator.Runtime.Graphics;
 using MapOperator.Runtime.MapObjects;
 using MapOperator.Runtime.Utils.Geometry;
 using UnityEngine;
@@ -103,6 +104,42 @@ namespace MapOperator.Tests
             Assert.All(batches, b => Assert.InRange(b.matrices.Count, 1, 1023));
             var drawn = batches.SelectMany(b => b.matrices.Select(m => (b.mesh, m))).ToHashSet();
             Assert.All(objects, o => Assert.Contains((o.GetMesh(), Matrix4x4.TRS(o.Position, o.Rotation, o.Scale)), drawn));
+        }
+
+        [Fact]
+        public void ADrawerOfMoreThan1023InstancesDrawsThemAllInBatchesThroughRemovesAndAdds()
+        {
+            var mesh = new Mesh { name = "instances" };
+            var block = new DrawMeshInstancedPropertyBlock(mesh, null);
+            var positions = Enumerable.Range(0, 1100).Select(i => new Vector3(i, 0, 0)).ToList();
+            block.AddRange(positions, positions.Select(_ => Quaternion.identity).ToList(), positions.Select(_ => Vector3.one).ToList(), null);
+            var wrapper = new MaterialPropertyBlockWrapper();
+            block.Add(Vector3.down, Quaternion.identity, Vector3.one, wrapper);
+            // Instances added without wrappers have none, so a later wrapper stays with its own instance.
+            Assert.Null(block.GetMaterialPropertyBlockWrapper(0));
+            Assert.Same(wrapper, block.GetMaterialPropertyBlockWrapper(1100));
+
+            var drawer = MeshesDrawer.CreateInstance();
+            drawer.DrawMeshInstanced(block);
+            drawer.Add("_Color", "c");
+            HashSet<Matrix4x4> Drawn()
+            {
+                PlayerLoop.RunFrame();
+                var batches = UnityEngine.Graphics.InstancedBatches.Where(b => b.mesh == mesh).ToList();
+                Assert.All(batches, b => Assert.InRange(b.matrices.Count, 1, 1023));
+                return batches.SelectMany(b => b.matrices).ToHashSet();
+            }
+            Assert.Equal(1101, Drawn().Count);
+            drawer.UpdateMaterialArrays();
+            // A slot removed by index frees its transform for a later add.
+            drawer.RemoveAt(0);
+            drawer.Add(positions[0], Quaternion.identity, Vector3.one);
+            drawer.Remove(positions[1], Quaternion.identity, Vector3.one);
+            var drawn = Drawn();
+            UnityEngine.Object.Destroy(drawer.gameObject);
+            Assert.Equal(1100, drawn.Count);
+            Assert.Contains(Matrix4x4.TRS(positions[0], Quaternion.identity, Vector3.one), drawn);
+            Assert.DoesNotContain(Matrix4x4.TRS(positions[1], Quaternion.identity, Vector3.one), drawn);
         }
 
         [Fact]
