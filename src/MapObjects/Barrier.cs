@@ -21,8 +21,9 @@ namespace MapOperator.Runtime.MapObjects
         public readonly List<CombineInstance> CombineInstances = new List<CombineInstance>();
         private readonly List<Segment2> _segments = new List<Segment2>();
         /// <summary>
-        /// Segment to index of its fill, in the instance block (GPU) or in CombineInstances. Equal
-        /// segments share one entry and get only one fill.
+        /// Segment to index of its fill, in the instance block (GPU), in CombineInstances (combine)
+        /// or among the children (separate objects). Equal segments share one entry and get only
+        /// one fill.
         /// </summary>
         private readonly Dictionary<Segment2, int> _segmentToFill = new Dictionary<Segment2, int>();
 
@@ -128,7 +129,8 @@ namespace MapOperator.Runtime.MapObjects
         }
         
         /// <summary>
-        /// An unknown segment is ignored. Changes become visible only after Refresh.
+        /// An unknown segment is ignored. In GPU and combine mode changes become visible only after
+        /// Refresh.
         /// </summary>
         public void UpdateFill(Segment2 segment, Vector3 position, Quaternion rotation, Vector3 localScale)
         {
@@ -140,6 +142,14 @@ namespace MapOperator.Runtime.MapObjects
             if (_useGpu)
             {
                 FillMeshInstancedPropertyBlock.Update(index, position, rotation, localScale, MaterialPropertyBlockWrapper);
+                return;
+            }
+            if (!_combineMeshes)
+            {
+                var fill = GameObject.transform.GetChild(index);
+                fill.localPosition = position;
+                fill.localRotation = rotation;
+                fill.localScale = localScale;
                 return;
             }
 
@@ -169,6 +179,11 @@ namespace MapOperator.Runtime.MapObjects
 
                 return new System.Tuple<Vector3, Quaternion, Vector3>(position, rotation, scale);
             }
+            if (!_combineMeshes)
+            {
+                var fill = GameObject.transform.GetChild(index);
+                return new System.Tuple<Vector3, Quaternion, Vector3>(fill.localPosition, fill.localRotation, fill.localScale);
+            }
 
             return CombineInstances[index].transform.GetTransform();
         }
@@ -195,6 +210,8 @@ namespace MapOperator.Runtime.MapObjects
         private void CombineMeshes(CombineInstance[] combineInstances)
         {
             var filter = GameObject.GetComponent<MeshFilter>();
+            // The previous combined mesh belongs to this barrier alone, so it is freed first.
+            if (filter.sharedMesh != null) Object.Destroy(filter.sharedMesh);
             filter.mesh = new Mesh();
             filter.mesh.CombineMeshes(combineInstances);
         }
@@ -263,8 +280,8 @@ namespace MapOperator.Runtime.MapObjects
             }
             var (position, rotation, scale) = InstantiateBarrier(segment.Center, GetRotation(segment.Direction), true);
             // The index is recorded before the fill is appended, so it equals the position that
-            // fill will take.
-            _segmentToFill.Add(segment, _useGpu ? FillMeshInstancedPropertyBlock.Length : CombineInstances.Count);
+            // fill will take; with separate objects, its child index, which _lastIndex counts.
+            _segmentToFill.Add(segment, _useGpu ? FillMeshInstancedPropertyBlock.Length : _combineMeshes ? CombineInstances.Count : _lastIndex);
             // Sets the scale to make the wall fit desired length.
 
             if (_draft.useX)
@@ -309,6 +326,8 @@ namespace MapOperator.Runtime.MapObjects
 
         protected override void DestroyObject()
         {
+            // A combined mesh is not freed with its GameObject.
+            if (_combineMeshes && !_useGpu && GameObject != null) Object.Destroy(GameObject.GetComponent<MeshFilter>().sharedMesh);
             Object.Destroy(GameObject);
         }
 

@@ -5,12 +5,15 @@ using System.Xml.Linq;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Data;
 using MapOperator.Runtime.Data.ConvertedData;
+using MapOperator.Runtime.Drafts;
 using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Runners;
 using MapOperator.Runtime.Geography.Coordinates;
+using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.MapObjects;
 using MapOperator.Runtime.Providers;
 using MapOperator.Runtime.Utils.Extensions;
+using MapOperator.Runtime.Utils.Geometry;
 using RBush;
 using UnityEngine;
 using Xunit;
@@ -70,6 +73,23 @@ namespace MapOperator.Tests
             var config = _town.Assets.Get<BarriersConfig>();
             AssertMeshesAlong(_data.Ways.Where(w => TownData.Tag(w, "barrier") is string type && config.HasDraft(type) && !config.IsExcluded(type)),
                 "Barrier_", Gen.GetInstance<MapObjectsHolder>().GetParent<Barrier>().Cast<Transform>());
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ABarrierOfSeparateObjectsReadsAndMovesTheFillOfEachSegment()
+        {
+            var position = new UnitySpacePosition(new Polygon(new List<Vector2> { new(0, 0), new(10, 0), new(10, 10) }));
+            var barrier = new Barrier(new BarrierData(1, 1, new() { { "barrier", "fence" } }, position),
+                _town.Assets.Get<BarrierDraft>("FenceDraft"), new IdentityMapper(), false, false);
+            await barrier.Create(System.Threading.CancellationToken.None);
+            foreach (var segment in barrier.GetBarrierSegments(false))
+            {
+                var fill = barrier.GetFill(segment);
+                Assert.Equal(segment.Center, fill.Item1.ToVector2XZ());
+                barrier.UpdateFill(segment, fill.Item1 + Vector3.up, fill.Item2, fill.Item3);
+                Assert.Equal(fill.Item1 + Vector3.up, barrier.GetFill(segment).Item1);
+            }
+            UnityEngine.Object.Destroy(barrier.GameObject);
         }
 
         [Fact]
