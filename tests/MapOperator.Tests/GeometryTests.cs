@@ -170,6 +170,17 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task TwoSidedWallsHaveTheOutsideAndTheInsideFaces()
+        {
+            IEnumerable<(int, int, int)> Faces(MeshDraft d) =>
+                Enumerable.Range(0, d.triangles.Count / 3).Select(i => (d.triangles[3 * i], d.triangles[3 * i + 1], d.triangles[3 * i + 2]));
+            async System.Threading.Tasks.Task<MeshDraft> Walls(WallSide side) =>
+                await new WallConstructor(Square(0, 10), WallHeight, side).ConstructAsync(CancellationToken.None);
+            var sides = Faces(await Walls(WallSide.Outside)).Concat(Faces(await Walls(WallSide.Inside)));
+            Assert.Equal(sides.OrderBy(f => f), Faces(await Walls(WallSide.TwoSided)).OrderBy(f => f));
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task MeshDraftSerializeDeserializeGivesTheSameMesh()
         {
             var draft = await new BuildingMeshConstructor(Building(RoofType.Dome, LShapeWithHole())).ConstructAsync(CancellationToken.None);

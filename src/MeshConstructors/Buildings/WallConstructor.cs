@@ -93,10 +93,15 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings {
                 
                 // Reversing the six indices flips both triangles' winding. As built, the quads face
                 // the right of the edge, into a clockwise ring: so the side is set by the orientation.
+                // Two-sided walls add the quad once more, facing the other way.
                 if ((_wallSide == WallSide.Inside) != (_polygon.Orientation == Orientation.Clockwise))
                     System.Array.Reverse(wallTriangles);
                 
                 _meshDraft.triangles.AddRange(wallTriangles);
+                if (_wallSide == WallSide.TwoSided) {
+                    System.Array.Reverse(wallTriangles);
+                    _meshDraft.triangles.AddRange(wallTriangles);
+                }
             }
 
             return Task.CompletedTask;

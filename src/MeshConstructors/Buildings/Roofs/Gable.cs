@@ -100,14 +100,14 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
             StraightSkeleton skeleton = null;
             tolerance = 0f;
 
-            // The first two tries use the unsimplified outline; from i = 1 on, tolerance rises by
-            // MaxSimplification / MaxSimplificationSets per step before the next try.
+            // The first try uses the unsimplified outline; after each failed try, tolerance rises
+            // by MaxSimplification / MaxSimplificationSets before the next, up to MaxSimplification.
             for (var i = 0; i <= RoofConfig.MaxSimplificationSets; i++) {
                 var generatorWrapper = new StraightSkeletonGenerator();
                 skeleton = generatorWrapper.Generate(polygon.Nodes);
                 if (skeleton != null) break; 
-                if (i > 0) {
-                    tolerance = RoofConfig.MaxSimplification * ((float) i / RoofConfig.MaxSimplificationSets);
+                if (i < RoofConfig.MaxSimplificationSets) {
+                    tolerance = RoofConfig.MaxSimplification * ((float) (i + 1) / RoofConfig.MaxSimplificationSets);
                     polygon.Simplify(tolerance);
                 }
             }

@@ -25,7 +25,7 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
             var top = FoundationPolygon.GetCenter().ToVector3XZ();
             top += new Vector3(0, 0.01f, 0);
 
-            for (var i = 0; i <= draft.VertexCount; i++) {
+            for (var i = 0; i < draft.VertexCount; i++) {
                 draft.triangles.Add((i + 1) % draft.VertexCount);
                 draft.triangles.Add(i);
                 // The apex index equals the node count because it is added after the loop.
