@@ -81,6 +81,8 @@ namespace MapOperator.Runtime.MapEditor
 
                 NewObjects.Add(osmObject);
             }
+            else
+                NewObjects.RemoveAll(o => o.ID == osmObject.ID);
         }
 
         private void AddEditedObject(OsmObject osmObject)

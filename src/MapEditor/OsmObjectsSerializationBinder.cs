@@ -1,6 +1,9 @@
 using System;
-using System.Reflection;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using MapOperator.Runtime.Data.Dto;
+using MapOperator.Runtime.Geography.Coordinates;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
@@ -8,6 +11,16 @@ namespace MapOperator.Runtime.MapEditor
 {
     public class OsmObjectsSerializationBinder : ISerializationBinder
     {
+        /// <summary>
+        /// The other types an edited tile file holds; no type outside these is loaded.
+        /// </summary>
+        private static readonly Type[] KnownTypes =
+        {
+            typeof(EditedTileData), typeof(GoogleGeoTileCoordinate), typeof(GeoMetersCoordinates),
+            typeof(OsmObject), typeof(OsmRoad), typeof(OsmPolygon), typeof(OsmGeometry),
+            typeof(Dictionary<long, OsmObject>), typeof(Dictionary<string, string>)
+        };
+
         public Type BindToType(string assemblyName, string typeName)
         {
             if (typeName.Contains("OsmPoint") || typeName.Contains("OsmAmenity") ||
@@ -25,11 +38,17 @@ namespace MapOperator.Runtime.MapEditor
                 typeName.Contains("OsmGeometryObject"))
                 return typeof(OsmWay);
 
-            Debug.LogError($"Type {typeName} in assembly {assemblyName}, is not supported by {nameof(OsmObjectsSerializationBinder)}");
+            var type = KnownTypes.FirstOrDefault(t => WithoutAssemblies(t.FullName) == WithoutAssemblies(typeName));
+            if (type == null)
+                Debug.LogError($"Type {typeName} in assembly {assemblyName}, is not supported by {nameof(OsmObjectsSerializationBinder)}");
 
-            var loadAssembly = Assembly.Load(assemblyName);
-            var type = loadAssembly.GetType(typeName);
             return type;
+        }
+
+        //Generic arguments name their assemblies, which differ between runtimes (mscorlib, System.Private.CoreLib):
+        private static string WithoutAssemblies(string typeName)
+        {
+            return Regex.Replace(typeName, @",[^\[\]]*", "");
         }
 
         public void BindToName(Type serializedType, out string assemblyName, out string typeName)

@@ -154,6 +154,21 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public void OverlayFileNamingATypeOutsideTheMapObjectsIsRefused()
+        {
+            string path = Path.Combine(StandInServers.NewFolder(), "edits.json");
+            var data = new EditedTileData(new GoogleGeoTileCoordinate(1, 2, 14));
+            data.Add(new OtherObject { ID = -1, Tags = new Dictionary<string, string>() });
+            data.Save(path);
+
+            Assert.Throws<Newtonsoft.Json.JsonSerializationException>(() => EditedTileData.Load(path));
+        }
+
+        private class OtherObject : OsmObject
+        {
+        }
+
+        [Fact]
         public void WayEditWithoutGeometryKeepsTheLoadedGeometryAndMergesItsTags()
         {
             MapData mapData = LoadTown();
