@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml.Linq;
 using MapOperator.Example;
 using MapOperator.Runtime.Collision;
+using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Generators.Buildings;
 using MapOperator.Runtime.MapObjects;
 using MapOperator.Runtime.MeshConstructors.Buildings.Roofs;
@@ -61,6 +62,15 @@ namespace MapOperator.Tests
             // The part's five levels are higher than the outline's three.
             Assert.Equal(outline.BuildingsParts[0].Height, outline.Height);
             Assert.True(outline.Height > 5 * 4f);
+        }
+
+        [Fact]
+        public void ABuildingsDataComparesWithNullWithoutThrowing()
+        {
+            BuildingData none = null;
+            Assert.True(none == null);
+            Assert.False(Get(House).Data == null);
+            Assert.True(Get(House).Data != none);
         }
 
         [Fact]

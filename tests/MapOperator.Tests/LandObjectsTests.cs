@@ -65,6 +65,15 @@ namespace MapOperator.Tests
         }
 
         [Fact]
+        public void ALandsDataComparesEqualToNullOnlyWhenNull()
+        {
+            LandData none = null, land = Gen.GetInstance<LandsDataGenerator>().GetLands()[0];
+            Assert.True(none == null);
+            Assert.False(none != null);
+            Assert.True(land != null);
+        }
+
+        [Fact]
         public void EachBarrierWayWithADraftGetsABarrierMeshAlongIt()
         {
             var config = _town.Assets.Get<BarriersConfig>();

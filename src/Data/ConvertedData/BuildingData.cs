@@ -80,15 +80,15 @@ namespace MapOperator.Runtime.Data.ConvertedData
         /// </summary>
         public bool Equals(BuildingData other)
         {
-            return Id == other.Id;
+            return !ReferenceEquals(other, null) && Id == other.Id;
         }
         
         /// <summary>
-        /// The left operand is dereferenced, so a null on the left throws NullReferenceException.
+        /// Null-aware: two nulls are equal, one null is not.
         /// </summary>
         public static bool operator ==(BuildingData data, BuildingData other)
         {
-            return data.Equals(other);
+            return ReferenceEquals(data, other) || !ReferenceEquals(data, null) && data.Equals(other);
         }
         
         public static bool operator !=(BuildingData data, BuildingData other)

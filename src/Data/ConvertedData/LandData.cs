@@ -97,9 +97,8 @@ namespace MapOperator.Runtime.Data.ConvertedData
 
         public static bool operator ==(LandData a, LandData b)
         {
-            // A null left operand always compares unequal, even to null, so "a == null" is false
-            // when a is null.
-            return !ReferenceEquals(a, null) && a.Equals(b);
+            // Two nulls are equal; a null left operand is unequal to anything else.
+            return ReferenceEquals(a, b) || !ReferenceEquals(a, null) && a.Equals(b);
         }
 
         public static bool operator !=(LandData a, LandData b)
