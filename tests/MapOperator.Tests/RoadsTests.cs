@@ -6,6 +6,7 @@ using System.Threading;
 using System.Xml.Linq;
 using MapOperator.Runtime.Configs;
 using MapOperator.Runtime.Data.ConvertedData;
+using MapOperator.Runtime.Data.Converters;
 using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Generators;
 using MapOperator.Runtime.Generators.Navigation;
@@ -211,6 +212,11 @@ namespace MapOperator.Tests
 
             Assert.Equal(2 * lane, Road(1, false, 0, corner).GetRoadThickness(), 4);
             Assert.Equal(lane, Road(2, false, 0, corner, "oneway", "yes", true).GetRoadThickness(), 4);
+            // A two-way road tagged with its total lanes only takes half of them each way.
+            RoadData fourLanes = new OsmRoadConverter(Navigation.roadsConfig, _data.Mapper).Convert(new OsmRoad { Tags = new Dictionary<string, string> { { "highway", "primary" }, { "lanes", "4" } },
+                Geometry = new[] { new OsmPolygon { Polygon = new OsmGeometry { Points = new[] { new GeoMetersCoordinates(0, 0), new GeoMetersCoordinates(10, 0) } } } } });
+            Assert.Equal((2, 2), (fourLanes.ForwardLanes, fourLanes.BackwardLanes));
+            Assert.Equal(4 * lane, fourLanes.GetRoadThickness(), 4);
             AssertNear(new[] { new Vector3(2, 0, 0), new Vector3(10, 0, 0), new Vector3(10, 0, 0), new Vector3(10, 0, 8) },
                 Road(3, false, 0, corner).GetAvailableSegments(2).SelectMany(s => new[] { s.a, s.b }));
             Assert.Empty(Road(4, false, 0, corner).GetAvailableSegments(10));

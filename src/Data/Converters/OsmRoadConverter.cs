@@ -28,8 +28,11 @@ namespace MapOperator.Runtime.Data.Converters
         {
             var worldDates = RoadWorldPosition(osm);
             bool isOneWay = IsOneWay(osm);
+            // "oneway=-1": one-way against the drawing direction, so the road runs the other way.
+            if (isOneWay && osm.Tags["oneway"] == "-1")
+                worldDates.Reverse();
             int forwardLanes = GetForwardLanes(osm, isOneWay);
-            int backwardLanes = GetBackwardLanes(osm);
+            int backwardLanes = GetBackwardLanes(osm, isOneWay, forwardLanes);
             float costMultiplier = _roadsConfig.GetCostModifier(osm);
             bool isTunnel = IsTunnel(osm);
             bool isBridge = IsBridge(osm);
@@ -48,8 +51,8 @@ namespace MapOperator.Runtime.Data.Converters
 
         private bool IsBridge(OsmRoad osm)
         {
-            // Any bridge tag counts, even "bridge=no".
-            return osm.Tags.ContainsKey("bridge");
+            // Any bridge tag but "bridge=no" counts.
+            return osm.Tags.TryGetValue("bridge", out string value) && value != "no";
         }
 
         private bool IsTunnel(OsmRoad osm)
@@ -69,8 +72,9 @@ namespace MapOperator.Runtime.Data.Converters
         {
             if (osm.Tags.TryGetValue("oneway", out string value))
             {
-                // Only "yes" counts, so "oneway=-1" or "true" is treated as two-way.
-                return value.Equals("yes", System.StringComparison.OrdinalIgnoreCase);
+                // "yes", "true" and "1" run along the drawing direction, "-1" against it.
+                return value.Equals("yes", System.StringComparison.OrdinalIgnoreCase) ||
+                       value.Equals("true", System.StringComparison.OrdinalIgnoreCase) || value == "1" || value == "-1";
             }
 
             return false;
@@ -84,22 +88,26 @@ namespace MapOperator.Runtime.Data.Converters
             osm.TryGetOsmValue("lanes:forward", int.TryParse, out onlyForward);
 
             // A one-way road takes the total "lanes" first. For example, lanes=3 and
-            // lanes:forward=2 gives 3. A two-way road uses only lanes:forward and ignores lanes.
+            // lanes:forward=2 gives 3. A two-way road takes lanes:forward, else the lanes of the
+            // total that lanes:backward leaves, else half the total (rounded up).
             if (isOneWay)
             {
                 return fromLanes > 0 ? fromLanes : onlyForward;
             }
             else
             {
-                return onlyForward;
+                osm.TryGetOsmValue("lanes:backward", int.TryParse, out int onlyBackward);
+                return onlyForward > 0 ? onlyForward : Mathf.Max(fromLanes - (onlyBackward > 0 ? onlyBackward : fromLanes / 2), 0);
             }
         }
 
-        private int GetBackwardLanes(OsmRoad osm)
+        private int GetBackwardLanes(OsmRoad osm, bool isOneWay, int forwardLanes)
         {
             osm.TryGetOsmValue("lanes:backward", int.TryParse, out int toLanes);
+            osm.TryGetOsmValue("lanes", int.TryParse, out int fromLanes);
 
-            return toLanes;
+            // A two-way road without lanes:backward takes the lanes of the total the forward ones leave.
+            return toLanes > 0 || isOneWay ? toLanes : Mathf.Max(fromLanes - forwardLanes, 0);
         }
 
         private List<Vector3> RoadWorldPosition(OsmRoad road)
