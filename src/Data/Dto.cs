@@ -128,12 +128,14 @@ namespace MapOperator.Runtime.Data
             }
 
             /// <summary>
-            /// Hashes the array reference, so two geometries equal by content can hash differently;
-            /// hash-based collections may treat them as distinct.
+            /// Hashes the points, as Equals compares them.
             /// </summary>
             public override int GetHashCode()
             {
-                return Points == null ? 0 : Points.GetHashCode();
+                if (Points == null) return 0;
+                var hash = new System.HashCode();
+                foreach (var point in Points) hash.Add(point);
+                return hash.ToHashCode();
             }
 
             #endregion
@@ -212,8 +214,12 @@ namespace MapOperator.Runtime.Data
 
             public override int GetHashCode()
             {
-                // Combines references, not contents, so equal polygons need not share a hash.
-                return System.HashCode.Combine(Holes, Polygon);
+                // Combines the contents' hashes, as Equals compares contents.
+                var hash = new System.HashCode();
+                hash.Add(Polygon);
+                if (Holes != null)
+                    foreach (var hole in Holes) hash.Add(hole);
+                return hash.ToHashCode();
             }
 
             #endregion

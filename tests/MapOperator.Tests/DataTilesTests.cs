@@ -97,6 +97,16 @@ namespace MapOperator.Tests
             Assert.Empty(mapData.DataTiles);
         }
 
+        [Fact]
+        public void AGeometryAndAPolygonEqualToAnotherAreOneKeyInAHashSet()
+        {
+            var ring = new OsmGeometry { Points = new[] { new GeoMetersCoordinates(0, 0), new GeoMetersCoordinates(10, 0), new GeoMetersCoordinates(0, 10) } };
+            var polygon = new OsmPolygon { Polygon = ring, Holes = new[] { (OsmGeometry)ring.Clone() } };
+
+            Assert.Single(new HashSet<OsmGeometry> { ring, (OsmGeometry)ring.Clone() });
+            Assert.Single(new HashSet<OsmPolygon> { polygon, (OsmPolygon)polygon.Clone() });
+        }
+
         private static ServersConfig AllServersDown()
         {
             ServersConfig config = ScriptableObject.CreateInstance<ServersConfig>();
