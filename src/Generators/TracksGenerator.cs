@@ -6,7 +6,6 @@ using MapOperator.Runtime.Data.ConvertedData;
 using MapOperator.Runtime.Data.Dto;
 using MapOperator.Runtime.Geography.PositionMappers;
 using MapOperator.Runtime.MapObjects;
-using MapOperator.Runtime.Utils.Async;
 using MapOperator.Runtime.Utils.Attributes;
 using MapOperator.Runtime.Utils.Extensions;
 using UnityEngine;

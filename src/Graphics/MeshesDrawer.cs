@@ -266,8 +266,8 @@ namespace MapOperator.Runtime.Graphics
             
             // Throws KeyNotFoundException when no instance has exactly this transform.
             int index = _matrixIndex[matrix];
-            _matrixIndex.Remove(matrix);
             
+            // RemoveAt drops the index entry.
             RemoveAt(index);
         }
         
