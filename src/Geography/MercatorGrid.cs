@@ -211,7 +211,7 @@ namespace MapOperator.Runtime.Geography
             float latitude = (float)realTileSize.South;
             // Ground width of the tile at its southern latitude: circumference · cos(lat) /
             // 2^zoom. At zoom 1 on the equator this is 20037508 m.
-            float realSizeInMeters = (float)(40075016.68557849 * Mathf.Cos(Mathf.Deg2Rad * latitude)) / Mathf.Pow(2,(float) geoTile.Zoom);
+            float realSizeInMeters = (float)(40075016.68557849 * Mathf.Cos(Mathf.Deg2Rad * latitude)) / Mathf.Pow(2, geoTile.Zoom);
 
             // The result is the square root of that width scaled by meterPerUnit, not the width
             // itself.

@@ -68,7 +68,7 @@ namespace MapOperator.Runtime.Geography.Coordinates
 
         public UnityEngine.Vector2 AsVector2()
         {
-            return new UnityEngine.Vector2((float) Mx, (float) My);
+            return new UnityEngine.Vector2(Mx, My);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace MapOperator.Runtime.Geography.PositionMappers
 
         public Vector3 ToUnitySpace(GeoMetersCoordinates geoMetersCoordinates)
         {
-            return new Vector3((float)geoMetersCoordinates.Mx, 0, (float)geoMetersCoordinates.My);
+            return new Vector3(geoMetersCoordinates.Mx, 0, geoMetersCoordinates.My);
         }
     }
 }
