@@ -26,7 +26,7 @@ namespace MapOperator.Runtime.Geography
             TileSize = tileSize;
             // Meters per pixel at zoom 0; with tile size 256 this is 40075016.69 / 256 ≈
             // 156543.03.
-            _initialResolution = 2 * 20037508.342789244 / TileSize;
+            _initialResolution = 2 * ORIGIN_SHIFT / TileSize;
             
             _initResDivine2 = _initialResolution / 2;
             _initResDivine4 = _initialResolution / 4;

@@ -90,7 +90,7 @@ namespace MapOperator.Runtime.Utils.Clipper
             // PolyTree overloads pass delta unchanged. Results are appended to output, which is
             // not cleared.
             var l = new List<List<IntPoint>>();
-            _clipperOffset.Execute(ref l, delta * 100000);
+            _clipperOffset.Execute(ref l, delta * ClipperConversions.Scale);
             output.AddRange(l.ToVector2Paths());
         }
 
