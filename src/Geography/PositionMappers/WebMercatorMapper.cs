@@ -32,10 +32,7 @@ namespace MapOperator.Runtime.Geography.PositionMappers
             var x = _mercatorGrid.TileSize * (geoMetersCoordinates.Mx - _startingGeoMetersCoordinates.Mx) / _resolution;
             var z = _mercatorGrid.TileSize * (geoMetersCoordinates.My - _startingGeoMetersCoordinates.My) / _resolution;
             
-            var resultX = (float)x;
-            var resultZ = (float)z;
-            
-            return new Vector3(resultX, 0, resultZ);
+            return new Vector3((float)x, 0, (float)z);
         }
 
         public float GetUnityTileSize(TmsGeoTileCoordinate coordinate)

@@ -28,8 +28,7 @@ namespace MapOperator.Runtime.Utils.Extensions
             BinaryFormatter bf = new BinaryFormatter();
             using (var memStream = new MemoryStream(bytes))
             {
-                var obj = bf.Deserialize(memStream);
-                return obj;
+                return bf.Deserialize(memStream);
             }
         }
     }

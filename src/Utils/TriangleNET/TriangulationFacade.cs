@@ -37,7 +37,6 @@ namespace MapOperator.Runtime.Utils.TriangleNET
                 new QualityOptions { MaximumArea = 30, MinimumAngle = 15 }, TriangulatorForType(triangulator));
 
             var vertCount = tMeshData.Vertices.Count;
-            var indexesCount = tMeshData.Triangles.Count;
 
             var vertices = new Vector3[vertCount];
             var textureCoords = new Vector2[vertCount];
