@@ -199,7 +199,7 @@ namespace MapOperator.Tests
         public void TriangulationOfSquareWithSquareHole()
         {
             var polygon = Square(0, 20, new[] { Square(5, 15) });
-            var mesh = TriangulationFacade.PolygonToMeshDraft(new[] { polygon }, TriangulatorType.Dwyer);
+            var mesh = TriangulationFacade.PolygonToMesh(new[] { polygon }, TriangulatorType.Dwyer);
             var vertices = mesh.vertices;
             var triangles = mesh.GetTriangles(0);
             Assert.NotEmpty(triangles);

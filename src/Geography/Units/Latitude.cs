@@ -17,7 +17,7 @@ namespace MapOperator.Runtime.Geography.Units
         /// The implicit cast to double lets it drop into math formulas directly; converting from
         /// double needs an explicit cast.
         /// </summary>
-        public static implicit operator double(Latitude longitude) => longitude.Lat;
+        public static implicit operator double(Latitude latitude) => latitude.Lat;
 
         public static explicit operator Latitude(double d) => new Latitude(d);
 

@@ -28,7 +28,7 @@ namespace MapOperator.Runtime.Utils.TriangleNET
             }
         }
 
-        public static UnityEngine.Mesh PolygonToMeshDraft(IEnumerable<Geometry.Polygon> basePolygon, TriangulatorType triangulator)
+        public static UnityEngine.Mesh PolygonToMesh(IEnumerable<Geometry.Polygon> basePolygon, TriangulatorType triangulator)
         {
             var polygon = TriangleNetPolygon(basePolygon);
             // Quality limits add extra points until no triangle exceeds area 30 or has an angle
