@@ -89,9 +89,9 @@ namespace MapOperator.Runtime.Utils.Clipper
             // Only this overload scales delta, by 100000, so 0.5 becomes 50000. The IntPoint and
             // PolyTree overloads pass delta unchanged. Results are appended to output, which is
             // not cleared.
-            var l = new List<List<IntPoint>>();
-            _clipperOffset.Execute(ref l, delta * ClipperConversions.Scale);
-            output.AddRange(l.ToVector2Paths());
+            var paths = new List<List<IntPoint>>();
+            _clipperOffset.Execute(ref paths, delta * ClipperConversions.Scale);
+            output.AddRange(paths.ToVector2Paths());
         }
 
         public void Offset(ref List<List<IntPoint>> output, double delta)
