@@ -26,11 +26,11 @@ namespace MapOperator.Runtime.Data.Converters
         /// </summary>
         public RoadData Convert(OsmRoad osm)
         {
-            var worldDates = RoadWorldPosition(osm);
+            var worldPositions = RoadWorldPosition(osm);
             bool isOneWay = IsOneWay(osm);
             // "oneway=-1": one-way against the drawing direction, so the road runs the other way.
             if (isOneWay && osm.Tags["oneway"] == "-1")
-                worldDates.Reverse();
+                worldPositions.Reverse();
             int forwardLanes = GetForwardLanes(osm, isOneWay);
             int backwardLanes = GetBackwardLanes(osm, isOneWay, forwardLanes);
             float costMultiplier = _roadsConfig.GetCostModifier(osm);
@@ -40,7 +40,7 @@ namespace MapOperator.Runtime.Data.Converters
 
             RoadData.ConvertedOsmRoadData roadData = new RoadData.ConvertedOsmRoadData(forwardLanes, backwardLanes, isOneWay, isTunnel, isBridge, layer);
             
-            return new RoadData(osm, worldDates, roadData, costMultiplier, _positionMapper, _roadsConfig.Thickness);
+            return new RoadData(osm, worldPositions, roadData, costMultiplier, _positionMapper, _roadsConfig.Thickness);
         }
 
         private int GetLayer(OsmRoad osm)

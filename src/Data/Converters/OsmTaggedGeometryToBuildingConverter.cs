@@ -42,7 +42,7 @@ namespace MapOperator.Runtime.Data.Converters
 
         public BuildingData Convert(OsmBuilding osm)
         {
-            UnitySpacePosition[] worldPositions = ConvertToUnityObjectDates(osm); // first is main actual building, rest here is sub-buildings
+            UnitySpacePosition[] worldPositions = ConvertToUnitySpacePositions(osm); // first is main actual building, rest here is sub-buildings
             
             // worldPositions[0] must exist, so a building without geometry throws here.
             Meter surface = GetSurface(worldPositions[0]);
@@ -59,12 +59,12 @@ namespace MapOperator.Runtime.Data.Converters
             RoofConfig roofConfig = new RoofConfig(roofType, height, _config.RoofsConfig, _positionMapper);
 
             bool buildingPart = CheckBuildingPart(osm);
-            var roadData = new BuildingData.OsmData(osm.OsmId, osm.ID, osm.Tags);
-            BuildingData[] subBuildings = GetSubBuildings(roadData, worldPositions, height, minHeight, roofConfig, buildingPart);
+            var osmData = new BuildingData.OsmData(osm.OsmId, osm.ID, osm.Tags);
+            BuildingData[] subBuildings = GetSubBuildings(osmData, worldPositions, height, minHeight, roofConfig, buildingPart);
 
             var geometryData = new BuildingData.GeometryData(worldPositions[0], height, minHeight, surface);
             
-            var building = new BuildingData(roadData, geometryData, roofConfig, subBuildings, buildingPart, _usedPoiProvider);
+            var building = new BuildingData(osmData, geometryData, roofConfig, subBuildings, buildingPart, _usedPoiProvider);
 
             // Color is set later on the main thread, so the returned building has its default
             // color until the next update runs.
@@ -102,7 +102,7 @@ namespace MapOperator.Runtime.Data.Converters
             return _positionMapper.MetricUnits.WorldUnitsToMeter(unitySpacePosition.FoundationPolygon.Surface);
         }
 
-        private UnitySpacePosition[] ConvertToUnityObjectDates(OsmBuilding osmTaggedWay)
+        private UnitySpacePosition[] ConvertToUnitySpacePositions(OsmBuilding osmTaggedWay)
         {
             UnitySpacePosition[] worldPolygon = new UnitySpacePosition[osmTaggedWay.Geometry.Length];
             for (int i = 0; i < worldPolygon.Length; i++)

@@ -49,7 +49,7 @@ namespace MapOperator.Runtime.Data.Converters.OverpassDataConverters
             
             // Rings are normalized so a positive shoelace sum gets reversed and all rings end up
             // with the same winding.
-            if (IsCv(coords))
+            if (IsClockwise(coords))
             {
                 coords.Reverse();
             }
@@ -65,7 +65,7 @@ namespace MapOperator.Runtime.Data.Converters.OverpassDataConverters
         /// point back to the first. A positive sum means clockwise with y pointing up. It returns
         /// false for fewer than two points.
         /// </summary>
-        public static bool IsCv(List<GeoMetersCoordinates> coords)
+        public static bool IsClockwise(List<GeoMetersCoordinates> coords)
         {
             double accumulator = 0;
             for (int i = 0; i < coords.Count; ++i)
