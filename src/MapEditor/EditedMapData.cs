@@ -134,18 +134,18 @@ namespace MapOperator.Runtime.MapEditor
 
         public void SaveData()
         {
-            foreach (var relation in _data.Values)
+            foreach (var tileData in _data.Values)
             {
-                var path = GetPath(relation.GoogleGeoTileCoordinate);
-                relation.Save(path);
+                var path = GetPath(tileData.GoogleGeoTileCoordinate);
+                tileData.Save(path);
 
-                if (!relation.ContainsData())
+                if (!tileData.ContainsData())
                 {
                     File.Delete(path);
                     continue;
                 }
                 
-                relation.Save(path);
+                tileData.Save(path);
             }
         }
 

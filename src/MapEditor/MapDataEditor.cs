@@ -26,9 +26,9 @@ namespace MapOperator.Runtime.MapEditor
             
             // Generators add from worker threads while created objects look up from the main thread.
             lock (_dataTileEditors)
-            foreach (var dataTileEditors in _dataTileEditors.Values)
+            foreach (var tileEditor in _dataTileEditors.Values)
             {
-                if (dataTileEditors.TryGet(id, out result))
+                if (tileEditor.TryGet(id, out result))
                     return true;
             }
 
@@ -45,8 +45,8 @@ namespace MapOperator.Runtime.MapEditor
             if (dataTileEditor.TryGet<OsmObject>(osmObject.ID, out _))
                 return false;
             
-            foreach (var dataTileEditors in _dataTileEditors.Values)
-                dataTileEditors.Remove(osmObject);
+            foreach (var tileEditor in _dataTileEditors.Values)
+                tileEditor.Remove(osmObject);
             
             dataTileEditor.Add(osmObject);
             return true;
@@ -55,8 +55,8 @@ namespace MapOperator.Runtime.MapEditor
 
         public bool Remove<T>(T osmObject) where T : OsmObject
         {
-            foreach (var dataTileEditors in _dataTileEditors.Values)
-                dataTileEditors.Remove(osmObject);
+            foreach (var tileEditor in _dataTileEditors.Values)
+                tileEditor.Remove(osmObject);
 
             return true;
         }

@@ -61,10 +61,10 @@ namespace MapOperator.Runtime.Providers
                             "MessagePackError - Make sure your target API is set to .NET 4 or higher: " +
                             ResultHandler + " - " + e);
                     }
-                    else if (e is FailedToDownloadException e1)
+                    else if (e is FailedToDownloadException downloadException)
                     {
                         Debug.LogWarning(e);
-                        return new ServerResult<T>(default, ResponseStatus.Error, e1.Code);
+                        return new ServerResult<T>(default, ResponseStatus.Error, downloadException.Code);
                     }
                     else
                     {

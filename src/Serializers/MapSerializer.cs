@@ -48,7 +48,7 @@ namespace MapOperator.Runtime.Serializers
             }
 
             // Stored type names are resolved only within the assembly holding MapGenerator.
-            var typeData = typeof(MapGenerator).Assembly;
+            var assembly = typeof(MapGenerator).Assembly;
             string path = null;
 
             try
@@ -68,7 +68,7 @@ namespace MapOperator.Runtime.Serializers
                         // read until the stream ends.
                         while (fs.Position < fs.Length)
                         {
-                            var type = typeData.GetType(reader.ReadString());
+                            var type = assembly.GetType(reader.ReadString());
                             var length = reader.ReadInt32();
                             var data = reader.ReadBytes(length);
                             if (data.Length != length)

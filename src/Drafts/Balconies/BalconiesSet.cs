@@ -15,8 +15,8 @@ namespace MapOperator.Runtime.Drafts.Balconies
         private void OnValidate()
         {
             // A null array or null element throws during validation.
-            foreach (var bench in balconies)
-                bench.OnValidate();
+            foreach (var balcony in balconies)
+                balcony.OnValidate();
         }
     }
 }

@@ -25,8 +25,8 @@ namespace MapOperator.Runtime.Drafts.Tombstones
         /// </summary>
         private void OnValidate()
         {
-            foreach (var bench in tombstones)
-                bench.OnValidate();
+            foreach (var tombstone in tombstones)
+                tombstone.OnValidate();
         }
     }
 }
