@@ -83,16 +83,14 @@ namespace MapOperator.Runtime.Data
 
         public bool Equals(KeyValuePair<string, string> other)
         {
-            OsmTag temp = new OsmTag(other.Key, other.Value);
-            return Equals(temp);
+            return Equals(new OsmTag(other.Key, other.Value));
         }
 
         public override bool Equals(object obj)
         {
             if (obj is OsmTag)
             {
-                OsmTag temp = (OsmTag)obj;
-                return Equals(temp);
+                return Equals((OsmTag)obj);
             }
 
             return false;

@@ -15,8 +15,7 @@ namespace MapOperator.Runtime.Databases
         /// </summary>
         public bool TryGet(string id, out GameObject obj)
         {
-            var b = _idToObject.TryGetValue(id, out obj);
-            return b;
+            return _idToObject.TryGetValue(id, out obj);
         }
 
         /// <summary>

@@ -19,8 +19,6 @@ namespace MapOperator.Runtime.Configs.Lands
             var meshFilter = gameObject.GetComponent<MeshFilter>();
             meshFilter.mesh = data.GetMeshDraft()?.ToMesh();
 
-            var meshRenderer = gameObject.GetComponent<MeshRenderer>();
-            
             return gameObject;
         }
     }

@@ -23,27 +23,22 @@ namespace MapOperator.Runtime.Configs.Tiles
         {
             // Tile x, y and zoom are sent as query parameters; custom parameters are appended
             // after them.
-            URLParameters parameters
-                = new URLParameters.Builder(RequestSpecification.Request)
+            return new URLParameters.Builder(RequestSpecification.Request)
                     .AddParameter("tx", geoTile.Tx)
                     .AddParameter("ty", geoTile.Ty)
                     .AddParameter("zoom", geoTile.Zoom)
                     .AddCustomParameters(RequestSpecification.CustomParameters)
                     .Build();
-
-            return parameters;
         }
         
         private URLDirectory GetURLDirectory(GoogleTile geoTile)
         {
             // Cache file name is zoom_tx_ty.msgp under a folder named after the request, e.g. zoom
             // 15, tx 100, ty 200 gives 15_100_200.msgp.
-            URLDirectory request
-                = new URLDirectory.Builder(geoTile.Zoom + "_" + geoTile.Tx
+            return new URLDirectory.Builder(geoTile.Zoom + "_" + geoTile.Tx
                                             + "_" + geoTile.Ty + ".msgp")
                     .AddDirectory(RequestSpecification.Request)
                     .Build();
-            return request;
         }
     }
 }

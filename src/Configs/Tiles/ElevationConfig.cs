@@ -47,27 +47,22 @@ namespace MapOperator.Runtime.Configs.Tiles
 
         public URLParameters GetURLParameters(GoogleTile geoTile)
         {
-            URLParameters parameters
-                = new URLParameters.Builder(RequestSpecification.Request)
+            return new URLParameters.Builder(RequestSpecification.Request)
                     .AddParameter("tx", geoTile.Tx)
                     .AddParameter("ty", geoTile.Ty)
                     .AddParameter("zoom", geoTile.Zoom)
                     .AddCustomParameters(RequestSpecification.CustomParameters)
                     .Build();
-            return parameters;
         }
 
         private URLDirectory GetURLDirectory(GoogleTile geoTile)
         {
             // Elevation tiles share the zoom_tx_ty.msgp naming, so they stay apart from data tiles
             // only by the request folder.
-            URLDirectory request
-                = new URLDirectory.Builder(geoTile.Zoom + "_" + geoTile.Tx
+            return new URLDirectory.Builder(geoTile.Zoom + "_" + geoTile.Tx
                                            + "_" + geoTile.Ty + ".msgp")
                     .AddDirectory(RequestSpecification.Request)
                     .Build();
-
-            return request;
         }
     }
 }

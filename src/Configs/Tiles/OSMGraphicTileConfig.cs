@@ -19,13 +19,10 @@ namespace MapOperator.Runtime.Configs.Tiles
         public URLDirectory GetDirectoryRequest(GoogleTile geoTile)
         {
             // Builds zoom/tx/ty.png, e.g. zoom 15, tx 100, ty 200 gives 15/100/200.png.
-            URLDirectory request
-                = new URLDirectory.Builder(geoTile.Ty + ".png")
+            return new URLDirectory.Builder(geoTile.Ty + ".png")
                     .AddDirectory(geoTile.Zoom.ToString())
                     .AddDirectory(geoTile.Tx.ToString())
                     .Build();
-
-            return request;
         }
     }
 }

@@ -32,14 +32,12 @@ namespace MapOperator.Runtime.Configs.Tiles
         {
             // Bounds are converted from the tile via its TMS coordinate.
             MercatorGrid.GeoExtent tileBounds =  MercatorGrid.TileLatLonBounds(geoTile.GetTsmCoordinate());
-            URLParameters parameters
-                = new URLParameters.Builder(RequestSpecification.Request)
+            return new URLParameters.Builder(RequestSpecification.Request)
                     .AddParameter("bbox", tileBounds.West.ToString(CultureInfo.InvariantCulture)+','+
                                           tileBounds.South.ToString(CultureInfo.InvariantCulture)+','+
                                           tileBounds.East.ToString(CultureInfo.InvariantCulture)+','+
                                           tileBounds.North.ToString(CultureInfo.InvariantCulture))
                     .Build();
-            return parameters;
         }
     }
 }

@@ -21,29 +21,24 @@ namespace MapOperator.Runtime.Configs.Tiles
         {
             // The style parameter is added so different styles produce different images for the
             // same tile.
-            URLParameters parameters
-                = new URLParameters.Builder(RequestSpecification.Request)
+            return new URLParameters.Builder(RequestSpecification.Request)
                     .AddParameter("tx", geoTile.Tx)
                     .AddParameter("ty", geoTile.Ty)
                     .AddParameter("zoom", geoTile.Zoom)
                     .AddParameter("style", GetStyle(geoTile.Zoom))
                     .AddCustomParameters(RequestSpecification.CustomParameters)
                     .Build();
-            return parameters;
         }
 
         private URLDirectory GetURLDirectory(GoogleTile geoTile)
         {
             // Style is a subfolder so cached images of different styles never overwrite each
             // other.
-            URLDirectory request
-                = new URLDirectory.Builder(geoTile.Zoom + "_" + geoTile.Tx
+            return new URLDirectory.Builder(geoTile.Zoom + "_" + geoTile.Tx
                                            + "_" + geoTile.Ty + ".png")
                     .AddDirectory(RequestSpecification.Request)
                     .AddDirectory(GetStyle(geoTile.Zoom))
                     .Build();
-
-            return request;
         }
 
         /// <summary>

@@ -27,10 +27,8 @@ namespace MapOperator.Runtime.Data.Converters
             foreach (var geometry in osm.Geometry)
             {
                 UnitySpacePosition worldPolygon = geometry.ToUnityObjectData(_positionMapper, tolerance, true);
-                var osmData = new LandData(osm.OsmId, osm.ID, osm.Tags, osm.Area, worldPolygon);
-                
                 // Lazy: nothing is converted until the result is enumerated.
-                yield return osmData;
+                yield return new LandData(osm.OsmId, osm.ID, osm.Tags, osm.Area, worldPolygon);
             }
         }
     }

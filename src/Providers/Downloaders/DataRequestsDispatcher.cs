@@ -17,8 +17,7 @@ namespace MapOperator.Runtime.Providers.Downloaders
         
         public async Task<URLResponse> GetURLResponse(URLRequest request, CancellationToken token)
         {
-            var response = await _requestsDispatcher.GetURLResponse(request, token);
-            return response;
+            return await _requestsDispatcher.GetURLResponse(request, token);
         }
     }
 }
