@@ -80,7 +80,7 @@ namespace MapOperator.Runtime.Providers.Downloaders
                     // so the waiting caller is released and ValidateResponse rejects it.
                     webRequest.Response = webRequest.IsTexture
                         ? new URLTextureResponse(www.responseCode, null)
-                        : new URLResponse(null, (int) www.responseCode);
+                        : new URLResponse(null, www.responseCode);
                 }
                 else
                 {
