@@ -25,7 +25,7 @@ using Xunit;
 
 namespace MapOperator.Tests
 {
-    /// <summary>Data tiles over the OSM and the data-tile stand-ins, kept on disk, and server failover (issue 3).</summary>
+    /// <summary>Data tiles over the OSM and the data-tile stand-ins, kept on disk, and server failover.</summary>
     public class DataTilesTests
     {
         private static readonly XElement Town = XDocument.Load(Path.Combine(StandInServers.DataFolder, "town.osm")).Root;

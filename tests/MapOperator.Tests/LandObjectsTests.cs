@@ -21,7 +21,7 @@ using TileStats = MapOperator.Runtime.Data.Dto.TileStats;
 
 namespace MapOperator.Tests
 {
-    /// <summary>Land objects and street furniture (issue 9) through the sample map's generation of the town.</summary>
+    /// <summary>Land objects and street furniture through the sample map's generation of the town.</summary>
     [Collection(nameof(GeneratedTown))]
     public class LandObjectsTests(GeneratedTown town)
     {

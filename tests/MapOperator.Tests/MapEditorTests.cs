@@ -23,7 +23,7 @@ using Xunit;
 
 namespace MapOperator.Tests
 {
-    /// <summary>Editing loaded map data, per-tile edit overlays, and save and load modes (issue 12).</summary>
+    /// <summary>Editing loaded map data, per-tile edit overlays, and save and load modes.</summary>
     public class MapEditorTests
     {
         [Fact]

@@ -27,7 +27,7 @@ using Xunit;
 
 namespace MapOperator.Tests
 {
-    /// <summary>Roads and navigation (issue 6) through the sample map's generation of the town.</summary>
+    /// <summary>Roads and navigation through the sample map's generation of the town.</summary>
     [Collection(nameof(GeneratedTown))]
     public class RoadsTests(GeneratedTown town)
     {
