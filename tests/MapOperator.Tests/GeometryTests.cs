@@ -102,7 +102,7 @@ namespace MapOperator.Tests
             // Offsetting by 1 grows the L to (22 x 22 minus its 10 x 10 notch) with mitered corners.
             var grown = GeometryUtility.OffsetPolygon(polygon.Nodes, 1f);
             Assert.Equal(384f, GeometryUtility.GetArea(grown), 0);
-            var shrunk = PathOffsetter.Offset((IList<Vector2>)polygon.Nodes, -1f);
+            var shrunk = PathOffsetter.Offset(polygon.Nodes, -1f);
             Assert.Single(shrunk);
             Assert.Equal(224f, GeometryUtility.GetArea(shrunk[0]), 0);
 

@@ -235,7 +235,7 @@ namespace MapOperator.Packages.ClipperLib
             PolyFillType subjFillType = PolyFillType.pftEvenOdd, PolyFillType clipFillType = PolyFillType.pftEvenOdd)
         {
             var closed = new C2.Paths64();
-            bool ok = _clipper.Execute(ClipperConvert.Clip(clipType), (C2.FillRule)(int)subjFillType, closed);
+            bool ok = _clipper.Execute(ClipperConvert.Clip(clipType), (C2.FillRule)subjFillType, closed);
             solution.Clear();
             foreach (C2.Path64 path in closed) solution.Add(ClipperConvert.ToIntPoints(path));
             return ok;
@@ -246,7 +246,7 @@ namespace MapOperator.Packages.ClipperLib
         {
             var tree = new C2.PolyTree64();
             var open = new C2.Paths64();
-            bool ok = _clipper.Execute(ClipperConvert.Clip(clipType), (C2.FillRule)(int)subjFillType, tree, open);
+            bool ok = _clipper.Execute(ClipperConvert.Clip(clipType), (C2.FillRule)subjFillType, tree, open);
             polytree.Load(tree, open);
             return ok;
         }

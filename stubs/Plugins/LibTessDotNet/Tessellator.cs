@@ -181,7 +181,7 @@ namespace MapOperator.Packages.LibTessDotNet
                 clipper.PreserveCollinear = true;
                 clipper.AddSubject(paths);
                 var region = new Paths64();
-                clipper.Execute(ClipType.Union, (FillRule)(int)windingRule, region);
+                clipper.Execute(ClipType.Union, (FillRule)windingRule, region);
 
                 var outAt = new Dictionary<Point64, int>();
                 int VertexOf(Point64 pt)
