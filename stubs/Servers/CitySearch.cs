@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
+using MapOperator.Runtime.Data;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -74,7 +75,7 @@ namespace MapOperator.Servers
                 || !double.TryParse(lon, NumberStyles.Float, CultureInfo.InvariantCulture, out double longitude)
                 || Math.Abs(latitude) > 90 || Math.Abs(longitude) > 180)
             {
-                return Results.Json(new { cities = Array.Empty<object>(), status = 2, version = "1" }, JsonOptions, statusCode: 400);
+                return Results.Json(new { cities = Array.Empty<object>(), status = ResponseStatus.Error, version = "1" }, JsonOptions, statusCode: 400);
             }
 
             var near = cities
@@ -96,7 +97,7 @@ namespace MapOperator.Servers
                 })
                 .ToArray();
 
-            return Results.Json(new { cities = near, status = near.Length > 0 ? 0 : 1, version = "1" }, JsonOptions);
+            return Results.Json(new { cities = near, status = near.Length > 0 ? ResponseStatus.Ok : ResponseStatus.NotFound, version = "1" }, JsonOptions);
         }
 
         private static object Feature(City city, double relevance, string language)

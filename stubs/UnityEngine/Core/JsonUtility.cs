@@ -82,7 +82,7 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        private const int MaxDepth = 10;
+        internal const int MaxDepth = 10;
         private static readonly ConcurrentDictionary<Type, (FieldInfo[] list, Dictionary<string, FieldInfo> byName)> s_Members =
             new ConcurrentDictionary<Type, (FieldInfo[], Dictionary<string, FieldInfo>)>();
 

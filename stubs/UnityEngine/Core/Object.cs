@@ -178,7 +178,7 @@ namespace UnityEngine
         {
             if (value == null || value is string || value is Object) return Remap(value, map);
             var type = value.GetType();
-            if (type.IsPrimitive || type.IsEnum || depth > 10) return value;
+            if (type.IsPrimitive || type.IsEnum || depth > JsonUtility.MaxDepth) return value;
             if (value is IList list && SerializationRules.TryGetElementType(type, out var element))
             {
                 var copy = type.IsArray ? Array.CreateInstance(element, list.Count) : (IList)Activator.CreateInstance(type);
