@@ -77,10 +77,10 @@ namespace MapOperator.Tests
             Assert.InRange(driveways.childCount, 1, entrances.Count);
             for (int i = 0; i < driveways.childCount; i++)
             {
-                var go = driveways.GetChild(i);
-                Vector2 start = XZ(go.position);
+                var driveway = driveways.GetChild(i);
+                Vector2 start = XZ(driveway.position);
                 var entrance = entrances.Single(e => Vector2.Distance(XZ(e.Position), start) < 0.01f);
-                Vector3[] corners = go.GetComponent<MeshFilter>().sharedMesh.vertices;
+                Vector3[] corners = driveway.GetComponent<MeshFilter>().sharedMesh.vertices;
                 Vector2 along = XZ((corners[2] + corners[3]) * 0.5f);
                 Vector2 toRoad = XZ(entrance.GetNearestRoadPoint()) - start;
                 Assert.True(Vector2.Dot(along.normalized, toRoad.normalized) > 0.999f);
@@ -183,9 +183,9 @@ namespace MapOperator.Tests
             Assert.True(banners.childCount > 0);
             for (int i = 0; i < banners.childCount; i++)
             {
-                var go = banners.GetChild(i);
-                Assert.False(string.IsNullOrEmpty(go.GetComponent<TMPro.TextMeshPro>().text));
-                Vector2 at = XZ(go.position);
+                var banner = banners.GetChild(i);
+                Assert.False(string.IsNullOrEmpty(banner.GetComponent<TMPro.TextMeshPro>().text));
+                Vector2 at = XZ(banner.position);
                 var building = Buildings.OrderBy(b => b.Data.ContainsPoint(at) ? 0 : WallDistance(b, at)).First();
                 // Every building of the town with a point of interest has a wall long enough for its banners: they stand just off it.
                 Segment2 longest = building.Data.UnitySpacePosition.FoundationPolygon.GetLongestEdge();
