@@ -55,7 +55,7 @@ namespace MapOperator.Runtime.Generators
 
             for (int i = 0; i < _drivewaysData.Count; i++)
             {
-                Progress = (float)i / (float)_drivewaysData.Count;
+                Progress = (float)i / _drivewaysData.Count;
                 await CreateDriveway(_drivewaysData[i], token);
             }
 

@@ -58,7 +58,7 @@ namespace MapOperator.Runtime.Generators.Navigation
         {
             // The model faces away from the road inside the tunnel. The height is dropped so it
             // stays level; two points at the same place give a zero vector.
-            var rotation = Quaternion.LookRotation(((Vector3)(point - nextRoadPoint)).SetY(0));
+            var rotation = Quaternion.LookRotation((point - nextRoadPoint).SetY(0));
 
             Tunnel tunnel = new Tunnel(point, rotation, _positionMapper.MetricUnits, _tunnelsConfig.TunnelPrefab);
             tunnel.GameObjectParent = _parent;

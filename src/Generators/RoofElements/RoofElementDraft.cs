@@ -75,7 +75,7 @@ namespace MapOperator.Runtime.Generators.RoofElements
         /// </summary>
         public Vector3 GetSize(MetricUnits metricUnits)
         {
-            var roofSize = Vector3.Scale(bounds.size, (Vector3) metricUnits.MeterToWorldUnits(GetScale())) +
+            var roofSize = Vector3.Scale(bounds.size, metricUnits.MeterToWorldUnits(GetScale())) +
                            offset.AsWorldUnits(metricUnits);
 
             if (roofSize.x > roofSize.z)

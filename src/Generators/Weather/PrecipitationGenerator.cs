@@ -109,7 +109,7 @@ namespace MapOperator.Runtime.Generators.Weather
 
             for (var i = 0; i < prec.Length; i++)
             {
-                prec[i] *= -Mathf.Pow(i / (float)half - 1, 8) + 1;
+                prec[i] *= -Mathf.Pow(i / half - 1, 8) + 1;
             }
         }
     }
