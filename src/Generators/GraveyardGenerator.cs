@@ -209,11 +209,10 @@ namespace MapOperator.Runtime.Generators
         private Tombstone CreateTombstone(Vector3 position, Random random, float? rotation = null)
         {
             MapObjectDraft tombstoneDraft = GetRandomTombstone(ref random);
-            Vector3 tombPos = new Vector3(position.x, position.y, position.z);
             // A missing rotation is replaced by a random angle.
             rotation ??= random.NextFloat(0, 360);
             Meter tombScale = random.NextMeter(tombstoneDraft.MINSize, tombstoneDraft.MAXSize);
-            return new Tombstone(tombstoneDraft, tombPos, tombScale, rotation.Value, PositionMapper.MetricUnits)
+            return new Tombstone(tombstoneDraft, position, tombScale, rotation.Value, PositionMapper.MetricUnits)
             {
                 GameObjectParent = GraveyardParent,
             };

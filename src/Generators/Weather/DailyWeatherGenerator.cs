@@ -51,7 +51,7 @@ namespace MapOperator.Runtime.Generators.Weather
             var windDir = _windGenerator.GetWindDirection(windRng);
             var clouds = _cloudsGenerator.Generate(day.Month - 1, temp, prec, windSpeed, day.GetRngForDay(_seed));
             
-            var weather = new DailyWeather(day)
+            return new DailyWeather(day)
             {
                 Precipitation = prec,
                 Temperature = temp,
@@ -59,8 +59,6 @@ namespace MapOperator.Runtime.Generators.Weather
                 WindDir = windDir,
                 Clouds = clouds
             };
-
-            return weather;
         }
 
         public DailyWeather GetWeatherFromTrend(WeatherTrend weatherTrend, int day)
@@ -82,7 +80,7 @@ namespace MapOperator.Runtime.Generators.Weather
             var windDir = _windGenerator.GetWindDirection(windRng);
             var clouds = _cloudsGenerator.Generate(date.Month - 1, temp, prec, windSpeed, windRng, startingClouds, endingClouds);
 
-            var weather = new DailyWeather(date)
+            return new DailyWeather(date)
             {
                 Precipitation = prec,
                 Temperature = temp,
@@ -90,8 +88,6 @@ namespace MapOperator.Runtime.Generators.Weather
                 WindDir = windDir,
                 Clouds = clouds
             };
-            
-            return weather;
         }
         
         /// <summary>

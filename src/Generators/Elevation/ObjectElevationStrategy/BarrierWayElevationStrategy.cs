@@ -44,11 +44,10 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
 
             foreach (var barrierSegment in barrierSegments)
             {
-                var barrierSeg = barrierSegment;
-                var fill = barrier.GetFill(barrierSeg);
+                var fill = barrier.GetFill(barrierSegment);
                 
-                bool exist = elevation.GetElevationForPoint(barrierSeg.b.ToVector3XZ(), out float h);
-                bool exist1 = elevation.GetElevationForPoint(barrierSeg.a.ToVector3XZ(), out float h1);
+                bool exist = elevation.GetElevationForPoint(barrierSegment.b.ToVector3XZ(), out float h);
+                bool exist1 = elevation.GetElevationForPoint(barrierSegment.a.ToVector3XZ(), out float h1);
 
                 // A segment is tilted only when it has a fill and both of its end points lie on
                 // the grid.
@@ -58,8 +57,8 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
                     {
                         if (exist1)
                         {
-                            var vec = new Vector3(barrierSeg.b.x, h, barrierSeg.b.y);
-                            var vec1 = new Vector3(barrierSeg.a.x, h1, barrierSeg.a.y); 
+                            var vec = new Vector3(barrierSegment.b.x, h, barrierSegment.b.y);
+                            var vec1 = new Vector3(barrierSegment.a.x, h1, barrierSegment.a.y); 
                             
                             var segment3 = new Segment3(vec,
                                 vec1);
@@ -68,7 +67,7 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
                             var rot = Quaternion.LookRotation(segment3.Direction, Vector3.up);
                             var scl = fill.Item3;
                             
-                            barrier.UpdateFill(barrierSeg, pos, rot, scl);
+                            barrier.UpdateFill(barrierSegment, pos, rot, scl);
                         }
                     }
                 }

@@ -43,8 +43,7 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
             // ground; on slopes the uphill side sinks into the terrain instead.
             if (minElevation != null)
             {
-                float newElevation = minElevation.Value;
-                MoveBuildingUp(building, newElevation);
+                MoveBuildingUp(building, minElevation.Value);
             }
         }
 

@@ -51,19 +51,16 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
         {
             List<MeshEdgeHelpers.Edge> sortedEdges = MeshEdgeHelpers.SortEdges(MeshEdgeHelpers.FindBoundary(MeshEdgeHelpers.GetEdges(mesh.triangles)));
             List<List<Vector2>> edgesLists = new List<List<Vector2>>{new List<Vector2>{mesh.vertices[sortedEdges[0].v1].ToVector2XZ()}};
-            // This is the same list object as edgesLists, so the first loop already holds the
-            // first vertex.
-            List<List<Vector2>> listsToAdd = edgesLists;
             for (int i = 1; i < sortedEdges.Count; i++)
             {
                 if (!HasSamePoint(sortedEdges[i - 1], sortedEdges[i]))
                 {
-                    listsToAdd.Add(new List<Vector2>());
+                    edgesLists.Add(new List<Vector2>());
                 }
-                listsToAdd[^1].Add(mesh.vertices[sortedEdges[i].v1].ToVector2XZ());
+                edgesLists[^1].Add(mesh.vertices[sortedEdges[i].v1].ToVector2XZ());
             }
 
-            return listsToAdd;
+            return edgesLists;
         }
 
         private bool HasSamePoint(MeshEdgeHelpers.Edge edge1, MeshEdgeHelpers.Edge edge2)

@@ -182,8 +182,7 @@ namespace MapOperator.Runtime.Generators.RoofElements.GenerateStrategics
 
             // Only the yaw is kept, so the element stays upright whatever pitch the look rotation
             // has.
-            look = Quaternion.Euler(0, look.eulerAngles.y, 0);
-            return look;
+            return Quaternion.Euler(0, look.eulerAngles.y, 0);
         }
 
         /// <summary>
@@ -278,8 +277,7 @@ namespace MapOperator.Runtime.Generators.RoofElements.GenerateStrategics
         {
             // The nearest point is on the infinite line, so it can lie beyond the segment's ends.
             Line2 line = new Line2(start, direction);
-            Vector2 nearestPoint = line.NearestPoint(position);
-            return nearestPoint;
+            return line.NearestPoint(position);
         }
 
         private bool IsIntersecting(Bounds bounds)
