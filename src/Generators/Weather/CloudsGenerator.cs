@@ -42,8 +42,8 @@ namespace MapOperator.Runtime.Generators.Weather
             float start = startingValue ?? value;
             // The ramp is divided by 24 steps, so the last hour stops one step short of the end
             // value. For example, start 20 and end 44 give a delta of 1 and a last value of 43.
-            float delta = ((endingValue ?? value) - start) / 24;
-            return FloatArrays.CreateAndFill(24, start, delta);
+            float delta = ((endingValue ?? value) - start) / DailyWeather.DIV;
+            return FloatArrays.CreateAndFill(DailyWeather.DIV, start, delta);
         }
 
         public void ApplyOtherConditions(float[] clouds, float[] temp, float[] prec, Random rng)

@@ -74,7 +74,7 @@ namespace MapOperator.Runtime.Generators.Weather
 
             // Trend precipitation is stored with hour 0 as trend day 1, hence the shift by one
             // day; day 0 and the last day are anchors and never reach here.
-            var prec = weatherTrend.TrendPrecipitation.Skip((day - 1) * 24).Take(24).ToArray();
+            var prec = weatherTrend.TrendPrecipitation.Skip((day - 1) * DailyWeather.DIV).Take(DailyWeather.DIV).ToArray();
             var temp =  _tempGenerator.Generate(date.Month - 1, prec, windRng, startingTemp, endingTemp);
             var windSpeed = _windGenerator.GetWindSpeed(date.Month - 1, windRng);
             var windDir = _windGenerator.GetWindDirection(windRng);

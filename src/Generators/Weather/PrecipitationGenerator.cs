@@ -42,7 +42,7 @@ namespace MapOperator.Runtime.Generators.Weather
                 return GetPrecipitation(monthIndex, rng, days, wetDays);
             }
 
-            return FloatArrays.CreateAndFill(24 * days, 0);
+            return FloatArrays.CreateAndFill(DailyWeather.DIV * days, 0);
         }
 
         public float[] GetPrecipitation(int monthIndex, Random rng, int days, int wetDays)
@@ -61,7 +61,7 @@ namespace MapOperator.Runtime.Generators.Weather
         {
             // Starting at a constant 10 keeps values positive before noise, so the fitting pass
             // has a shape to subtract from.
-            var prec = FloatArrays.CreateAndFill(24 * days, 10);
+            var prec = FloatArrays.CreateAndFill(DailyWeather.DIV * days, 10);
 
             prec.ApplyNoise(config.precNoiseDelta, rng.NextFloat(0, 1000), rng.NextFloat(0, 1000),
                 (x) => config.precNoiseMultiplier);

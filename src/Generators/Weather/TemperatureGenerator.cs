@@ -48,7 +48,7 @@ namespace MapOperator.Runtime.Generators.Weather
                 // shifted by -24 so the night runs continuously across midnight.
                 if (i < DAY_START || i > DAY_END)
                 {
-                    tmp[i] = AmpModifier(tmp[i], amp, i > DAY_END ? i - 24 : i, NightFunc);
+                    tmp[i] = AmpModifier(tmp[i], amp, i > DAY_END ? i - DailyWeather.DIV : i, NightFunc);
                 }
                 else
                 {
@@ -66,9 +66,9 @@ namespace MapOperator.Runtime.Generators.Weather
 
             var start = startingValue ?? value;
             // Linear ramp over 24 hours from start to end; with no end point the ramp is flat.
-            var step = ((endingValue ?? value) - start)/24;
+            var step = ((endingValue ?? value) - start)/DailyWeather.DIV;
 
-            return FloatArrays.CreateAndFill(24, start, step);
+            return FloatArrays.CreateAndFill(DailyWeather.DIV, start, step);
         }
 
         private float AmpModifier(float tmp, float amp, int i, Func<int, float> ampFunc)
@@ -106,7 +106,7 @@ namespace MapOperator.Runtime.Generators.Weather
         private float FrostApplyFunc(int x)
         {
             // Quartic bump on the hour index: 1 at midday (11.5) and 0 at hours 0 and 23.
-            return -Mathf.Pow(Mathf.Pow(x / ((24 - 1) / 2f) - 1, 2), 2) + 1;
+            return -Mathf.Pow(Mathf.Pow(x / ((DailyWeather.DIV - 1) / 2f) - 1, 2), 2) + 1;
         }
         
         private void ApplyPercipitationToTemperature(float[] temp, float[] prec)

@@ -28,7 +28,7 @@ namespace MapOperator.Runtime.Generators.Weather
             var avgValue = climate.WindSpeed[monthIndex];
             avgValue *= rng.NextFloat(config.minWindSpeedMultiplier, config.maxWindSpeedMultiplier);
             
-            var arr = FloatArrays.CreateAndFill(24, avgValue);
+            var arr = FloatArrays.CreateAndFill(DailyWeather.DIV, avgValue);
             
             arr.ApplyNoise(config.windSpeedNoiseDelta, rng.NextFloat(0, 1000), rng.NextFloat(0, 1000),
                 (x) => config.windSpeedNoiseMultiplier * DailyFunc(x));
@@ -48,7 +48,7 @@ namespace MapOperator.Runtime.Generators.Weather
         {
             // Weight 1 at hour 11.5 that falls toward the ends, about 0.9 at hours 0 and 23 since
             // the divisor 13 is wider than half the day.
-            return -Mathf.Pow(Mathf.Pow((x - (24f - 1f) / 2) / 13f, 2), 2) + 1;
+            return -Mathf.Pow(Mathf.Pow((x - (DailyWeather.DIV - 1f) / 2) / 13f, 2), 2) + 1;
         }
         
         public float[] GetWindDirection(Random rng)
@@ -58,7 +58,7 @@ namespace MapOperator.Runtime.Generators.Weather
             var avgValue = rng.NextInt(0, 360);
             avgValue = rng.NextInt(0, 360);
             
-            var arr = FloatArrays.CreateAndFill(24, avgValue);
+            var arr = FloatArrays.CreateAndFill(DailyWeather.DIV, avgValue);
             
             arr.ApplyNoise(config.windDirNoiseDelta, rng.NextFloat(0, 1000), rng.NextFloat(0, 1000),(x) => config.windDirNoiseMultiplier);
 
