@@ -75,13 +75,13 @@ namespace MapOperator.Runtime.Generators.Elevation
         /// </summary>
         public List<Tuple<Type, MapObjectElevationStrategy>> GetStrategiesList()
         {
-            var l = new List<Tuple<Type, MapObjectElevationStrategy>>();
+            var strategies = new List<Tuple<Type, MapObjectElevationStrategy>>();
 
             for (int i = 0; i < _config.MapObjectTypes.Count; i++)
             {
                 try
                 {
-                    l.Add(GetStrategy(_config.MapObjectTypes[i], _config.ElevationStrategies[i]));
+                    strategies.Add(GetStrategy(_config.MapObjectTypes[i], _config.ElevationStrategies[i]));
                 }
                 catch (Exception e)
                 {
@@ -91,17 +91,17 @@ namespace MapOperator.Runtime.Generators.Elevation
                 }
             }
 
-            return l;
+            return strategies;
         }
 
         public Tuple<Type, MapObjectElevationStrategy> GetStrategy(string type, string strategy)
         {
             // Both strings must be type names that Type.GetType can resolve (else this throws), and
             // the strategy type needs a parameterless constructor.
-            var t = Type.GetType(type, true);
-            var s = Activator.CreateInstance(Type.GetType(strategy)) as IObjectElevationStrategy;
+            var mapObjectType = Type.GetType(type, true);
+            var elevationStrategy = Activator.CreateInstance(Type.GetType(strategy)) as IObjectElevationStrategy;
 
-            return new Tuple<Type, MapObjectElevationStrategy>(t, new MapObjectElevationStrategy(s));
+            return new Tuple<Type, MapObjectElevationStrategy>(mapObjectType, new MapObjectElevationStrategy(elevationStrategy));
         }
 
         public List<MapObjectElevationStrategy> GetStrategies()
@@ -169,17 +169,17 @@ namespace MapOperator.Runtime.Generators.Elevation
         /// </summary>
         public void Elevate(MergedElevationGenerator mergedElevationGenerator)
         {
-            var w = new Stopwatch();
-            w.Start();
+            var stopwatch = new Stopwatch();
+            stopwatch.Start();
 
             foreach (var mapObject in _mapObjects)
             {
                 Strategy.Elevate(mapObject, mergedElevationGenerator);
             }
 
-            w.Stop();
+            stopwatch.Stop();
             
-            Debug.Log(string.Format("{0} took {1}ms", Strategy, w.ElapsedMilliseconds));
+            Debug.Log(string.Format("{0} took {1}ms", Strategy, stopwatch.ElapsedMilliseconds));
         }
     }
 }

@@ -112,8 +112,8 @@ namespace MapOperator.Runtime.Generators.Navigation
             Vector3 cornerDirectionLeft = Quaternion.Euler(0, -90, 0) * upVector;
             Vector3 cornerDirectionRight = Quaternion.Euler(0, 90, 0) * upVector;
 
-            Vector3 target = road.Positions[0] + cornerDirectionLeft;
-            Vector3 target2 = road.Positions[0] + cornerDirectionRight;
+            Vector3 leftCorner = road.Positions[0] + cornerDirectionLeft;
+            Vector3 rightCorner = road.Positions[0] + cornerDirectionRight;
 
             var points = road.Positions.ToList();
             // A road that starts and ends at the same node is closed by repeating its first point,
@@ -128,14 +128,14 @@ namespace MapOperator.Runtime.Generators.Navigation
                 // The next point after the target lets the segment bevel or round its far end; the
                 // last segment has none and ends square.
                 Vector3? next = points.Count - 2 <= i ? null : points[i + 2];
-                var roadSegment = RoadSegment.Create(road, target, target2, points[i + 1], next, _config);
+                var roadSegment = RoadSegment.Create(road, leftCorner, rightCorner, points[i + 1], next, _config);
 
                 mesh.Add(roadSegment.MeshDraft);
 
                 // The far corners of each segment become the near corners of the next one, so the
                 // strip has no seams.
-                target = roadSegment.X4;
-                target2 = roadSegment.X3;
+                leftCorner = roadSegment.X4;
+                rightCorner = roadSegment.X3;
             }
         }
 

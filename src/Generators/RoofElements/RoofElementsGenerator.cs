@@ -155,9 +155,9 @@ namespace MapOperator.Runtime.Generators.RoofElements
             
             var elements = strategy.Generate();
 
-            foreach (var rE in elements)
+            foreach (var element in elements)
             {
-                AddRoofElement(rE);
+                AddRoofElement(element);
             }
 
             return elements;

@@ -257,9 +257,9 @@ namespace MapOperator.Runtime.Generators.Runners
 			{
 				// Returns the first registered instance that yields this result type, in
 				// dictionary order.
-				if (instantiatedType.Value is IHasResult<TResult> still)
+				if (instantiatedType.Value is IHasResult<TResult> hasResult)
 				{
-					return still.GetResult();
+					return hasResult.GetResult();
 				}
 			}
 

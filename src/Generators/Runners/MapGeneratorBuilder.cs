@@ -62,15 +62,15 @@ namespace MapOperator.Runtime.Generators.Runners
         /// </summary>
         public MapGeneratorBuilder ActivateLoadMode()
         {
-            var c = this.Configs.GetConfig<MapConfig>();
-            c.LoadMode = true;
+            var mapConfig = this.Configs.GetConfig<MapConfig>();
+            mapConfig.LoadMode = true;
             return this;
         }
         
         public MapGeneratorBuilder ActivateSaveMode()
         {
-            var c = this.Configs.GetConfig<MapConfig>();
-            c.SaveMode = true;
+            var mapConfig = this.Configs.GetConfig<MapConfig>();
+            mapConfig.SaveMode = true;
 
             // Skips the bind when the PlayerPrefs check already added an editor, since a second
             // Add of the same key would throw.

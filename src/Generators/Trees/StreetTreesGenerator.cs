@@ -54,8 +54,8 @@ namespace MapOperator.Runtime.Generators.Trees
             int count = Mathf.FloorToInt(roadData.Count * _config.percentageOfRoadsToGenerateOn);
 
             // A random sort key per road gives a random subset of the chosen size.
-            foreach (RoadData t in roadData.OrderBy(r => _random.NextInt()).Take(count))
-                GenerateAtRoad(t, interpolator);
+            foreach (RoadData road in roadData.OrderBy(r => _random.NextInt()).Take(count))
+                GenerateAtRoad(road, interpolator);
         }
 
         private void GenerateAtRoad(RoadData roadData, PathInterpolator pathInterpolator)

@@ -46,22 +46,22 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
             {
                 var fill = barrier.GetFill(barrierSegment);
                 
-                bool exist = elevation.GetElevationForPoint(barrierSegment.b.ToVector3XZ(), out float h);
-                bool exist1 = elevation.GetElevationForPoint(barrierSegment.a.ToVector3XZ(), out float h1);
+                bool hasHeightB = elevation.GetElevationForPoint(barrierSegment.b.ToVector3XZ(), out float heightB);
+                bool hasHeightA = elevation.GetElevationForPoint(barrierSegment.a.ToVector3XZ(), out float heightA);
 
                 // A segment is tilted only when it has a fill and both of its end points lie on
                 // the grid.
                 if (fill is not null)
                 {
-                    if (exist)
+                    if (hasHeightB)
                     {
-                        if (exist1)
+                        if (hasHeightA)
                         {
-                            var vec = new Vector3(barrierSegment.b.x, h, barrierSegment.b.y);
-                            var vec1 = new Vector3(barrierSegment.a.x, h1, barrierSegment.a.y); 
+                            var pointB = new Vector3(barrierSegment.b.x, heightB, barrierSegment.b.y);
+                            var pointA = new Vector3(barrierSegment.a.x, heightA, barrierSegment.a.y); 
                             
-                            var segment3 = new Segment3(vec,
-                                vec1);
+                            var segment3 = new Segment3(pointB,
+                                pointA);
                             
                             var pos = fill.Item1.SetY(segment3.Center.y);
                             var rot = Quaternion.LookRotation(segment3.Direction, Vector3.up);

@@ -35,15 +35,15 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
             // either way.
             var roadMarkers = road.GetMarkerPositions();
 
-            bool n0 = elevation.GetElevationForPoint(roadMarkers[0], out float h0);
-            bool n1 = elevation.GetElevationForPoint(roadMarkers[roadMarkers.Length - 1], out float h1);
+            bool hasStartHeight = elevation.GetElevationForPoint(roadMarkers[0], out float h0);
+            bool hasEndHeight = elevation.GetElevationForPoint(roadMarkers[roadMarkers.Length - 1], out float h1);
 
-            if (n0 && n1)
+            if (hasStartHeight && hasEndHeight)
             {
                 var distance = GetRoadDistance(roadMarkers);
 
-                var plusVec = new Vector3(0, h0, 0);
-                var minusVec = new Vector3(distance, h1, 0);
+                var startPoint = new Vector3(0, h0, 0);
+                var endPoint = new Vector3(distance, h1, 0);
                 // The third argument is the control vector for RelativeSlerp. It scales with the
                 // road length, -10 per unit of distance.
                 var elongationVec = new Vector3(0, -distance * 10, 0);
@@ -58,8 +58,8 @@ namespace MapOperator.Runtime.Generators.Elevation.ObjectElevationStrategy
                     // the last marker. A road of zero length divides by zero.
                     rd += (roadMarkers[i - 1].ToVector2XZ() - roadMarkers[i].ToVector2XZ()).magnitude;
 
-                    var lerpResult = Vector3Utils.RelativeSlerp(plusVec,
-                        minusVec,
+                    var lerpResult = Vector3Utils.RelativeSlerp(startPoint,
+                        endPoint,
                         elongationVec,
                         rd / distance);
 
