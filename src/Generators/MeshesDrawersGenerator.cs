@@ -56,18 +56,18 @@ namespace MapOperator.Runtime.Generators
 
         private IMeshInstancedPropertyBlock GetInstance(IMeshInstancedPropertyBlock meshInstancedPropertyBlock, int index, int count)
         {
-            if (meshInstancedPropertyBlock is DrawMeshInstancedPropertyBlock clone)
+            if (meshInstancedPropertyBlock is DrawMeshInstancedPropertyBlock meshBlock)
             {
                 var clonedData = new DrawMeshInstancedPropertyBlock(meshInstancedPropertyBlock.Mesh, meshInstancedPropertyBlock.Material);
                 // Property block wrappers are not copied into batches; null is passed in their
                 // place.
-                clonedData.AddRange(clone.GetPositions(index, count), clone.GetRotations(index, count), clone.GetScales(index, count), null);
+                clonedData.AddRange(meshBlock.GetPositions(index, count), meshBlock.GetRotations(index, count), meshBlock.GetScales(index, count), null);
                 return clonedData;
             }
-            if (meshInstancedPropertyBlock is DrawMapObjectInstancedPropertyBlock clone2)
+            if (meshInstancedPropertyBlock is DrawMapObjectInstancedPropertyBlock mapObjectBlock)
             {
                 var clonedData = new DrawMapObjectInstancedPropertyBlock(meshInstancedPropertyBlock.Mesh, meshInstancedPropertyBlock.Material);
-                clonedData.AddRange(clone2.GPUMapObjects.GetRange(index, count));
+                clonedData.AddRange(mapObjectBlock.GPUMapObjects.GetRange(index, count));
                 return clonedData;
             }
 

@@ -91,7 +91,7 @@ namespace MapOperator.Runtime.Generators
                 // For the first point the neighbour is the next point; for all others it is the
                 // previous one. Only the last point uses that neighbour. A road needs at least two
                 // positions or this indexing throws.
-                Vector3 nextPositions = i == 0 ? roadData.Positions[1] : roadData.Positions[i - 1];
+                Vector3 neighbourPosition = i == 0 ? roadData.Positions[1] : roadData.Positions[i - 1];
 
                 positions[i] = roadData.Positions[i] + new Vector3(0f, _config.altitude, 0f);
 
@@ -99,7 +99,7 @@ namespace MapOperator.Runtime.Generators
                 {
                     // The direction is measured from the raised point to the unraised neighbour,
                     // so it has a small downward tilt of altitude size.
-                    Vector3 direction = (nextPositions - positions[i]).normalized;
+                    Vector3 direction = (neighbourPosition - positions[i]).normalized;
                     positions[i] += direction * _lineDistanceFromIntersection;
                 }
             }

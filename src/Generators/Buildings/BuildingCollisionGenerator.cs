@@ -40,15 +40,15 @@ namespace MapOperator.Runtime.Generators.Buildings
             // CPU-side texture, and then the active target is reset.
             RenderTexture buildingsTexture = _buildingsGenerator.BuildingCommandBuffer.ExecuteCommandBuffer();
 
-            var renderTexture = new Texture2D(buildingsTexture.width, buildingsTexture.height,
+            var texture = new Texture2D(buildingsTexture.width, buildingsTexture.height,
                 buildingsTexture.graphicsFormat, TextureCreationFlags.None);
             RenderTexture.active = buildingsTexture;
-            renderTexture.ReadPixels(new Rect(0, 0, buildingsTexture.width, buildingsTexture.height), 0, 0);
-            renderTexture.Apply();
+            texture.ReadPixels(new Rect(0, 0, buildingsTexture.width, buildingsTexture.height), 0, 0);
+            texture.Apply();
 
             RenderTexture.active = null;
 
-            var pixelArray = renderTexture.GetPixels32();
+            var pixelArray = texture.GetPixels32();
             // Only the grid fill runs off the main thread. The pixel array is a copy, so the
             // texture can be destroyed afterwards, also when the fill throws or is cancelled.
             try
@@ -57,7 +57,7 @@ namespace MapOperator.Runtime.Generators.Buildings
             }
             finally
             {
-                Object.Destroy(renderTexture);
+                Object.Destroy(texture);
             }
 
             // The command buffer is used up here and set to null, so it cannot be executed again.

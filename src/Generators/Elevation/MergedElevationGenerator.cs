@@ -418,7 +418,7 @@ namespace MapOperator.Runtime.Generators.Elevation
 				return;
 			}
 
-			var center = 0.0f;
+			var sum = 0.0f;
 			int n = 0;
 			for (int x = -1; x <= 1; x++)
 			{
@@ -426,7 +426,7 @@ namespace MapOperator.Runtime.Generators.Elevation
 				{
 					if (_elevationMatrix.IsInBounds(point.x + y, point.y + x))
 					{
-						center += _elevationMatrix[point.x + y, point.y + x];
+						sum += _elevationMatrix[point.x + y, point.y + x];
 						n++;
 					}
 				}
@@ -434,7 +434,7 @@ namespace MapOperator.Runtime.Generators.Elevation
 
 			if (n > 0)
 			{
-				_elevationMatrix[point.x, point.y] = center / n;
+				_elevationMatrix[point.x, point.y] = sum / n;
 			}
 		}
 	}

@@ -276,7 +276,7 @@ namespace MapOperator.Runtime.Generators.RoofElements
 
         private Column GetLongestColumn()
         {
-            var longestRow = int.MinValue;
+            var longestColumn = int.MinValue;
             var columnIndex = 0;
             if (_grid.Count == 0)
             {
@@ -285,24 +285,24 @@ namespace MapOperator.Runtime.Generators.RoofElements
 
             for (var i = 0; i < ColumnCount; i++)
             {
-                var currentRowLength = 0;
+                var currentColumnLength = 0;
                 for (var j = 0; j < RowCount; j++)
                 {
                     if (IsPositionOccupy(i, j) == false)
                     {
-                        currentRowLength++;
+                        currentColumnLength++;
                     }
                 }
 
                 // Uses >= so that on a tie the later column wins.
-                if (currentRowLength >= longestRow)
+                if (currentColumnLength >= longestColumn)
                 {
-                    longestRow = currentRowLength;
+                    longestColumn = currentColumnLength;
                     columnIndex = i;
                 }
             }
 
-            return new Column(columnIndex, longestRow);
+            return new Column(columnIndex, longestColumn);
         }
 
         public void MarkPositionAsOccupy(int columnIndex, int rowIndex)

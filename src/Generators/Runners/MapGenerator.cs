@@ -87,14 +87,14 @@ namespace MapOperator.Runtime.Generators.Runners
 			_objectsDatabase = new MapObjectsDatabase();
 			foreach (var instance in _instantiatedTypes.Values)
 			{
-				if (instance is MapObjectsGeneratorConfig mapObjectsGenerator)
+				if (instance is MapObjectsGeneratorConfig mapObjectsConfig)
 				{
-					foreach (var item in mapObjectsGenerator.GetGameObjects())
+					foreach (var item in mapObjectsConfig.GetGameObjects())
 					{
 						if (item == null) continue;
 						if (!_objectsDatabase.Add(item.name, item))
 						{
-							Debug.LogWarning($"Not added object from {mapObjectsGenerator}");
+							Debug.LogWarning($"Not added object from {mapObjectsConfig}");
 						}
 					}
 				}
@@ -318,9 +318,9 @@ namespace MapOperator.Runtime.Generators.Runners
 
 		private void DisposeInstantiatedTypes()
 		{
-			foreach (var type in _instantiatedTypes.Values)
+			foreach (var instance in _instantiatedTypes.Values)
 			{
-				if (type is IDisposable disposable)
+				if (instance is IDisposable disposable)
 				{
 					disposable.Dispose();
 				}

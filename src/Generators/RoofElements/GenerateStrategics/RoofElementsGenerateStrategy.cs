@@ -222,20 +222,20 @@ namespace MapOperator.Runtime.Generators.RoofElements.GenerateStrategics
                     // Uses the endpoints of grid column 0 as the facing line. This assumes the
                     // column has at least one cell.
                     List<Cell> cells = RoofElementsGrid.GetColumn(0);
-                    Segment2 segmentOnLeft = new Segment2(
+                    Segment2 cellsSegment = new Segment2(
                         RoofElementsGrid.GetPosition(cells[0]).ToVector2XZ(),
                         RoofElementsGrid.GetPosition(cells[^1]).ToVector2XZ());
-                    return GetNearestPoint(position.ToVector2XZ(), segmentOnLeft.a,
-                        segmentOnLeft.Direction);
+                    return GetNearestPoint(position.ToVector2XZ(), cellsSegment.a,
+                        cellsSegment.Direction);
                 }
                 case RotationMode.Row:
                 {
                     List<Cell> cells = RoofElementsGrid.GetRow(0);
-                    Segment2 segmentOnLeft = new Segment2(
+                    Segment2 cellsSegment = new Segment2(
                         RoofElementsGrid.GetPosition(cells[0]).ToVector2XZ(),
                         RoofElementsGrid.GetPosition(cells[^1]).ToVector2XZ());
-                    return GetNearestPoint(position.ToVector2XZ(), segmentOnLeft.a,
-                        segmentOnLeft.Direction);
+                    return GetNearestPoint(position.ToVector2XZ(), cellsSegment.a,
+                        cellsSegment.Direction);
                 }
                 case RotationMode.LongestArrangement:
                 {
@@ -243,11 +243,11 @@ namespace MapOperator.Runtime.Generators.RoofElements.GenerateStrategics
                     List<Cell> rows = RoofElementsGrid.GetRow(0);
                     // When the counts are equal, the row is used.
                     List<Cell> cells = columns.Count > rows.Count ? columns : rows;
-                    Segment2 segmentOnLeft = new Segment2(
+                    Segment2 cellsSegment = new Segment2(
                         RoofElementsGrid.GetPosition(cells[0]).ToVector2XZ(),
                         RoofElementsGrid.GetPosition(cells[^1]).ToVector2XZ());
-                    return GetNearestPoint(position.ToVector2XZ(), segmentOnLeft.a,
-                        segmentOnLeft.Direction);
+                    return GetNearestPoint(position.ToVector2XZ(), cellsSegment.a,
+                        cellsSegment.Direction);
                 }
                 default:
                     // Throws for a mode value that has no case here.
@@ -263,14 +263,14 @@ namespace MapOperator.Runtime.Generators.RoofElements.GenerateStrategics
 
         private Vector2 GetClosestEdgeLookAt(Vector3 position)
         {
-            Vector2 nearestPoint = position.ToVector2XZ();
+            Vector2 positionXZ = position.ToVector2XZ();
             // Uses the edge that starts at the nearest polygon vertex. This is not always the
             // nearest edge.
-            int index = _polygon.Nodes.NearestPointIndex(nearestPoint);
+            int index = _polygon.Nodes.NearestPointIndex(positionXZ);
             Vector2 startPoint = _polygon.Nodes[index];
             // GetLooped wraps the index, so the last vertex pairs with the first.
             Vector2 direction = _polygon.Nodes.GetLooped(index + 1) - startPoint;
-            return GetNearestPoint(nearestPoint, startPoint, direction);
+            return GetNearestPoint(positionXZ, startPoint, direction);
         }
 
         private Vector2 GetNearestPoint(Vector2 position, Vector2 start, Vector2 direction)
