@@ -51,7 +51,7 @@ namespace MapOperator.Runtime.Generators.Weather
             var windDir = _windGenerator.GetWindDirection(windRng);
             var clouds = _cloudsGenerator.Generate(day.Month - 1, temp, prec, windSpeed, day.GetRngForDay(_seed));
             
-            var weather = new DailyWeather(day)
+            return new DailyWeather(day)
             {
                 Precipitation = prec,
                 Temperature = temp,
@@ -59,8 +59,6 @@ namespace MapOperator.Runtime.Generators.Weather
                 WindDir = windDir,
                 Clouds = clouds
             };
-
-            return weather;
         }
 
         public DailyWeather GetWeatherFromTrend(WeatherTrend weatherTrend, int day)
@@ -76,13 +74,13 @@ namespace MapOperator.Runtime.Generators.Weather
 
             // Trend precipitation is stored with hour 0 as trend day 1, hence the shift by one
             // day; day 0 and the last day are anchors and never reach here.
-            var prec = weatherTrend.TrendPrecipitation.Skip((day - 1) * 24).Take(24).ToArray();
+            var prec = weatherTrend.TrendPrecipitation.Skip((day - 1) * DailyWeather.DIV).Take(DailyWeather.DIV).ToArray();
             var temp =  _tempGenerator.Generate(date.Month - 1, prec, windRng, startingTemp, endingTemp);
             var windSpeed = _windGenerator.GetWindSpeed(date.Month - 1, windRng);
             var windDir = _windGenerator.GetWindDirection(windRng);
             var clouds = _cloudsGenerator.Generate(date.Month - 1, temp, prec, windSpeed, windRng, startingClouds, endingClouds);
 
-            var weather = new DailyWeather(date)
+            return new DailyWeather(date)
             {
                 Precipitation = prec,
                 Temperature = temp,
@@ -90,8 +88,6 @@ namespace MapOperator.Runtime.Generators.Weather
                 WindDir = windDir,
                 Clouds = clouds
             };
-            
-            return weather;
         }
         
         /// <summary>
