@@ -124,7 +124,7 @@ namespace MapOperator.Runtime.Collision
 				}
 			}
 
-			Add((MapObject)mapObject);
+			Add(mapObject);
 			return true;
 		}
 	}
