@@ -15,9 +15,8 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
             // This sets LedgeHeight on the shared RoofConfig object, not on a copy.
             RoofConfig.LedgeHeight = 0;
             var flat = new Flat(FoundationPolygon, RoofConfig);
-            var flatDraftResult = await flat.Construct(token, false);
+            var domeDraft = await flat.Construct(token, false);
 
-            var domeDraft = flatDraftResult;
             var draft = await CreateDomeMeshDraft();
 
             domeDraft.Add(draft);

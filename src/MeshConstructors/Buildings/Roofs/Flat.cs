@@ -23,8 +23,7 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
             token.ThrowIfCancellationRequested();
 
             draft.CreateUv(1);
-            var draftList = draft;
-            draftList.Add(await CreateRoofLedge(token));
+            draft.Add(await CreateRoofLedge(token));
 
             draft.FillMissingUvPoints(0);
             // Ledge vertices lack uv1 from CreateUv, so they get a fixed (2, 2).

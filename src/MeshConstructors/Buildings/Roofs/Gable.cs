@@ -33,8 +33,7 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs {
                 if (forceFlatRoofBasedOnTolerance) RoofConfig.LedgeHeight = 0; // If roof is not generated disable ledge
                 if (draft.VertexCount == 0) RoofConfig.RoofType = RoofType.Flat; // if roof is not generated switch to falt roof type
                 var flat = new Flat(FoundationPolygon, RoofConfig);
-                var draftList = draft;
-                draftList.Add(await flat.Construct(token, generateLedge: false));
+                draft.Add(await flat.Construct(token, generateLedge: false));
             }
 
             token.ThrowIfCancellationRequested();
