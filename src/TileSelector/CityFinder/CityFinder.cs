@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using MapOperator.Runtime.Configs;
@@ -34,9 +33,7 @@ namespace MapOperator.Runtime.TileSelector.CityFinder
 
         public async Task<CitySuggestion[]> FindCityAsync(string cityName, string langCode, UnityCancellationTokenSource token)
         {
-            var timer = Stopwatch.StartNew();
             var citySuggestionAsync = await GetCitySuggestionAsync(cityName, langCode, token);
-            timer.Stop();
             
             OnCityFound?.Invoke(citySuggestionAsync);
             return citySuggestionAsync;
