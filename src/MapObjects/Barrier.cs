@@ -278,7 +278,7 @@ namespace MapOperator.Runtime.MapObjects
             {
                 return null;
             }
-            var (position, rotation, scale) = InstantiateBarrier(segment.Center, GetRotation(segment.Direction), true);
+            var (position, rotation, scale) = GetBarrierTransform(segment.Center, GetRotation(segment.Direction), true);
             // The index is recorded before the fill is appended, so it equals the position that
             // fill will take; with separate objects, its child index, which _lastIndex counts.
             _segmentToFill.Add(segment, _useGpu ? FillMeshInstancedPropertyBlock.Length : _combineMeshes ? CombineInstances.Count : _lastIndex);
@@ -309,12 +309,12 @@ namespace MapOperator.Runtime.MapObjects
         {
             if (_draft.EndCap != null)
             {
-                return InstantiateBarrier(position, rotation, false);
+                return GetBarrierTransform(position, rotation, false);
             }
             return null;
         }
 
-        private System.Tuple<Vector3, Quaternion, Vector3> InstantiateBarrier(Vector2 position, Quaternion rotation, bool fill)
+        private System.Tuple<Vector3, Quaternion, Vector3> GetBarrierTransform(Vector2 position, Quaternion rotation, bool fill)
         {
             var position3 = position.ToVector3XZ();
             var meshSize = fill ? _fillMeshLocalScale : _endCapMeshLocalScale;

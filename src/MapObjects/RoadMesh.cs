@@ -24,8 +24,8 @@ namespace MapOperator.Runtime.MapObjects
         {
             GameObject = new GameObject("road") { isStatic = true };
             var filter = GameObject.AddComponent<MeshFilter>();
-            var mesh = GameObject.AddComponent<MeshRenderer>();
-            mesh.material = _material;
+            var renderer = GameObject.AddComponent<MeshRenderer>();
+            renderer.material = _material;
             filter.mesh = MeshDraft.ToMesh();
             // The small y lift keeps the road just above the ground so the two surfaces do not
             // flicker against each other.
