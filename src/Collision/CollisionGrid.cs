@@ -51,15 +51,15 @@ namespace MapOperator.Runtime.Collision
 		/// </summary>
 		public void FillCollisionGrid(RenderTexture renderTexture)
 		{
-			var text = new Texture2D(renderTexture.width, renderTexture.height, renderTexture.graphicsFormat,
+			var texture = new Texture2D(renderTexture.width, renderTexture.height, renderTexture.graphicsFormat,
 				TextureCreationFlags.None);
 			RenderTexture.active = renderTexture;
-			text.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
-			text.Apply();
+			texture.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
+			texture.Apply();
 			RenderTexture.active = null;
 
-			FillCollisionGrid(text.GetPixels32());
-			Object.Destroy(text);
+			FillCollisionGrid(texture.GetPixels32());
+			Object.Destroy(texture);
 		}
 
 		/// <summary>

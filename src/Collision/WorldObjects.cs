@@ -76,16 +76,16 @@ namespace MapOperator.Runtime.Collision
 			}
 
 
-			var instantiated = _maxInstantiatePerFrame;
+			var toInstantiate = _maxInstantiatePerFrame;
 
 			// Creation tasks are started and not awaited; the budget counts started objects, not
 			// finished ones.
-			while (instantiated > 0 && MapObjects.TryDequeue(out var mapObject))
+			while (toInstantiate > 0 && MapObjects.TryDequeue(out var mapObject))
 			{
 				ObjectCreating.Add(mapObject);
 				CreateTask(mapObject).WrapErrors();
 
-				instantiated--;
+				toInstantiate--;
 			}
 		}
 
