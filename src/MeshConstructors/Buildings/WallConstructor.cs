@@ -112,15 +112,15 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings {
         /// so columns alternate UV x between 0 and 1.
         /// </summary>
         Task FillVertices() {
-            var prevEdge = _polygon.Nodes[_polygon.Nodes.Count - 1];
+            var prevNode = _polygon.Nodes[_polygon.Nodes.Count - 1];
 
             for (var i = 0; i < _polygon.Nodes.Count; i++) {
-                AddColumn(_polygon.Nodes[i].ToVector3XZ(), i, prevEdge.ToVector3XZ());
-                prevEdge = _polygon.Nodes[i];
+                AddColumn(_polygon.Nodes[i].ToVector3XZ(), i, prevNode.ToVector3XZ());
+                prevNode = _polygon.Nodes[i];
             }
 
             //if poligon has odd number of edges - do additional column and use it in triangulation
-            if (_polygon.Nodes.Count % 2 != 0) AddColumn(_polygon.Nodes[0].ToVector3XZ(), _polygon.Nodes.Count, prevEdge.ToVector3XZ());
+            if (_polygon.Nodes.Count % 2 != 0) AddColumn(_polygon.Nodes[0].ToVector3XZ(), _polygon.Nodes.Count, prevNode.ToVector3XZ());
 
             return Task.CompletedTask;
         }

@@ -87,12 +87,12 @@ namespace MapOperator.Runtime.MeshConstructors.Buildings.Roofs
             // edges, at TentHeight.
             var middleEdge1Top = GeometryUtility.PointOnSegment3(v1, v2, 0.5f).SetY(height); 
             var middleEdge2Top = GeometryUtility.PointOnSegment3(v3, v4, 0.5f).SetY(height);
-            // halfEdge is the full vector between the two ridge ends.
-            var halfEdge = middleEdge1Top - middleEdge2Top;
+            // The full vector between the two ridge ends.
+            var ridge = middleEdge1Top - middleEdge2Top;
             // Pulls each ridge end inward by 20% of that distance, leaving 60% of it. Example:
             // midpoints 10 units apart give a ridge of 6, with each end moved in by 2.
-            middleEdge1Top -= halfEdge * 0.2f;
-            middleEdge2Top += halfEdge * 0.2f;
+            middleEdge1Top -= ridge * 0.2f;
+            middleEdge2Top += ridge * 0.2f;
         
             trianglesVertices[0] = middleEdge1Top;
             trianglesVertices[1] = v2;
