@@ -106,8 +106,8 @@ namespace MapOperator.Runtime.TileSelector
 
         private async void Download(BasicTilerTile tile, Action onFinish)
         {
-            var conv = new GoogleTile(tile.Tx, tile.Ty, tile.Zoom);
-            var result = await _tilesBuilder.Build(conv).GetResultAsync(_unityCancellationTokenSource.Token);
+            var googleTile = new GoogleTile(tile.Tx, tile.Ty, tile.Zoom);
+            var result = await _tilesBuilder.Build(googleTile).GetResultAsync(_unityCancellationTokenSource.Token);
             // After Dispose the token source is gone, so a late result is dropped instead of
             // loading into a tile that may be gone.
             if (_unityCancellationTokenSource.IsDisposed)

@@ -60,9 +60,9 @@ namespace MapOperator.Runtime.TileSelector.Grid
             return _grids[zoom].GetMoveOffset();
         }
 
-        public bool HaveTile(int tile)
+        public bool HaveTile(int zoom)
         {
-            return _grids.ContainsKey(tile);
+            return _grids.ContainsKey(zoom);
         }
 
         public void AddGrid(TileGrid grid, int zoom)
